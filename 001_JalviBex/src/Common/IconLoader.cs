@@ -1,0 +1,168 @@
+namespace Common
+{
+  using System;
+  using System.IO;
+  using System.Runtime.InteropServices;
+
+  using Cipher;
+  using Controls;
+  using Hosting;
+
+  /// <summary>
+  /// Loads icons from icon handles and icon files.
+  /// </summary>
+  public class IconLoader
+  {
+    public static System.Drawing.Icon LoadIconFromHandle(IntPtr icon, bool large)
+    {
+      return new System.Drawing.Icon(new System.IO.MemoryStream(LoadIcon(icon, large)));
+    }
+
+
+    public static System.Drawing.Icon LoadIconFromFile(string filename, bool large)
+    {
+      byte[] image = new byte[692];
+      uint type = 256;
+      if (!large)
+        type |= 1;
+
+      if (IconFileReader.LoadImage(filename, 0, image, (uint)image.Length, type) == 0)
+        return null;
+
+      IntPtr handle = new IntPtr(BitConverter.ToInt32(image, 0));
+      System.Drawing.Icon icon = null;
+
+      try 
+      {
+        icon = new System.Drawing.Icon(new System.IO.MemoryStream(LoadIcon(handle, large)));          
+      }
+      catch
+      {
+        return null;
+      }
+      finally
+      {
+        WindowsCeApi.DestroyIcon(handle);
+      }
+
+      return icon;
+    }
+
+    /// <summary>Return a byte array which contains an icon that can be loaded by 
+    /// constructor System.Drawing.Icon(Stream). This function may also be used for converting 
+    /// icons to a little different type.
+    /// </summary>
+    private static byte [] LoadIcon(IntPtr icon, bool large)
+    {
+      System.IO.MemoryStream ms = new System.IO.MemoryStream();
+      System.IO.BinaryWriter wri = new System.IO.BinaryWriter(ms);
+
+      IntPtr dc  = WindowsCeApi.GetDC(IntPtr.Zero);
+
+      int width  = large == true ? 32 : 16;
+      int height = large == true ? 32 : 16;
+
+      GdiNative.BitmapInfoHeader bmih = new GdiNative.BitmapInfoHeader();
+      bmih.biCompression       = 0;
+      bmih.biHeight            = height;
+      bmih.biWidth             = width;
+      bmih.biSize              = (uint) Marshal.SizeOf(typeof(GdiNative.BitmapInfoHeader));
+      bmih.biPlanesAndBitCount = 0x00080001; // 1 plane, 8 bits per pixel
+      bmih.biSizeImage         = (uint) (((width*8+31 & ~31)>>3) * height);
+      bmih.biXPelsPerMeter     = 2834;
+      bmih.biYPelsPerMeter     = 2834;
+
+      IntPtr bits;
+      IntPtr hbmXOR = GdiNative.CreateDIBSection(dc, bmih, 1, out bits, IntPtr.Zero, 0);
+
+      IntPtr memDC = GdiNative.CreateCompatibleDC(dc);
+
+      IntPtr hbmOld = GdiNative.SelectObject(memDC, hbmXOR);
+
+      WindowsCeApi.DrawIconEx(memDC, 0, 0, icon, 0, 0, 0, 0, WindowsCeApi.RasterOperation.Image);
+      GdiNative.SelectObject(memDC, hbmOld);
+
+      // construct a header for our fake icon
+      // from the bitmap we have drawn of it
+      // write the ICONDIR structure
+      wri.Write((short)0);    // idReserved = 0
+      wri.Write((short)1);    // idType     = 1
+      wri.Write((short)1);    // idCount    = 1
+      wri.Write((byte)width);  // bWidth
+      wri.Write((byte)height); // bHeight
+      wri.Write((byte)0);    // bColorCount
+      wri.Write((byte)0);    // bReserved
+      wri.Write((ushort)1);    // wPlanes
+      wri.Write((ushort)8);    // biBitCount
+
+      //Keep current absolute position of the stream
+      int an_absolute_position = (int) ms.Position;
+
+      int iImageOffset = Marshal.SizeOf(typeof(GdiNative.BitmapInfoHeader)) ;
+
+      //Leave space for iBytesInRes and iImageOffset
+      wri.Write((Int32) 0);
+      wri.Write((Int32) (an_absolute_position+8));
+
+
+      int [] colors = new int[256];
+      IntPtr palette = GdiNative.GetStockObject(15);
+      uint colors_in_winpal = GdiNative.GetPaletteEntries(palette, 0, 256, colors);
+
+      iImageOffset += (int) colors_in_winpal*4;
+
+      wri.Write(bmih.biSize);
+      wri.Write(bmih.biWidth);
+      wri.Write(bmih.biHeight*2);
+      wri.Write(bmih.biPlanesAndBitCount);
+      wri.Write(bmih.biCompression);
+      wri.Write(bmih.biSizeImage);
+      wri.Write(bmih.biXPelsPerMeter);
+      wri.Write(bmih.biYPelsPerMeter);
+      wri.Write(colors_in_winpal);
+      wri.Write(0);
+
+      int count = 0;
+      while (count<colors_in_winpal)
+      {
+        wri.Write((byte) ( (colors[count]>>16) & 0xFF));
+        wri.Write((byte) ( (colors[count]>>8) & 0xFF));
+        wri.Write((byte) ( colors[count] & 0xFF));
+        wri.Write((byte) 0);
+        ++count;
+      }
+
+      byte [] buffer = new byte[bmih.biSizeImage];
+      Marshal.Copy(bits, buffer, 0, (int) bmih.biSizeImage);
+      wri.Write(buffer, 0, (int) bmih.biSizeImage);
+
+      iImageOffset += (int) bmih.biSizeImage;
+
+      //Init for AND-mask
+      bmih.biPlanesAndBitCount = 0x00010001; // 1 plane, 1 bit per pixel
+      bmih.biSizeImage         = (uint) (((width+31 & ~31)>>3) * height);
+
+      IntPtr hbmAND = GdiNative.CreateDIBSection(dc, bmih, 0, out bits, IntPtr.Zero, 0);
+      hbmOld = GdiNative.SelectObject(memDC, hbmAND);
+
+      WindowsCeApi.DrawIconEx(memDC, 0, 0, icon, 0, 0, 0, 0, WindowsCeApi.RasterOperation.Mask);
+      GdiNative.SelectObject(memDC, hbmOld);
+
+      buffer = new byte[bmih.biSizeImage];
+      Marshal.Copy(bits, buffer, 0, (int) bmih.biSizeImage);
+      wri.Write(buffer,0, (int) bmih.biSizeImage);
+      iImageOffset += (int) bmih.biSizeImage;
+
+      wri.BaseStream.Position = an_absolute_position;
+      wri.Write(iImageOffset);
+
+      GdiNative.DeleteObject(hbmXOR);
+      GdiNative.DeleteObject(hbmAND);
+      GdiNative.DeleteDC(memDC);
+
+      WindowsCeApi.ReleaseDC(IntPtr.Zero, dc);
+
+      return ms.ToArray();
+    }
+  }
+}

@@ -1,0 +1,149 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+using Controls;
+using Controls2;
+
+namespace Crypto
+{
+    /// <summary>
+    /// Two-column list of LabelPair rows. The second column starts at a width derived from the last
+    /// item's Text.
+    /// </summary>
+    class ItemList : ScrollableList
+    {
+        private const int LeftPadding = 5;
+
+        private Font f;
+
+        /// <summary>
+        /// Event raised when the user presses Up on the first choice
+        /// </summary>
+        private EventHandler selectionEvent;
+
+        public ItemList()
+        {
+            f = new Font("Nina", 11, FontStyle.Regular);
+            ItemHeight = 20;
+        }
+        /// <summary>
+        /// Detach choise selecteion event
+        /// </summary>
+        /// <param name="handler"></param>
+        public void RemoveSelectionChanged2(EventHandler handler)
+        {
+            selectionEvent -= handler;
+        }
+        /// <summary>
+        /// Attach choise selecteion event
+        /// </summary>
+        /// <param name="handler"></param>
+        public void AddSelectionChanged2(EventHandler handler)
+        {
+            selectionEvent += handler;
+        }
+
+
+ 
+        protected override void Dispose(bool disposing)
+        {
+            f.Dispose();
+            base.Dispose(disposing);
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (base.Items.Count == 0)
+            {
+                base.OnKeyDown(e);
+                return;
+            }
+
+            Keys key = e.KeyCode;
+
+            // Up on the first row raises the handlers added with AddSelectionChanged2. Base
+            // handling still runs, but it does not move above row 0.
+            if (key == Keys.Up && SelectedIndex == 0)
+            {
+                OnSelected();
+
+            }
+            base.OnKeyDown(e);
+        }
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            Graphics imageBuffer = Graphics.FromImage(Buffer);
+
+            int colWidh = getTextsWidht(imageBuffer);
+
+
+            imageBuffer.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+            int itemTop = 0;
+            imageBuffer.DrawLine(new Pen(Color.Black), 1, itemTop-4, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width:2), itemTop-4);
+
+            // data spesific vars
+            int endRow = ((ScrollbarControl.Value + VisibleItemCount) < (base.Items.Count - 1) ? (ScrollbarControl.Value + VisibleItemCount) : base.Items.Count - 1);
+
+            // Runs from the top row through endRow, which is clamped to the last item.
+            for (int i = ScrollbarControl.Value; i <= endRow; i++)
+            {
+                // Items that are not LabelPair are skipped without advancing itemTop, so the rows
+                // after them move up.
+                if (base.Items[i] is LabelPair)
+                {
+                    LabelPair data = (LabelPair)base.Items[i];
+                    Color textColor;
+                    if (i == SelectedIndex)
+                    {
+                        imageBuffer.FillRectangle(new SolidBrush(SystemColors.Highlight), 0, itemTop,
+                            ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
+                        textColor = GetContrastColor(SystemColors.Highlight);
+                    }
+                    else
+                    {
+                        textColor = SystemColors.WindowText;
+                    }
+                    imageBuffer.DrawString(data.Text, f, new SolidBrush(textColor), LeftPadding, itemTop);
+                    imageBuffer.DrawString(data.Label, f, new SolidBrush(textColor), colWidh, itemTop);
+                    itemTop = itemTop + ItemHeight;
+
+                }
+            }
+            e.Graphics.DrawImage(Buffer, 0, 0);
+
+            imageBuffer.Dispose();
+        }
+
+        /// <summary>
+        /// Items must be non-empty and the last item a LabelPair with non-null Text. Every
+        /// character of that Text but one becomes "0", then "." is added. For example, "12.5" is
+        /// measured as "000." plus 10 px.
+        /// </summary>
+        private int getTextsWidht(Graphics g)
+        {
+            LabelPair lastData = (LabelPair)base.Items[base.Items.Count - 1];
+            String widest = lastData.Text;
+
+            char[] chars = widest.ToCharArray();
+            String widest2 = string.Empty;
+            for (int i = 0; i < chars.Length-1; i++)
+            {
+                widest2 = widest2 + "0";
+            }
+
+            return (int)g.MeasureString(widest2+ ".", f).Width + 10;
+
+        }
+
+        /// <summary>
+        /// Send selection event handler
+        /// </summary>
+        private void OnSelected()
+        {
+            if (selectionEvent!= null)
+            {
+                selectionEvent(this, new EventArgs());
+            }
+        }
+    }
+}

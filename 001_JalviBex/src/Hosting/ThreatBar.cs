@@ -1,0 +1,138 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+using JalviBex.Mobile.AntiVirus;
+using System.Drawing.Imaging;
+using Cipher;
+using Controls2;
+using Crypto;
+
+namespace Hosting
+{
+    /// <summary>
+    /// Fixed four-row status menu. Each row shows a MenuEntry's icon, bold caption and description.
+    /// </summary>
+    class ThreatBar : ScrollableList
+    {
+        private const int LeftPadding = 5;
+        private const int DefaultItemHeight = 25;
+        private const int BorderWidth = 4;
+
+        private Font f1;
+        private Font f3;
+
+        private IAntiVirusHost _antiVirus;
+
+        public ThreatBar(IAntiVirusHost p_antiVirus)
+        {
+            _antiVirus = p_antiVirus;
+            f1 = new Font("Nina", 10, FontStyle.Regular);
+            f3 = new Font("Nina", 10, FontStyle.Bold);
+
+
+            // These four null slots must be replaced with MenuEntry objects before the first
+            // paint, because OnPaint casts and reads each one.
+            base.Items.AddRange(new MenuEntry[] {null, null,null,null});
+        }
+
+        /// <summary>
+        /// Set bounds
+        /// </summary>
+        public System.Drawing.Rectangle Bounds
+        {
+            set
+            {
+                base.Bounds = value;
+
+                int h = 1;
+
+                // The height less one pixel is split over BorderWidth (4) rows. For example, a
+                // height of 121 gives rows of 30. The setter hides the base one, so this runs only
+                // through a ThreatBar reference.
+                this.ItemHeight = (base.Height - h) / BorderWidth;
+            }
+            get
+            {
+                return base.Bounds;
+            }
+        }
+
+
+        protected override void Dispose(bool disposing)
+        {
+            f1.Dispose();
+            f3.Dispose();
+
+            base.Dispose(disposing);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+
+            Graphics imageBuffer = Graphics.FromImage(Buffer);
+
+            imageBuffer.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+
+            int itemTop = 0;
+            // data spesific vars
+            int endRow = 4;
+
+            // Always stops at index 4, whatever Items.Count is.
+            for (int i = ScrollbarControl.Value; i < endRow; i++)
+            {
+                Color textColor;
+                if (i == SelectedIndex)
+                {
+                    imageBuffer.FillRectangle(new SolidBrush(SystemColors.Highlight), 0, itemTop,
+                        ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
+                    textColor = GetContrastColor(SystemColors.Highlight);
+                }
+                else
+                {
+                    textColor = SystemColors.WindowText;
+                }
+                    imageBuffer.DrawLine(new Pen(Color.DarkGray), 1, itemTop + ItemHeight, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 2), itemTop + ItemHeight);
+                    
+                    MenuEntry data = (MenuEntry)Items[i];
+
+                    Bitmap icon;
+                    // Priority picks the row icon. Any value not listed gets the application icon.
+                    switch (data.Category)
+                    {
+                        case Priority.Minimal:
+                            icon = ImageResources.VideoRow;
+                            break;
+                        case Priority.High:
+                            icon = ImageResources.ImageRow;
+                            break;
+                        case Priority.Maximum:
+                            icon = ImageResources.DocumentRow;
+                            break;
+                        default:
+                            icon = ImageResources.ApplicationRow;
+                            break;
+                    }
+                    ImageAttributes par = new ImageAttributes();
+                    // The top-left pixel's colour is drawn as transparent, so each icon's
+                    // background must match that corner.
+                    Color c1 = icon.GetPixel(0, 0);
+                    par.SetColorKey(c1, c1);
+
+                    Rectangle rect = new Rectangle(5, itemTop+3, icon.Width, icon.Height);
+
+                    imageBuffer.DrawImage(icon, rect, 0, 0, icon.Width, icon.Height, GraphicsUnit.Pixel, par);
+                    imageBuffer.DrawString(data.Caption, f3, new SolidBrush(textColor), 25, itemTop+3);
+                    // The description starts at half the row height, below the caption.
+                    imageBuffer.DrawString(data.Description, f1, new SolidBrush(textColor), 25, itemTop + (ItemHeight / 2));
+                
+                    itemTop = itemTop + ItemHeight;
+            }
+
+            e.Graphics.DrawImage(Buffer, 0, 0);
+            imageBuffer.Dispose();
+
+        }
+
+
+    }
+}

@@ -1,0 +1,441 @@
+using Common;
+using Controls2;
+
+namespace JalviBex.Mobile.AntiVirus
+{
+    public class AntiVirusApplication : IAntiVirusHost
+    {
+        private System.EventHandler m_StatusChanged;
+
+        /// <summary>
+        /// Adds a handler that is called every time the application state changes.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+        public void AddStatusListener(System.EventHandler value)
+        {
+            m_StatusChanged += value;
+        }
+
+        /// <summary>
+        /// Removes a handler added with AddStatusListener.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+        public void OptionFlagAlt(System.EventHandler value)
+        {
+            m_StatusChanged -= value;
+        }
+
+        private Settings m_Settings;
+        private readonly bool m_InfectionsKnownAtStartup;
+        private INotificationQueue m_NotifierControl;
+        private IAppContext m_UpdateEngine;
+        private IScanner m_Scanner;
+        private IScanStatusSource m_Preferences;
+        private IDefinitionsUpdater m_ThreatsModuleEngineUpdater;
+        private ThreatList m_DetectionsEngine;
+        private EventNotifier m_EventNotifier;
+
+        public static string GetRegistryKey()
+        {
+            return "Software\\F-Secure\\Anti-Virus";
+        }
+
+        /// <summary>
+        /// Gets the settings storage.
+        /// </summary>
+        public Settings GetScanService()
+        {
+            return m_Settings;
+        }
+
+        /// <summary>
+        /// Gets the notification queue for the application.
+        /// </summary>
+        public INotificationQueue GetScheduler()
+        {
+            return m_NotifierControl;
+        }
+
+        /// <summary>
+        /// Gets the application context.
+        /// </summary>
+        public IAppContext GetUpdateService()
+        {
+            return m_UpdateEngine;
+        }
+
+        /// <summary>
+        /// Gets the scanner for the application.
+        /// </summary>
+        public IScanner GetScanner()
+        {
+            return m_Scanner;
+        }
+
+        /// <summary>
+        /// Gets the detections for the application.
+        /// </summary>
+        public ThreatList GetHistory()
+        {
+            return m_DetectionsEngine;
+        }
+
+        /// <summary>
+        /// Gets the scan status source for the application.
+        /// </summary>
+        public IScanStatusSource GetTaskRunner()
+        {
+            return m_Preferences;
+        }
+
+        /// <summary>
+        /// Gets the threats module update engine for the application.
+        /// </summary>
+        public IDefinitionsUpdater GetDefinitionsUpdater()
+        {
+            return m_ThreatsModuleEngineUpdater;
+        }
+
+        /// <summary>
+        /// Creates a new instance of the anti-virus engine with the specified arguments.
+        /// </summary>
+        /// <param name="args">The arguments for the engine.</param>
+        /// <param name="screenFactory">The factory creating the notification queue and the application context.</param>
+        /// <throws>System.Exception Thrown when there is not sufficient memory to start Anti-Virus.</throws>
+        public AntiVirusApplication(string[] args, IScreenFactory screenFactory)
+        {
+            bool wasConstructorCallCompleted = false;
+            try
+            {
+                // The current state is set first because later steps and the constructor's final
+                // call go through AppState.GetCurrent().
+                AppState.SetCurrent(new DeferredFeature(this));
+                AppState.AddStateChanged(new System.EventHandler(this.AppState_StateChanged));
+                CommandLine arguments = new CommandLine(args);
+                bool startMinimized =  (arguments.GetArgument("/showminimized") == "1");
+
+                // Cleanup is registered with the message loop early so that it runs even if later
+                // steps fail.
+                MessageLoop.RegisterIdle(new System.EventHandler(this.Engine_Shutdown));
+
+                // Our C# implementation uses ResourceManager.
+                ResourceLocalizer.SetResources(new System.Resources.ResourceManager("JalviBex.Mobile.AntiVirus.Resource.Common.strings", base.GetType().Assembly));
+                
+                // Get the notifier control
+                this.m_NotifierControl = (INotificationQueue)screenFactory.CreateScreen(ToggleState.Enabled, this);
+
+                // Create the settings objects
+                this.m_Settings = new Settings(AppPaths.GetIniPath());
+
+                // Verify settings file
+                bool settingsDesiredState = !this.m_Settings.TryLoad() || this.m_Settings.GetCurrentKey() == "";
+                this.m_Settings.AddChanged(new System.EventHandler(this.Settings_onSettingsModified));
+
+                // Remember whether infections were known at startup
+                this.m_InfectionsKnownAtStartup = this.m_Settings.GetKnownInfections();
+
+                // Get the update engine
+                this.m_UpdateEngine = (IAppContext)screenFactory.CreateScreen(ToggleState.Disabled, this);
+
+                // Create the detections object
+                this.m_DetectionsEngine = new ThreatList();
+                this.m_DetectionsEngine.AddItemRemoved(new System.EventHandler(this.DetectionsEngine_onDetectionsModified));
+
+                // Create the scanner instances
+                this.m_Scanner = new ScanManager(this);
+
+                // Create the preferences object
+                this.m_Preferences = new SubscriptionMonitor(this);
+
+                // Create threats module engine updater
+                this.m_ThreatsModuleEngineUpdater = new UpdateWindow(this);
+
+                // Create the even notifier
+                this.m_EventNotifier = EventNotifier.GetInstance();
+                this.m_EventNotifier.AddNotified(new System.EventHandler(this.EventNotifier_EventOccurred));
+                this.m_EventNotifier.Start();
+
+                if(settingsDesiredState)
+                {
+                    // First time run, schedule a notification.
+                    System.DateTime scheduleTime=System.DateTime.Now;
+                    if(startMinimized)
+                    {
+                        // When started minimized, the welcome notice is put off by 10 seconds and
+                        // the scan prompt below by 11 seconds, so the welcome comes first.
+                        scheduleTime+= new System.TimeSpan(0,0,10);
+                    }
+                    this.GetScheduler().Enqueue(scheduleTime, NotificationKind.Welcome, null);
+                }
+                // On a first run the scan prompt is never queued, only the welcome notice.
+                if(this.GetScanService().GetKnownInfections() && !settingsDesiredState && (int)this.m_Preferences.GetStatus()!=0)
+                {
+                    System.DateTime scheduleTime=System.DateTime.Now;
+                    if(startMinimized)
+                    {
+                        scheduleTime+= new System.TimeSpan(0,0,11);
+                    }
+                    this.GetScheduler().Enqueue(scheduleTime, NotificationKind.ScanDevicePrompt, null);
+                }
+
+                AppState.GetCurrent().Initialize();
+
+                if (!startMinimized)
+                {
+                    this.Start();
+                }
+
+                // All-Done
+                wasConstructorCallCompleted = true;
+            }
+            catch (System.OutOfMemoryException)
+            {
+                // An out-of-memory failure is turned into a translated general exception; the
+                // finally block below still releases the parts already created.
+                throw new System.Exception(ResourceLocalizer.Translate("M.Error.NotEnoughMemoryToStartAv"));
+            }
+            finally
+            {
+                // Parts are released only when the constructor did not finish; on success they
+                // live until Engine_Shutdown runs.
+                if (!wasConstructorCallCompleted)
+                {
+                    if (this.m_EventNotifier != null)
+                    {
+                        this.m_EventNotifier.Dispose();
+                    }
+                    if (this.m_ThreatsModuleEngineUpdater != null)
+                    {
+                        this.m_ThreatsModuleEngineUpdater.Close();
+                    }
+                    if (this.m_Scanner != null)
+                    {
+                        this.m_Scanner.Close();
+                    }
+                }
+            }
+        }
+
+        public bool IsProtected()
+        {
+            return this.m_UpdateEngine.IsRealTimeScanningEnabled();
+        }
+
+        public void Initialize()
+        {
+            AppState.GetCurrent().Restart();
+        }
+
+        public void Start()
+        {
+            AppState.GetCurrent().Suspend();
+        }
+
+        public void Pause()
+        {
+            AppState.GetCurrent().Resume();
+        }
+
+        public bool IsRunning()
+        {
+            return AppState.GetCurrent().IsConfigured();
+        }
+
+        public void Refresh()
+        {
+            AppState.GetCurrent().TryCleanup();
+        }
+
+        public void Flush()
+        {
+            this.m_NotifierControl.Dismiss(new NotificationKind[] { NotificationKind.NewInfection });
+            this.m_UpdateEngine.CanOpenScreen(ScreenKind.Report, null);
+        }
+
+        public void SetTimeout(uint value)
+        {
+            this.m_UpdateEngine.CanOpenScreen(ScreenKind.ItemDetails, value);
+        }
+
+        public void ApplyExclusions(System.Collections.ArrayList items)
+        {
+            this.m_UpdateEngine.CanOpenScreen(ScreenKind.InfectedFiles, items);
+        }
+
+        public void OpenDatabase(string path)
+        {
+            this.m_UpdateEngine.CanOpenScreen(ScreenKind.FileDetails, path);
+        }
+
+        public void Shutdown()
+        {
+            AppState.GetCurrent().TryEnableProtection();
+        }
+
+        public void SaveState()
+        {
+            AppState.GetCurrent().TryDisableProtection();
+        }
+
+        public void ReloadSettings()
+        {
+            this.m_UpdateEngine.CanOpenScreen(ScreenKind.Settings, null);
+        }
+
+        public void ClearCache()
+        {
+            this.m_UpdateEngine.CanOpenScreen(ScreenKind.Updates, null);
+        }
+
+        public bool IsLicensed()
+        {
+            return AppState.GetCurrent().IsPersistent();
+        }
+
+        public bool HandleThreat(NotificationKind kind)
+        {
+            return AppState.GetCurrent().CheckThreat(kind);
+        }
+
+        public bool CheckConnection()
+        {
+            return AppState.GetCurrent().IsUnregistered();
+        }
+
+        public bool SetAutoScan(bool value)
+        {
+            return AppState.GetCurrent().TryRegister(value);
+        }
+
+        public bool IsBusy()
+        {
+            return AppState.GetCurrent().IsRegistered();
+        }
+
+        public bool SetNotifications(bool value)
+        {
+            return AppState.GetCurrent().TryDeregister(value);
+        }
+
+        public bool ProcessMessage(ref Microsoft.WindowsCE.Forms.Message msg)
+        {
+            return AppState.GetCurrent().HandleMessage(ref msg);
+        }
+
+        /// <summary>
+        /// Shows the pending disclaimer and performs a pending device restart.
+        /// </summary>
+        /// <returns>True if the application may continue starting, false otherwise.</returns>
+        public static bool CheckDisclaimerAndReboot()
+        {
+            uint disclaimer = 0;
+            System.Windows.Forms.Form form;
+            // Only a stored value of 1 shows the disclaimer; a missing value skips it.
+            if (RegistryHelper.GetValue(RegistryHelper.RootKey, GetRegistryKey(), "Disclaimer", ref disclaimer) && disclaimer == 1)
+            {
+                form = new AboutForm(null);
+                try
+                {
+                    if (form.ShowDialog() != System.Windows.Forms.DialogResult.Yes)
+                    {
+                        // The Disclaimer value is left in place when declined, so the dialog shows
+                        // again on the next start.
+                        return false;
+                    }
+                }
+                finally
+                {
+                    form.Dispose();
+                }
+                // Flushed right away so acceptance is kept across a power loss or the reboot
+                // below.
+                RegistryHelper.DeleteValue(RegistryHelper.RootKey, GetRegistryKey(), "Disclaimer");
+                RegistryHelper.Flush(RegistryHelper.RootKey);
+            }
+            uint reboot = 0;
+            if (!RegistryHelper.GetValue(RegistryHelper.RootKey, GetRegistryKey(), "Reboot", ref reboot))
+            {
+                return true;
+            }
+            if (reboot == 1)
+            {
+                if (ScreenManager.ConfirmDeviceRestart())
+                {
+                    RegistryHelper.DeleteValue(RegistryHelper.RootKey, GetRegistryKey(), "Reboot");
+                    RegistryHelper.Flush(RegistryHelper.RootKey);
+                    // Collecting and running finalizers first lets pending cleanup, such as the
+                    // EventNotifier finalizer, run before the device restarts.
+                    System.GC.Collect();
+                    System.GC.WaitForPendingFinalizers();
+                    DeviceControl.KernelIoControl(DeviceControl.RebootIoctl, System.IntPtr.Zero, 0, System.IntPtr.Zero, 0, System.IntPtr.Zero);
+                }
+                return false;
+            }
+            return true;
+        }
+
+        private void Engine_Shutdown(object sender, System.EventArgs e)
+        {
+            if (this.m_EventNotifier != null)
+            {
+                this.m_EventNotifier.Dispose();
+            }
+            if (this.m_ThreatsModuleEngineUpdater != null)
+            {
+                this.m_ThreatsModuleEngineUpdater.Close();
+            }
+            if (this.m_Scanner != null)
+            {
+                this.m_Scanner.Close();
+            }
+            if (this.m_NotifierControl != null)
+            {
+                this.m_NotifierControl.Dispose();
+            }
+        }
+
+        private void Settings_onSettingsModified(object sender, System.EventArgs e)
+        {
+            this.m_Scanner.RealTimeScanningEnabled = this.m_Settings.GetRealTimeScanEnabled();
+        }
+
+        private void EventNotifier_EventOccurred(object sender, System.EventArgs e)
+        {
+            this.m_Preferences.Refresh();
+            this.m_ThreatsModuleEngineUpdater.ResetUpdatesChecking();
+        }
+        
+        private void DetectionsEngine_onDetectionsModified(object sender, System.EventArgs e)
+        {
+            bool hasDetections = this.GetHistory().StoredThreatCount() > 0;
+            // Settings are written only when the stored flag differs from the actual state, which
+            // avoids saving on every removal.
+            if (this.GetScanService().GetKnownInfections() != hasDetections)
+            {
+                if (hasDetections)
+                {
+                    this.GetScanService().SetKnownInfections(true);
+                    this.GetScanService().Save();
+                    return;
+                }
+                // If infections were known at startup, the flag is cleared only after a scan has
+                // been performed in this session.
+                if (!m_InfectionsKnownAtStartup || this.GetScanner().IsScanPerformed())
+                {
+                    this.GetScanService().SetKnownInfections(false);
+                    this.GetScanService().Save();
+                }
+            }
+        }
+
+        private void AppState_StateChanged(object sender, System.EventArgs e)
+        {
+            // Raised with this application as the sender, not the AppState object.
+            if (m_StatusChanged != null)
+            {
+                m_StatusChanged(this, System.EventArgs.Empty);
+            }
+        }
+    }
+
+}

@@ -1,0 +1,100 @@
+using System;
+
+namespace JalviBex.Mobile.AntiVirus
+{
+	/// <summary>
+	/// UI for update on startup and online installation
+	/// </summary>
+	public class UpdateTask : AppState
+	{
+		private readonly bool _updateForOverduedDatabaseOnStartup;
+		private bool ready;
+
+		/// <summary>
+		/// The flag chooses between a silent startup update and a user-started update.
+		/// </summary>
+		public UpdateTask(IAntiVirusHost engine, bool updateForOverduedDatabaseOnStartup) : base(engine)
+		{
+			this._updateForOverduedDatabaseOnStartup = updateForOverduedDatabaseOnStartup;
+		}
+
+		public override bool Enter()
+		{
+			this.ready = false;
+
+			// Leaves only the listed notifications enabled while the updater runs.
+			NotificationKind[] optionalStrategies = { NotificationKind.NewInfection, NotificationKind.ServiceExpiring, NotificationKind.ServiceExpired, NotificationKind.AutoUpdatesEnabled, NotificationKind.MemoryCardInserted, NotificationKind.ScanDevicePrompt };
+			NotificationKind[] otherStragies = { default(NotificationKind), NotificationKind.DatabaseUpdated, NotificationKind.UpdateFailed, NotificationKind.DatabaseOutdated, NotificationKind.DatabaseCorrupted, NotificationKind.Notice };
+			
+			Engine.GetScheduler().DisableEvents(otherStragies);
+			Engine.GetScheduler().EnableEvents(optionalStrategies);
+			
+			// A user-started update first closes the main screen's children and asks for
+			// confirmation; declining returns false.
+			if (!this._updateForOverduedDatabaseOnStartup)
+				Engine.GetUpdateService().CloseScreen(ScreenKind.Main);
+				
+			if (!this._updateForOverduedDatabaseOnStartup && !Engine.GetUpdateService().HasActiveDatabase())
+				return false;
+
+			this.ready = true;
+			Engine.GetDefinitionsUpdater().UpdateFinished += new EventHandler(this.OnUpdateFinished);
+			return Engine.GetDefinitionsUpdater().StartUpdate(this._updateForOverduedDatabaseOnStartup);
+		}
+
+		public override void Leave()
+		{
+			Engine.GetDefinitionsUpdater().UpdateFinished -= new EventHandler(this.OnUpdateFinished);
+			// If an update notice is waiting, the card and scan prompts are suppressed so they do
+			// not stack on top of it.
+			if (Engine.GetScheduler().IsEventPending(NotificationKind.DatabaseUpdated))
+			{
+				NotificationKind[] strategies = { NotificationKind.MemoryCardInserted, NotificationKind.ScanDevicePrompt };
+				Engine.GetScheduler().DisableEvents(strategies);
+			}
+			Engine.GetScanService().TryLoad();
+		}
+
+		/// <summary>
+		/// If the updater UI can't be shown, the app's own top screen is shown instead.
+		/// </summary>
+		public override void Suspend()
+		{
+			if (!Engine.GetDefinitionsUpdater().BringUpdaterUiToFront())
+				Engine.GetUpdateService().Exit();
+		}
+
+		public override void Resume()
+		{
+			Engine.GetDefinitionsUpdater().BringUpdaterUiToFront();
+		}
+
+		public override bool CheckThreat(NotificationKind update)
+		{
+			// For some of the reasons UI is activated
+			// allow updater UI to show up.
+
+			return (
+				(update == NotificationKind.InternalError) ||
+				(update == NotificationKind.Notice) ||
+				(update == NotificationKind.MemoryCardRemoved));
+		}
+
+		public override bool IsPersistent()
+		{
+			return false;
+		}
+
+		override protected void OnUpdateFinished(object sender, EventArgs e)
+		{
+			// Ignores finish events from an update that was never started here.
+			if (ready)
+			{
+				base.OnUpdateFinished(sender, e);
+
+				if (!_updateForOverduedDatabaseOnStartup)
+					AppState.GetCurrent().Suspend();
+			}
+		}
+	}
+}

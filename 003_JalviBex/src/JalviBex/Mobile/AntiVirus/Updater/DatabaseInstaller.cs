@@ -1,0 +1,47 @@
+using System;
+using System.Threading;
+
+namespace JalviBex.Mobile.AntiVirus.Updater
+{
+	/// <summary>
+	/// Installs a downloaded virus database.
+	/// </summary>
+	public class DatabaseInstaller : IRefreshable
+	{
+		private UpdateContext m_parent;
+
+		public DatabaseInstaller(UpdateContext parent)
+		{
+			m_parent = parent;
+		}
+
+		public void RunDatabaseInstall()
+		{
+			m_parent.Session().SetStatus(Interop.Localizer.GetString("F.Update.InstallingDatabase"));
+
+			if(m_parent.SoftwareUpdateOnly()) return;
+
+			//start updater service
+			m_parent.SendServiceCommand(0x0405);
+
+			//wait
+			while(!m_parent.IsServiceDone())
+			{
+				Thread.Sleep(100);
+			}
+
+			if(m_parent.ServiceResult() != 1)
+			{
+				//if update is cancelled the file is already deleted
+				try
+				{
+				//delete it if the file did exist
+				System.IO.File.Delete(Shell.AppPaths.NewDatabasePath);
+				}
+				catch {}
+
+				throw new System.Exception(string.Format(Interop.Localizer.GetString("F.Update.VirusDefinitionsUpdateFailed")));
+			}
+		}
+	}
+}

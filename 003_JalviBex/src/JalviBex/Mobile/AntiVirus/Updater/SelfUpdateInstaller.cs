@@ -1,0 +1,84 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace JalviBex.Mobile.AntiVirus.Updater
+{
+	/// <summary>
+	/// Installs a downloaded software update.
+	/// </summary>
+	public class SelfUpdateInstaller : IRefreshable
+	{
+		private const uint SeeMaskNoCloseProcess = 0x00000040;
+		private const uint SeeMaskFlagNoUi = 0x00000400;
+	
+		private UpdateContext m_parent;
+
+		public SelfUpdateInstaller(UpdateContext parent)
+		{
+			m_parent = parent;
+		}
+
+		public void RunSelfUpdate()
+		{
+			m_parent.Session().SetStatus(Interop.Localizer.GetString("F.Update.InstallingSoftwareUpdate"));
+
+			//tell the updater that we update software, so that the updater should not lose competition with us
+			Controls.RegistryHelper.WriteDword(Controls.RegistryHelper.HkeyClassesRoot,@"Software\F-Secure\Anti-Virus","SelfUpdate",1);
+			Controls.RegistryHelper.CloseKeyHandle(Controls.RegistryHelper.HkeyClassesRoot);
+
+
+			string app;
+			string par;
+
+			//launch an installation
+			AsyncSupport.ShellApi.ShellExecuteInfo psi;
+
+			string xml = "<wap-provisioningdoc><characteristic type='UnInstall'><characteristic type='F-Secure Anti-Virus'><parm name='uninstall' value='1'/></characteristic></characteristic></wap-provisioningdoc>";
+			try {
+				ConfigXmlProcessor.ProcessConfigXml(xml);
+			}
+			catch(Exception)
+			{
+			}
+
+			m_parent.SetStopService(true);
+
+			app = @"\Windows\wceload.exe";
+			par = "\"" + Shell.AppPaths.CabPath + "\"";
+
+			unsafe
+			{
+				fixed (char* t = (par + "\0").ToCharArray())
+				{
+					fixed (char* s = (app + "\0").ToCharArray())
+					{	
+						psi = new AsyncSupport.ShellApi.ShellExecuteInfo();
+
+						psi.cbSize = (uint)Marshal.SizeOf(psi);
+						psi.fMask = SeeMaskFlagNoUi | SeeMaskNoCloseProcess;
+						psi.hwnd = IntPtr.Zero;
+						psi.hProcess = IntPtr.Zero;
+						psi.lpVerb = IntPtr.Zero;
+						psi.lpFile = (IntPtr)t;
+						psi.lpParameters = IntPtr.Zero;
+						psi.nShow = 0;
+						psi.lpDirectory = (IntPtr)s;
+						AsyncSupport.ShellApi.ExecuteShell(ref psi);
+						Crypto.Kernel.WaitForObject(psi.hProcess,System.UInt32.MaxValue);
+					}
+
+				}
+			}
+			try
+			{
+				//Remove the installation package
+				System.IO.File.Delete(Shell.AppPaths.CabPath);
+			}
+			catch(Exception)
+			{
+			}
+
+
+		}
+	}
+}

@@ -1,0 +1,207 @@
+using System;
+
+namespace JalviBex.Mobile.AntiVirus.Updater
+{
+	/// <summary>
+	/// Queries the update server for subscription and version information.
+	/// </summary>
+	public class UpdateChecker : IRefreshable
+	{
+		private UpdateContext m_parent;
+
+		public UpdateChecker(UpdateContext parent)
+		{
+			m_parent = parent;
+		}
+
+		public void FileDecryptor()
+		{
+			m_parent.Session().SetStatus(Interop.Localizer.GetString("F.Update.Initializing"));
+			//init path session
+			m_parent.InitPaths();
+
+			Shell.SettingsStore v = m_parent.Session().Settings();
+
+			//check if canceled
+			if(m_parent.IsCancelled())
+			{
+				throw new UpdateContext.UpdateCancelledException();
+			}
+
+			m_parent.Session().SetStatus(Interop.Localizer.GetString("F.Update.CheckingForUpdates"));
+
+			//update files
+			m_parent.UpdateFiles();
+
+			//check if canceled
+			if(m_parent.IsCancelled())
+			{
+				throw new UpdateContext.UpdateCancelledException();
+			}
+
+			//parameters
+			string requestParameters = GetParameters();
+
+			System.IO.MemoryStream memory = new System.IO.MemoryStream();
+
+			m_parent.Session().Post(v.UpdateServer,requestParameters,memory);
+
+			byte[] raw = memory.GetBuffer();
+
+			string cgi_result = System.Text.Encoding.ASCII.GetString(raw,0,(int)memory.Length);
+
+			UpdateResponse res = m_parent.Response();
+
+			res.Parse(cgi_result);
+
+			if(res.TransferStatus() == 1)
+			{
+				m_parent.Session().Notify(NotificationKind.SubscriptionTransferred);
+			}
+
+			m_parent.Session().Settings().SubscriptionExpiry = DateTime.ParseExact(res.ExpiryDate(),"dd.MM.yyyy",null);
+			m_parent.Session().Settings().SubscriptionNumber = res.SubscriptionNumber();
+			m_parent.Session().Settings().ServiceState = res.ServiceState();
+
+			//remember
+			m_parent.Session().Settings().Flush2();
+
+			//check if subscription have already expired
+			if(System.DateTime.Now.Date > m_parent.Session().Settings().SubscriptionExpiry)
+			{
+				m_parent.SetSubscriptionExpired(true);
+			}
+
+			//check if newer version is available from AV1 service
+			if(res.DatabaseVersion() != "" && System.Convert.ToInt32(res.DatabaseVersion()) > m_parent.Session().DatabaseVersion())
+			{
+				m_parent.SetDatabaseUpdateAvailable(true);
+			}
+
+			//check if the software need to be updated
+			string[] cgi=res.SoftwareVersion().Split(".".ToCharArray());
+			string[] file=res.FileVersion().Split(".".ToCharArray());
+			string[] actual=m_parent.Session().SoftwareVersion().Split(".".ToCharArray());
+
+
+			//first, compare the versions from cgi output(need to be upgraded/downgraded?)
+			if(m_parent.CheckFileVersion() && (System.Convert.ToInt32(file[0])>=System.Convert.ToInt32(actual[0])))
+			{	
+				if(System.Convert.ToInt32(file[0])>System.Convert.ToInt32(actual[0])) {
+					m_parent.SetFileUpdateAvailable(true);
+				}
+				else if(System.Convert.ToInt32(file[1])>=System.Convert.ToInt32(actual[1])) {
+					if(System.Convert.ToInt32(file[1])>System.Convert.ToInt32(actual[1])) {
+						m_parent.SetFileUpdateAvailable(true);
+					}
+					else if(System.Convert.ToInt32(file[2])>System.Convert.ToInt32(actual[2])) {
+						m_parent.SetFileUpdateAvailable(true);
+					}
+				}
+			}
+			//is already up to date
+			bool up_to_date = false;
+
+			if((System.Convert.ToInt32(cgi[0])>=System.Convert.ToInt32(file[0])) && (System.Convert.ToInt32(cgi[1])>=System.Convert.ToInt32(file[1])) && (System.Convert.ToInt32(cgi[2])>=System.Convert.ToInt32(file[2]))) {
+				up_to_date = true;
+			}
+
+			if(System.Convert.ToInt32(cgi[0])>=System.Convert.ToInt32(actual[0])) {
+				if(System.Convert.ToInt32(cgi[0])>System.Convert.ToInt32(actual[0])) {
+					m_parent.SetSoftwareUpdateAvailable(true);
+				}
+				else if(System.Convert.ToInt32(cgi[1])>=System.Convert.ToInt32(actual[1])) {
+					if(System.Convert.ToInt32(cgi[1])>System.Convert.ToInt32(actual[1])) {
+						m_parent.SetSoftwareUpdateAvailable(true);
+					}
+					else if(System.Convert.ToInt32(cgi[2])>System.Convert.ToInt32(actual[2])) {
+						m_parent.SetSoftwareUpdateAvailable(true);
+					}
+				}	
+			}
+
+			if(m_parent.SoftwareUpdateOnly() && !up_to_date)
+			{
+				throw new System.Exception(string.Format(Interop.Localizer.GetString("M.Error.InternalError"),"20"));
+			}
+
+		}
+
+		//build up the parameter set for cgi-server
+		private string GetParameters()
+		{
+			Shell.SettingsStore g=m_parent.Session().Settings();
+			Crypto.DeviceInfo config = m_parent.DeviceInfo();
+			string s = "";
+			string p;
+
+			s += "PLATFORM=";
+			s += m_parent.Session().Platform();
+			p= g.CurrentKey;
+			if(p=="") p= g.UpdateContract;
+			s += "&KEY=";
+			s += p;
+
+			if(g.LastKey.Length>0) {
+				s += "&OLD_KEY=";
+				s += g.LastKey;
+			}
+
+			//imei
+	    	s += "&IMEI=";
+			s += config.Imei();
+
+			//imsi
+			s += "&IMSI=";
+			s += config.Imsi();
+
+			//device_id
+			s += "&DEVICE_ID=";
+			s += config.DeviceId();
+
+			//os
+			s += "&OS=";
+			s += config.OsVersion();
+
+			//firmw
+			s += "&FIRMW=";
+			s += config.Firmware();
+
+			//vendor
+			s += "&VENDOR=";
+			s += config.Vendor();
+
+			//language
+			s += "&DEV_LANG=";
+			s += config.Language();
+
+			//AV_LANG
+			string curr_lang = "";
+
+
+			string tempDir = Shell.AppPaths.AntiVirusFolder+"\\"+config.Language();
+
+			string resFile = tempDir+"\\Anti-Virus.resources.dll";
+
+			if(System.IO.File.Exists(resFile) == false)
+			{
+				curr_lang = "en";
+			}
+			else
+			{
+				curr_lang = config.Language();
+			}
+
+			//AV_LANG
+			s += "&AV_LANG=";
+			s += curr_lang;
+
+			if(g.SubscriptionNumber != "")
+			{
+				s += "&AVS_ID_CODE=";//use still avs_id_code
+				s += g.SubscriptionNumber;
+			}
+			return s;
+		}
+	}
+}
