@@ -39,11 +39,18 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
         /// </summary>
         private ActivationStage activationStage;
         /// <summary>
-        /// Starts as null and is never assigned in this class, so the Done and Cancel handlers need
-        /// it set elsewhere before they run.
+        /// The plug-in that the Done and Cancel handlers report to, set by the constructor.
         /// </summary>
         private SubscriptionPlugin subscriptionPlugin = null;
         private RectangleF subscriptionNumberRectangle;
+
+        protected BaseActivationForm(SubscriptionPlugin plugin)
+        {
+            subscriptionPlugin = plugin;
+            InitializeComponent();
+            // The frame around the three number boxes (x 19-157, y 98-122).
+            subscriptionNumberRectangle = new RectangleF(14, 93, 148, 34);
+        }
 
         /// <summary>
         /// Returns handle of this window.
@@ -205,9 +212,6 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
 
         #region .NET CF designer generated code
 
-        /// <summary>
-        /// This is private and is not called from the code in this class.
-        /// </summary>
         private void InitializeComponent()
         {
             instructionsTextLabel = new System.Windows.Forms.Label();

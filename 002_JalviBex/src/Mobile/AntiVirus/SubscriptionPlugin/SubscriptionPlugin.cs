@@ -87,7 +87,7 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
         /// Tell if the message should be passed to the plugin.
         /// </summary>
         /// <param name="message">The message.</param>
-        public override bool FilterMessage(ref Message message)
+        public override bool FilterMessage(ref Microsoft.WindowsCE.Forms.Message message)
         {
 
             // Only the ActivationMenu command is filtered. It is passed to the plugin when a
@@ -190,7 +190,7 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
             {
                 // The handle is ORed with 1 before it is passed to SetForegroundWindow. For
                 // example, a handle of 0x1230 is passed as 0x1231.
-                PInvokeLibrary.Winuser.SetForegroundWindow((IntPtr)(mCurrentUiHwnd.ToInt32() | 1));
+                Common.PInvokeLibrary.Winuser.SetForegroundWindow((IntPtr)(mCurrentUiHwnd.ToInt32() | 1));
             }
         }
 
