@@ -6,6 +6,8 @@ namespace Common
 
   using Controls;
   using Controls2;
+  using Crypto;
+  using Drawing;
 
   /// <summary>Listener for system notifications.</summary>
   public class BackgroundScanner : IDisposable
@@ -26,8 +28,8 @@ namespace Common
 
     private BackgroundScanner()
     {
-      m_hevEventStop = NativeMethods.EventCreate(IntPtr.Zero, false, false, null); // Create a non signaled unnamed event
-      m_hevEventStopped = NativeMethods.EventCreate(IntPtr.Zero, true, true, null); // Create a signaled unnamed event, manual reset
+      m_hevEventStop = Kernel.CreateEvent(IntPtr.Zero, false, false, null); // Create a non signaled unnamed event
+      m_hevEventStopped = Kernel.CreateEvent(IntPtr.Zero, true, true, null); // Create a signaled unnamed event, manual reset
     }
 
     public void Dispose()
@@ -46,10 +48,10 @@ namespace Common
         if (disposing)
           StopScan();
 
-        NativeMethods.EventClose(m_hevEventStop);
+        Kernel.CloseHandle(m_hevEventStop);
         m_hevEventStop = IntPtr.Zero;
 
-        NativeMethods.EventClose(m_hevEventStopped);
+        Kernel.CloseHandle(m_hevEventStopped);
         m_hevEventStopped = IntPtr.Zero;
 
         m_Instance = null;
@@ -72,7 +74,7 @@ namespace Common
       m_Thread = new Thread(tsStart); // Create thread object
       m_bShouldStop = false;
 
-      NativeMethods.EventModify(m_hevEventStopped, 2 ); // Enable event
+      Kernel.SetEventState(m_hevEventStopped, 2 ); // Enable event
       m_Thread.Start(); //Start the thread
     }
 
@@ -81,10 +83,10 @@ namespace Common
     {
       m_bShouldStop = true;
       if (m_hevEventStop != IntPtr.Zero)
-        NativeMethods.EventModify(m_hevEventStop, 3 ); //Disable m_hevEventStop event
+        Kernel.SetEventState(m_hevEventStop, 3 ); //Disable m_hevEventStop event
 
 
-      uint dwReturn = NativeMethods.WaitForSingleObject(m_hevEventStopped, 3000 );
+      uint dwReturn = Kernel.WaitForObject(m_hevEventStopped, 3000 );
       if (dwReturn == 258) // wait timed out
         return false;
 
@@ -100,35 +102,35 @@ namespace Common
           m_Event.Invoke(m_Handler);
           break;
         }
-        uint dwReturn = NativeMethods.WaitForSingleObject(m_hevEventStop, m_dwTimeWaitms );
+        uint dwReturn = Kernel.WaitForObject(m_hevEventStop, m_dwTimeWaitms );
       }
 	    
       // Indicate that the thread was stopped
-      NativeMethods.EventModify(m_hevEventStopped, 3 ); //Disable m_hevEventStopped event
+      Kernel.SetEventState(m_hevEventStopped, 3 ); //Disable m_hevEventStopped event
     }
 
 
     public static bool IsSystemReady() 
     {
-      Guid g = DeviceEnumeratorNative.DB_PVPA2_NOTIFICATIONS_QUEUE;
-      DeviceEnumeratorNative.DeviceEnumerationFilter msg;
+      Guid g = ConnectionManager.ProxyGuid;
+      ConnectionManager.ConnectionInfo msg;
 
-      msg = new DeviceEnumeratorNative.DeviceEnumerationFilter();
-      msg.dwSize = (uint) Marshal.SizeOf(msg);
-      msg.dwFlags = 1;
-      msg.dwMaxMessages = 1;
-      msg.cbMaxMessage = 8;
-      msg.bReadAccess = 0;
-      msg.bWriteAccess = 0;
-      msg.guid = g; // Name this queue
-      msg.hReserved = IntPtr.Zero;
-      msg.dwContextSize = 0;
-      msg.rgContext = IntPtr.Zero;
-      msg.dwTimeout = 0;
-      msg.dwCount = 0;
-      msg.dwUnused = 0;
+      msg = new ConnectionManager.ConnectionInfo();
+      msg.Size = (uint) Marshal.SizeOf(msg);
+      msg.Params = 1;
+      msg.Flags = 1;
+      msg.Priority = 8;
+      msg.Exclusive = 0;
+      msg.Disabled = 0;
+      msg.DestinationNetwork = g; // Destination network
+      msg.WindowHandle = IntPtr.Zero;
+      msg.Message = 0;
+      msg.LParam = IntPtr.Zero;
+      msg.MaxCost = 0;
+      msg.MinReceiveBandwidth = 0;
+      msg.MaxConnectionLatency = 0;
       IntPtr hQueue = IntPtr.Zero;
-      int error = DeviceEnumeratorNative.MsgQueueOpen(ref msg, ref hQueue);
+      int error = ConnectionManager.EstablishConnection(ref msg, ref hQueue);
       if (error != 0)
       {
         return false;
@@ -140,7 +142,7 @@ namespace Common
 
       for(; i<5; ++i)
       {
-        error = DeviceEnumeratorNative.MsgQueueReadMessage(hQueue, ref dwTimeout);
+        error = ConnectionManager.GetConnectionStatus(hQueue, ref dwTimeout);
         if (error == 0 && dwTimeout == 16 )
         {
           bRetVal = true;
@@ -149,7 +151,7 @@ namespace Common
         System.Threading.Thread.Sleep(1000);
       }
 
-      error = DeviceEnumeratorNative.MsgQueueClose( hQueue, 0 );
+      error = ConnectionManager.ReleaseConnection( hQueue, 0 );
 	 
       if (!bRetVal)
         return false;

@@ -129,7 +129,7 @@ namespace Common
 			{
 				// Manual-reset event; the same name appears in the notification path below so the
 				// system can signal this event.
-				m_refreshEvent = Controls2.Kernel.CreateEvent(IntPtr.Zero, true, false, "218DB26F32834f65894D35579014AF0F");
+				m_refreshEvent = Kernel.CreateEvent(IntPtr.Zero, true, false, "218DB26F32834f65894D35579014AF0F");
 				
 				// Have the system signal the named event through a user notification
 				Notifications.NamedEventSettings namedEventSettings=new Notifications.NamedEventSettings();
@@ -165,7 +165,7 @@ namespace Common
 			{
 				// Wakes the waiting thread; with m_Shutdown already set, the thread leaves its
 				// loop instead of calling the handler.
-				Kernel.SetEvent(m_refreshEvent,3);  // shutting down..
+				Kernel.SetEventState(m_refreshEvent,3);  // shutting down..
 			}
 			// Closing the handles can also make a pending wait fail, which ends the listener
 			// thread.
@@ -177,7 +177,7 @@ namespace Common
 			while(!m_Shutdown && m_refreshEvent!=IntPtr.Zero)
 			{
 				// Wait indefinitely for the event.
-				if(Controls2.Kernel.WaitForSingleObject(m_refreshEvent, uint.MaxValue)!=0)
+				if(Kernel.WaitForObject(m_refreshEvent, uint.MaxValue)!=0)
 				{
 					// exit...this thread...we've been detached.
 					return;
@@ -190,7 +190,7 @@ namespace Common
 						// finished on the window's thread.
 						s_nmw.Invoke(m_Handler); //run it in the hidden window's thread
 					}
-					Kernel.SetEvent(m_refreshEvent, 2); // signal "I've performed operation"
+					Kernel.SetEventState(m_refreshEvent, 2); // signal "I've performed operation"
 				}
 			}
 		}

@@ -4,6 +4,12 @@ namespace Common
   using System.Drawing;
   using System.Windows.Forms;
 
+  /// <summary>Message levels; DrawCenteredMessage draws only Medium.</summary>
+  public enum SeverityLevel
+  {
+    Medium
+  }
+
   /// <summary>
   /// Drawing helpers.
   /// </summary>

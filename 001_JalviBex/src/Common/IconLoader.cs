@@ -7,6 +7,8 @@ namespace Common
   using Cipher;
   using Controls;
   using Hosting;
+  using WindowsCeApi = JalviBex.Common.PInvokeLibrary.Winuser;
+  using GdiNative = Crypto.Gdi;
 
   /// <summary>
   /// Loads icons from icon handles and icon files.
@@ -26,7 +28,7 @@ namespace Common
       if (!large)
         type |= 1;
 
-      if (IconFileReader.LoadImage(filename, 0, image, (uint)image.Length, type) == 0)
+      if (JalviBex.Common.PInvokeLibrary.Shellapi.SHGetFileInfo(filename, 0, image, (uint)image.Length, type) == 0)
         return null;
 
       IntPtr handle = new IntPtr(BitConverter.ToInt32(image, 0));
@@ -62,24 +64,24 @@ namespace Common
       int width  = large == true ? 32 : 16;
       int height = large == true ? 32 : 16;
 
-      GdiNative.BitmapInfoHeader bmih = new GdiNative.BitmapInfoHeader();
-      bmih.biCompression       = 0;
-      bmih.biHeight            = height;
-      bmih.biWidth             = width;
-      bmih.biSize              = (uint) Marshal.SizeOf(typeof(GdiNative.BitmapInfoHeader));
-      bmih.biPlanesAndBitCount = 0x00080001; // 1 plane, 8 bits per pixel
-      bmih.biSizeImage         = (uint) (((width*8+31 & ~31)>>3) * height);
-      bmih.biXPelsPerMeter     = 2834;
-      bmih.biYPelsPerMeter     = 2834;
+      GdiNative.DibHeader bmih = new GdiNative.DibHeader();
+      bmih.Compression       = 0;
+      bmih.Height            = height;
+      bmih.Width             = width;
+      bmih.Size              = (uint) Marshal.SizeOf(typeof(GdiNative.DibHeader));
+      bmih.PlanesAndBitCount = 0x00080001; // 1 plane, 8 bits per pixel
+      bmih.SizeImage         = (uint) (((width*8+31 & ~31)>>3) * height);
+      bmih.XPelsPerMeter     = 2834;
+      bmih.YPelsPerMeter     = 2834;
 
       IntPtr bits;
-      IntPtr hbmXOR = GdiNative.CreateDIBSection(dc, bmih, 1, out bits, IntPtr.Zero, 0);
+      IntPtr hbmXOR = GdiNative.CreateDibSection(dc, bmih, 1, out bits, IntPtr.Zero, 0);
 
-      IntPtr memDC = GdiNative.CreateCompatibleDC(dc);
+      IntPtr memDC = GdiNative.CreateCompatibleDc(dc);
 
       IntPtr hbmOld = GdiNative.SelectObject(memDC, hbmXOR);
 
-      WindowsCeApi.DrawIconEx(memDC, 0, 0, icon, 0, 0, 0, 0, WindowsCeApi.RasterOperation.Image);
+      WindowsCeApi.DrawIconEx(memDC, 0, 0, icon, 0, 0, 0, 0, WindowsCeApi.DI_Flags.DI_IMAGE);
       GdiNative.SelectObject(memDC, hbmOld);
 
       // construct a header for our fake icon
@@ -98,7 +100,7 @@ namespace Common
       //Keep current absolute position of the stream
       int an_absolute_position = (int) ms.Position;
 
-      int iImageOffset = Marshal.SizeOf(typeof(GdiNative.BitmapInfoHeader)) ;
+      int iImageOffset = Marshal.SizeOf(typeof(GdiNative.DibHeader)) ;
 
       //Leave space for iBytesInRes and iImageOffset
       wri.Write((Int32) 0);
@@ -111,14 +113,14 @@ namespace Common
 
       iImageOffset += (int) colors_in_winpal*4;
 
-      wri.Write(bmih.biSize);
-      wri.Write(bmih.biWidth);
-      wri.Write(bmih.biHeight*2);
-      wri.Write(bmih.biPlanesAndBitCount);
-      wri.Write(bmih.biCompression);
-      wri.Write(bmih.biSizeImage);
-      wri.Write(bmih.biXPelsPerMeter);
-      wri.Write(bmih.biYPelsPerMeter);
+      wri.Write(bmih.Size);
+      wri.Write(bmih.Width);
+      wri.Write(bmih.Height*2);
+      wri.Write(bmih.PlanesAndBitCount);
+      wri.Write(bmih.Compression);
+      wri.Write(bmih.SizeImage);
+      wri.Write(bmih.XPelsPerMeter);
+      wri.Write(bmih.YPelsPerMeter);
       wri.Write(colors_in_winpal);
       wri.Write(0);
 
@@ -132,33 +134,33 @@ namespace Common
         ++count;
       }
 
-      byte [] buffer = new byte[bmih.biSizeImage];
-      Marshal.Copy(bits, buffer, 0, (int) bmih.biSizeImage);
-      wri.Write(buffer, 0, (int) bmih.biSizeImage);
+      byte [] buffer = new byte[bmih.SizeImage];
+      Marshal.Copy(bits, buffer, 0, (int) bmih.SizeImage);
+      wri.Write(buffer, 0, (int) bmih.SizeImage);
 
-      iImageOffset += (int) bmih.biSizeImage;
+      iImageOffset += (int) bmih.SizeImage;
 
       //Init for AND-mask
-      bmih.biPlanesAndBitCount = 0x00010001; // 1 plane, 1 bit per pixel
-      bmih.biSizeImage         = (uint) (((width+31 & ~31)>>3) * height);
+      bmih.PlanesAndBitCount = 0x00010001; // 1 plane, 1 bit per pixel
+      bmih.SizeImage         = (uint) (((width+31 & ~31)>>3) * height);
 
-      IntPtr hbmAND = GdiNative.CreateDIBSection(dc, bmih, 0, out bits, IntPtr.Zero, 0);
+      IntPtr hbmAND = GdiNative.CreateDibSection(dc, bmih, 0, out bits, IntPtr.Zero, 0);
       hbmOld = GdiNative.SelectObject(memDC, hbmAND);
 
-      WindowsCeApi.DrawIconEx(memDC, 0, 0, icon, 0, 0, 0, 0, WindowsCeApi.RasterOperation.Mask);
+      WindowsCeApi.DrawIconEx(memDC, 0, 0, icon, 0, 0, 0, 0, WindowsCeApi.DI_Flags.DI_MASK);
       GdiNative.SelectObject(memDC, hbmOld);
 
-      buffer = new byte[bmih.biSizeImage];
-      Marshal.Copy(bits, buffer, 0, (int) bmih.biSizeImage);
-      wri.Write(buffer,0, (int) bmih.biSizeImage);
-      iImageOffset += (int) bmih.biSizeImage;
+      buffer = new byte[bmih.SizeImage];
+      Marshal.Copy(bits, buffer, 0, (int) bmih.SizeImage);
+      wri.Write(buffer,0, (int) bmih.SizeImage);
+      iImageOffset += (int) bmih.SizeImage;
 
       wri.BaseStream.Position = an_absolute_position;
       wri.Write(iImageOffset);
 
       GdiNative.DeleteObject(hbmXOR);
       GdiNative.DeleteObject(hbmAND);
-      GdiNative.DeleteDC(memDC);
+      GdiNative.DeleteDc(memDC);
 
       WindowsCeApi.ReleaseDC(IntPtr.Zero, dc);
 

@@ -1,6 +1,7 @@
 using System;
 using Common;
 using Cipher;
+using NativeMethods = JalviBex.Common.PInvokeLibrary.Winuser;
 
 namespace Common
 {

@@ -6,6 +6,8 @@ namespace Common
   using System.Windows.Forms;
 
   using Cipher;
+  using IMessageFilter = Interop.IMessageFilter;
+  using WindowsCeApi = JalviBex.Common.PInvokeLibrary.Winuser;
 
   /// <summary>
   /// A class for pumping application messages.
@@ -116,6 +118,6 @@ namespace Common
     static private EventHandler m_Closing;
     static private ArrayList m_Handlers = new ArrayList();
     static private Form m_MainForm = null;
-    static private WindowsCeApi.NativeMessage m_Msg = new WindowsCeApi.NativeMessage();
+    static private WindowsCeApi.MSG m_Msg = new WindowsCeApi.MSG();
   }
 }

@@ -6,6 +6,8 @@ namespace Common
   using System.Globalization;
   using System.Runtime.InteropServices;
   using Controls2;
+  using Crypto;
+  using Drawing;
 
   /// <summary>Device and version information.</summary>
   public class ProductInfo
@@ -40,7 +42,7 @@ namespace Common
       MemoryStream ms = new MemoryStream(incoming, 0, incoming.Length, true, true);
       ms.Write(BitConverter.GetBytes(incoming.Length), 0, 4);
 
-      NativeMethods.GetViewInstallInfo(incoming);
+      Kernel.GetVersionEx(incoming);
 
       uint major            = BitConverter.ToUInt32(incoming, 4);
       uint minor            = BitConverter.ToUInt32(incoming, 8);
@@ -56,27 +58,27 @@ namespace Common
 
       try
       {
-        DeviceInfoNative.OpenParams openParams = new DeviceInfoNative.OpenParams();
-        openParams.cbSize = (uint) Marshal.SizeOf(typeof(DeviceInfoNative.OpenParams));
-        openParams.dwFlags = 2;
+        Telephony.LineInitializeParams openParams = new Telephony.LineInitializeParams();
+        openParams.TotalSize = (uint) Marshal.SizeOf(typeof(Telephony.LineInitializeParams));
+        openParams.Options = 2;
 
         uint handle = 0;
         uint version = 0x00020002;
         int err = 0;
 
-        err = DeviceInfoNative.Open(ref hinst, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref handle, ref version, ref openParams);
+        err = Telephony.InitializeLine(ref hinst, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref handle, ref version, ref openParams);
 
         uint deviceId = 0;
-        DeviceInfoNative.QueryResult query = new DeviceInfoNative.QueryResult();
+        Telephony.LineVersionInfo query = new Telephony.LineVersionInfo();
 
         if (err == 0)
-          err = DeviceInfoNative.Enumerate(hinst, 0, 0, uint.MaxValue, ref deviceId, ref query);
+          err = Telephony.NegotiateApiVersion(hinst, 0, 0, uint.MaxValue, ref deviceId, ref query);
 
-        DeviceInfoNative.DeviceParams deviceParams = new DeviceInfoNative.DeviceParams();
-        deviceParams.cbSize = (uint) Marshal.SizeOf(typeof(DeviceInfoNative.DeviceParams));
+        Telephony.LineOpenParams deviceParams = new Telephony.LineOpenParams();
+        deviceParams.TotalSize = (uint) Marshal.SizeOf(typeof(Telephony.LineOpenParams));
 
         if (err == 0)
-          err = DeviceInfoNative.Connect(hinst, 0, ref hrs, deviceId, 0, 0, 1, 0, ref deviceParams);
+          err = Telephony.OpenLine(hinst, 0, ref hrs, deviceId, 0, 0, 1, 0, ref deviceParams);
 
         if (err == 0)
         {
@@ -86,7 +88,7 @@ namespace Common
 
           while (true)
           {
-            err = DeviceInfoNative.GetInfo(hrs, info);
+            err = Telephony.GetGeneralInfo(hrs, info);
             if (err != 0)
               return false;
 
@@ -119,12 +121,12 @@ namespace Common
       {
         if (hrs != IntPtr.Zero) 
         {
-          DeviceInfoNative.Disconnect(hrs);
+          Telephony.CloseLine(hrs);
         }
 
         if (hinst != IntPtr.Zero) 
         {
-          DeviceInfoNative.Close(hinst);
+          Telephony.ShutdownLine(hinst);
         }
 
       }

@@ -231,7 +231,7 @@ namespace Hosting
 
 				// Row 0 maps to the last history entry. For example, with a count of 5, row 0
 				// reads entry 4 and row 4 reads entry 0.
-				_antiVirus.GetHistory().GetInformation(quarantinedCount - 1 - itemIndex, out id, out filePath, out quarantineOption, out isUpdatable, false, out threatnames, out isText);
+				_antiVirus.GetHistory().GetItemAt(quarantinedCount - 1 - itemIndex, out id, out filePath, out quarantineOption, out isUpdatable, false, out threatnames, out isText);
 			
 				// A Failure result labels the row as quarantined and any other result labels it as
 				// released.

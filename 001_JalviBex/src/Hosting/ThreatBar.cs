@@ -96,20 +96,20 @@ namespace Hosting
                     MenuEntry data = (MenuEntry)Items[i];
 
                     Bitmap icon;
-                    // Priority picks the row icon. Any value not listed gets the application icon.
+                    // Priority picks the row icon. Any value not listed gets the OK icon.
                     switch (data.Category)
                     {
                         case Priority.Minimal:
-                            icon = ImageResources.VideoRow;
+                            icon = ImageResources.StatusWarning;
                             break;
                         case Priority.High:
-                            icon = ImageResources.ImageRow;
+                            icon = ImageResources.StatusCriticalWarning;
                             break;
                         case Priority.Maximum:
-                            icon = ImageResources.DocumentRow;
+                            icon = ImageResources.StatusError;
                             break;
                         default:
-                            icon = ImageResources.ApplicationRow;
+                            icon = ImageResources.StatusOk;
                             break;
                     }
                     ImageAttributes par = new ImageAttributes();

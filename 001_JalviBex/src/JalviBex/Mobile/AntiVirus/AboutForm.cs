@@ -5,6 +5,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Controls;
 using Common;
+using JalviBex.Common.PInvokeLibrary;
 
 namespace JalviBex.Mobile.AntiVirus
 {
@@ -90,7 +91,7 @@ namespace JalviBex.Mobile.AntiVirus
 			//	Device information
 			this.label2.Text = ResourceLocalizer.Translate("F.About.SubscriptionNumber") + "\n";
 			// While this status is Updating, "-" is shown in place of the subscription number.
-			ScanStatus subscriptionNumberStatus = mParentFormInterface.GetTaskRunner().B();
+			ScanStatus subscriptionNumberStatus = mParentFormInterface.GetTaskRunner().GetStatus();
 			if (subscriptionNumberStatus == ScanStatus.Updating)
 			{
 				this.label2.Text += "-";
@@ -194,24 +195,24 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private unsafe void WebLink_KeyPress(object o, KeyPressEventArgs e)
 		{
-			IconFileReader.BrowserLaunchInfo launchInfo = new IconFileReader.BrowserLaunchInfo();
+			Shellapi.SHELLEXECUTEINFO launchInfo = new Shellapi.SHELLEXECUTEINFO();
 			// A '\0' is appended so the buffer passed by pointer ends in a null character. The
-			// fixed block pins the array so the pointer stored in launchInfo.B stays valid until
-			// eb returns.
+			// fixed block pins the array so the pointer stored in launchInfo.lpFile stays valid until
+			// ShellExecuteEx returns.
 			fixed (char* hyperlinkText = string.Concat(ResourceLocalizer.Translate("F.About.Hyperlink"), '\0').ToCharArray())
 			{
 				// The size field is taken from the managed layout of the structure.
-				launchInfo.A = (uint)Marshal.SizeOf(launchInfo);
-				launchInfo.a = 64;
-				launchInfo.ec = base.GetWindowHandle();
-				launchInfo.ed = IntPtr.Zero;
-				launchInfo.B = new IntPtr((void*)hyperlinkText);
-				launchInfo.b = IntPtr.Zero;
-				launchInfo.C = IntPtr.Zero;
-				launchInfo.ee = 0;
-				launchInfo.c = IntPtr.Zero;
-				launchInfo.F = IntPtr.Zero;
-				IconFileReader.eb(ref launchInfo);
+				launchInfo.cbSize = (uint)Marshal.SizeOf(launchInfo);
+				launchInfo.fMask = 64;
+				launchInfo.hwnd = base.GetWindowHandle();
+				launchInfo.lpVerb = IntPtr.Zero;
+				launchInfo.lpFile = new IntPtr((void*)hyperlinkText);
+				launchInfo.lpParameters = IntPtr.Zero;
+				launchInfo.lpDirectory = IntPtr.Zero;
+				launchInfo.nShow = 0;
+				launchInfo.hInstApp = IntPtr.Zero;
+				launchInfo.lpIDList = IntPtr.Zero;
+				Shellapi.ShellExecuteEx(ref launchInfo);
 			}
 		}
 

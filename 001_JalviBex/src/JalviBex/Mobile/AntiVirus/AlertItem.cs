@@ -6,7 +6,7 @@ namespace JalviBex.Mobile.AntiVirus
 	using IComparable = System.IComparable;
 	using MethodImplAttribute = System.Runtime.CompilerServices.MethodImplAttribute;
 	using MethodImplOptions = System.Runtime.CompilerServices.MethodImplOptions;
-	using Common;
+	using global::Common;
 
 	/// <summary>
 	/// One notification entry: file details, scan date, kind, and the icon and buttons for its

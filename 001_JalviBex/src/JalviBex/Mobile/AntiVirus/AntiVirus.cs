@@ -8,7 +8,7 @@ namespace JalviBex.Mobile.AntiVirus
         void OptionFlagAlt(EventHandler handler);
 
         Settings GetScanService();
-        INotificationQueue GetNotificationQueue();
+        INotificationQueue GetScheduler();
         IAppContext GetUpdateService();
         IScanner GetScanner();
         ThreatList GetHistory();
@@ -69,7 +69,7 @@ namespace JalviBex.Mobile.AntiVirus
         string GetPath();
         void SetPath(string value);
         bool GetIsInfected();
-        void SetIsInfected(bool value);
+        void IsMonitoring(bool value);
         void Delete();
         void Quarantine();
     }
@@ -141,14 +141,141 @@ namespace JalviBex.Mobile.AntiVirus
         bool BringUpdaterUiToFront();
         void ResetUpdatesChecking();
     }
+
+    public interface INotificationQueue : IDisposable
+    {
+        void Enqueue(DateTime time, NotificationKind kind, string[] args);
+        void Dismiss(NotificationKind[] kinds);
+        void Show(NotificationKind[] kinds);
+        void Clear();
+        bool Contains(NotificationKind kind);
+    }
+
+    public interface IAppContext
+    {
+        void Exit();
+        bool IsRealTimeScanningEnabled();
+        bool IsAutomaticUpdatesEnabled();
+        bool HasActiveDatabase();
+        System.Windows.Forms.DialogResult ShowMessage(string text, string caption, System.Windows.Forms.MessageBoxButtons buttons, System.Windows.Forms.MessageBoxIcon icon, System.Windows.Forms.MessageBoxDefaultButton defaultButton);
+        bool CanOpenScreen(ScreenKind type, object parameter);
+        bool OpenScreen(ScreenKind type, object parameter, EventHandler e);
+        void CloseScreen(ScreenKind type);
+        void ShowScreen(ScreenKind type);
+    }
+
+    public interface IScanStatusSource
+    {
+        ScanStatus GetStatus();
+        ScanState TryGetLastScanTime(out DateTime expirationDate);
+        void AddStatusListener(EventHandler handler);
+        void RemoveStatusListener(EventHandler handler);
+        void Refresh();
+    }
+
+    /// <summary>
+    /// Enabled creates the notification queue, Disabled the application context.
+    /// </summary>
+    public interface IScreenFactory
+    {
+        object CreateScreen(ToggleState kind, IAntiVirusHost host);
+    }
+
+    public delegate void ResultCallback(object sender, global::Common.DialogResultEventArgs e);
+
+    public delegate void NotificationCallback(object sender, IndexEventArgs e);
+
+    /// <summary>
+    /// Screen ids; ScreenManager ranks them.
+    /// </summary>
+    public enum ScreenKind
+    {
+        Main,
+        ScanProgress,
+        Report,
+        ItemDetails,
+        InfectedFiles,
+        FileDetails,
+        Settings,
+        Updates,
+        Message2
+    }
+
+    /// <summary>
+    /// Welcome is 0, so default(NotificationKind) and unset array slots read as Welcome.
+    /// </summary>
+    public enum NotificationKind
+    {
+        Welcome,
+        Information,
+        NewInfection,
+        DatabaseUpdated,
+        DatabaseChecked,
+        DatabaseOutdated,
+        DatabaseCorrupted,
+        UpdateFailed,
+        ServiceExpiring,
+        ServiceExpired,
+        AutoUpdatesEnabled,
+        MemoryCardInserted,
+        MemoryCardRemoved,
+        ScanDevicePrompt,
+        InternalError,
+        Notice
+    }
+
+    /// <summary>
+    /// The numbers are the subscription plug-in's status numbers: 0 expired, 3 subscribed, 6 not
+    /// activated, 7 unknown.
+    /// </summary>
+    public enum ScanStatus
+    {
+        Unknown = 0,
+        Paused = 3,
+        Updating = 6,
+        Disabled = 7
+    }
+
+    /// <summary>
+    /// Age of the virus definitions; Off is 0 (never updated).
+    /// </summary>
+    public enum ScanMode
+    {
+        Off,
+        Manual,
+        Automatic,
+        Scheduled,
+        Suspended
+    }
+
+    /// <summary>
+    /// Per-file scan result; Unknown is the "about to scan" report.
+    /// </summary>
+    public enum ScanEventKind
+    {
+        Unknown,
+        Clean,
+        Infected,
+        Skipped,
+        Finished
+    }
+
+    /// <summary>
+    /// State of a detection: Success is released, Failure is quarantined.
+    /// </summary>
+    public enum UpdateResult
+    {
+        Success,
+        Failure
+    }
 }
 
 namespace Controls2
 {
     public enum OptionFlag
     {
-        Off,
-        On
+        List,
+        Selection
     }
 }
 

@@ -1,5 +1,6 @@
 using Common;
 using Controls2;
+using Controls;
 
 namespace JalviBex.Mobile.AntiVirus
 {
@@ -108,9 +109,9 @@ namespace JalviBex.Mobile.AntiVirus
             try
             {
                 // The current state is set first because later steps and the constructor's final
-                // call go through AppState.GetCurrent().
+                // call go through AppState.Current.
                 AppState.SetCurrent(new DeferredFeature(this));
-                AppState.AddStateChanged(new System.EventHandler(this.AppState_StateChanged));
+                AppState.StateChanged += new System.EventHandler(this.AppState_StateChanged);
                 CommandLine arguments = new CommandLine(args);
                 bool startMinimized =  (arguments.GetArgument("/showminimized") == "1");
 
@@ -139,7 +140,7 @@ namespace JalviBex.Mobile.AntiVirus
 
                 // Create the detections object
                 this.m_DetectionsEngine = new ThreatList();
-                this.m_DetectionsEngine.AddItemRemoved(new System.EventHandler(this.DetectionsEngine_onDetectionsModified));
+                this.m_DetectionsEngine.ItemRemoved += new System.EventHandler(this.DetectionsEngine_onDetectionsModified);
 
                 // Create the scanner instances
                 this.m_Scanner = new ScanManager(this);
@@ -178,7 +179,7 @@ namespace JalviBex.Mobile.AntiVirus
                     this.GetScheduler().Enqueue(scheduleTime, NotificationKind.ScanDevicePrompt, null);
                 }
 
-                AppState.GetCurrent().Initialize();
+                AppState.Current.Initialize();
 
                 if (!startMinimized)
                 {
@@ -223,27 +224,27 @@ namespace JalviBex.Mobile.AntiVirus
 
         public void Initialize()
         {
-            AppState.GetCurrent().Restart();
+            AppState.Current.Restart();
         }
 
         public void Start()
         {
-            AppState.GetCurrent().Suspend();
+            AppState.Current.Suspend();
         }
 
         public void Pause()
         {
-            AppState.GetCurrent().Resume();
+            AppState.Current.Resume();
         }
 
         public bool IsRunning()
         {
-            return AppState.GetCurrent().IsConfigured();
+            return AppState.Current.IsConfigured();
         }
 
         public void Refresh()
         {
-            AppState.GetCurrent().TryCleanup();
+            AppState.Current.TryCleanup();
         }
 
         public void Flush()
@@ -269,12 +270,12 @@ namespace JalviBex.Mobile.AntiVirus
 
         public void Shutdown()
         {
-            AppState.GetCurrent().TryEnableProtection();
+            AppState.Current.TryEnableProtection();
         }
 
         public void SaveState()
         {
-            AppState.GetCurrent().TryDisableProtection();
+            AppState.Current.TryDisableProtection();
         }
 
         public void ReloadSettings()
@@ -289,37 +290,37 @@ namespace JalviBex.Mobile.AntiVirus
 
         public bool IsLicensed()
         {
-            return AppState.GetCurrent().IsPersistent();
+            return AppState.Current.IsPersistent();
         }
 
         public bool HandleThreat(NotificationKind kind)
         {
-            return AppState.GetCurrent().CheckThreat(kind);
+            return AppState.Current.CheckThreat(kind);
         }
 
         public bool CheckConnection()
         {
-            return AppState.GetCurrent().IsUnregistered();
+            return AppState.Current.IsUnregistered();
         }
 
         public bool SetAutoScan(bool value)
         {
-            return AppState.GetCurrent().TryRegister(value);
+            return AppState.Current.TryRegister(value);
         }
 
         public bool IsBusy()
         {
-            return AppState.GetCurrent().IsRegistered();
+            return AppState.Current.IsRegistered();
         }
 
         public bool SetNotifications(bool value)
         {
-            return AppState.GetCurrent().TryDeregister(value);
+            return AppState.Current.TryDeregister(value);
         }
 
         public bool ProcessMessage(ref Microsoft.WindowsCE.Forms.Message msg)
         {
-            return AppState.GetCurrent().HandleMessage(ref msg);
+            return AppState.Current.HandleMessage(ref msg);
         }
 
         /// <summary>
@@ -331,7 +332,7 @@ namespace JalviBex.Mobile.AntiVirus
             uint disclaimer = 0;
             System.Windows.Forms.Form form;
             // Only a stored value of 1 shows the disclaimer; a missing value skips it.
-            if (RegistryHelper.GetValue(RegistryHelper.RootKey, GetRegistryKey(), "Disclaimer", ref disclaimer) && disclaimer == 1)
+            if (RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, GetRegistryKey(), "Disclaimer", ref disclaimer) && disclaimer == 1)
             {
                 form = new AboutForm(null);
                 try
@@ -349,11 +350,11 @@ namespace JalviBex.Mobile.AntiVirus
                 }
                 // Flushed right away so acceptance is kept across a power loss or the reboot
                 // below.
-                RegistryHelper.DeleteValue(RegistryHelper.RootKey, GetRegistryKey(), "Disclaimer");
-                RegistryHelper.Flush(RegistryHelper.RootKey);
+                RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, GetRegistryKey(), "Disclaimer");
+                RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
             }
             uint reboot = 0;
-            if (!RegistryHelper.GetValue(RegistryHelper.RootKey, GetRegistryKey(), "Reboot", ref reboot))
+            if (!RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, GetRegistryKey(), "Reboot", ref reboot))
             {
                 return true;
             }
@@ -361,13 +362,13 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 if (ScreenManager.ConfirmDeviceRestart())
                 {
-                    RegistryHelper.DeleteValue(RegistryHelper.RootKey, GetRegistryKey(), "Reboot");
-                    RegistryHelper.Flush(RegistryHelper.RootKey);
+                    RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, GetRegistryKey(), "Reboot");
+                    RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
                     // Collecting and running finalizers first lets pending cleanup, such as the
                     // EventNotifier finalizer, run before the device restarts.
                     System.GC.Collect();
                     System.GC.WaitForPendingFinalizers();
-                    DeviceControl.KernelIoControl(DeviceControl.RebootIoctl, System.IntPtr.Zero, 0, System.IntPtr.Zero, 0, System.IntPtr.Zero);
+                    Interop.KernelIo.KernelIoControl(Interop.KernelIo.IoctlCode, System.IntPtr.Zero, 0, System.IntPtr.Zero, 0, System.IntPtr.Zero);
                 }
                 return false;
             }
@@ -407,7 +408,7 @@ namespace JalviBex.Mobile.AntiVirus
         
         private void DetectionsEngine_onDetectionsModified(object sender, System.EventArgs e)
         {
-            bool hasDetections = this.GetHistory().StoredThreatCount() > 0;
+            bool hasDetections = this.GetHistory().Count > 0;
             // Settings are written only when the stored flag differs from the actual state, which
             // avoids saving on every removal.
             if (this.GetScanService().GetKnownInfections() != hasDetections)

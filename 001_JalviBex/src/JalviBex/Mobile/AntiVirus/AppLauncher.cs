@@ -23,7 +23,7 @@ namespace JalviBex.Mobile.AntiVirus
 			try
 			{
 			trayNotificationMutex =
-				NativeEvents.A(IntPtr.Zero, false, false, "8E4DFA1513074922B3480E2DE078FAD1");
+				Crypto.Kernel.CreateEvent(IntPtr.Zero, false, false, "8E4DFA1513074922B3480E2DE078FAD1");
 			// 183 is the Win32 ERROR_ALREADY_EXISTS code. The early return still runs the finally
 			// block.
 			if (Marshal.GetLastWin32Error() == 183)
@@ -41,12 +41,12 @@ namespace JalviBex.Mobile.AntiVirus
 			uint rebootFlag = 0;
 			// The flag is cleared only when it could be read, equals 1, and the marker file below
 			// no longer exists.
-			if (RebootHelper.A(RebootHelper.B, AntiVirusApplication.GetRegistryKey(), "Reboot", ref rebootFlag) && rebootFlag == 1)
+			if (Controls.RegistryHelper.ReadDword(Controls.RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Reboot", ref rebootFlag) && rebootFlag == 1)
 			{
 				if (!File.Exists("\\Storage\\FilesToBeDeleted\\fsavreboot"))
 				{
-					RebootHelper.A(RebootHelper.B, AntiVirusApplication.GetRegistryKey(), "Reboot");
-					RebootHelper.A(RebootHelper.B);
+					Controls.RegistryHelper.DeleteKey(Controls.RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Reboot");
+					Controls.RegistryHelper.CloseKeyHandle(Controls.RegistryHelper.HkeyClassesRoot);
 				}
 			}
 
@@ -71,7 +71,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			finally
 			{
-				NativeEvents.a(trayNotificationMutex);
+				Crypto.Kernel.CloseHandle(trayNotificationMutex);
 			}
 		}
 

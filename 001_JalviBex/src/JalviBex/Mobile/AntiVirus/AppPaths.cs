@@ -1,5 +1,7 @@
 using Controls;
 using Controls2;
+using Crypto;
+using JalviBex.Common.PInvokeLibrary;
 
 namespace JalviBex.Mobile.AntiVirus
 {
@@ -171,10 +173,10 @@ namespace JalviBex.Mobile.AntiVirus
             // The buffer holds 260 chars, the usual Windows path limit; each call overwrites it
             // before ToString takes a copy.
             System.Text.StringBuilder strppc = new System.Text.StringBuilder(260);
-            ShellFolders.GetSpecialFolderPath((System.IntPtr)0, strppc, 36, false);
+            Shellapi.SHGetSpecialFolderPath((System.IntPtr)0, strppc, 36, false);
             appDataPath = strppc.ToString();
 
-            ShellFolders.GetSpecialFolderPath((System.IntPtr)0, strppc, 38, false);
+            Shellapi.SHGetSpecialFolderPath((System.IntPtr)0, strppc, 38, false);
             programFilesPath = strppc.ToString();
 
             Kernel.GetTempPath(0x104, strppc);

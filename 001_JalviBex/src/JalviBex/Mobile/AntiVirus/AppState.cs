@@ -50,7 +50,7 @@ namespace JalviBex.Mobile.AntiVirus {
       }
 
       public virtual void Suspend() {
-         core.GetUpdateService().a();
+         core.GetUpdateService().Exit();
       }
 
       public virtual void Resume() {
@@ -64,10 +64,10 @@ namespace JalviBex.Mobile.AntiVirus {
          if (id != NotificationKind.DatabaseCorrupted) {
             return true;
          }
-         if (this.Core.GetTaskRunner().B() != ScanStatus.Updating) {
+         if (this.Core.GetTaskRunner().GetStatus() != ScanStatus.Updating) {
             return true;
          }
-         this.Core.b().Dismiss(new NotificationKind[] { id });
+         this.Core.GetScheduler().Dismiss(new NotificationKind[] { id });
          return false;
       }
 

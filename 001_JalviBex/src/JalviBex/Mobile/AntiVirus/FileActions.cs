@@ -22,16 +22,16 @@ namespace JalviBex.Mobile.AntiVirus
       string caption = ResourceLocalizer.Translate("M.ConfirmDelete.Caption");
 
       string txt = String.Format(ResourceLocalizer.Translate("M.ConfirmDelete.DeleteInfectedFileX"), filename);
-      DialogResult r = host.GetUpdateService().ShowMessageBox(txt, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+      DialogResult r = host.GetUpdateService().ShowMessage(txt, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 
       if (r != DialogResult.Yes)
         return false;
 
-      if (!host.GetHistory().DeleteFile(id, -1))
+      if (!host.GetHistory().TryRemove(id, -1))
       {
         caption = ResourceLocalizer.Translate("M.DeleteFailed.Caption");
         txt = String.Format(ResourceLocalizer.Translate("M.DeleteFailed.UnableToDeleteFile"), filename);
-        host.GetUpdateService().ShowMessageBox(txt, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);            
+        host.GetUpdateService().ShowMessage(txt, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);            
         return false;      
       }
 
@@ -46,7 +46,7 @@ namespace JalviBex.Mobile.AntiVirus
     {
       string caption = ResourceLocalizer.Translate("M.ConfirmDelete.Caption");
       string txt = ResourceLocalizer.Translate("M.ConfirmDelete.DeleteSelectedInfectedFiles");
-      DialogResult r = host.GetUpdateService().ShowMessageBox(txt, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+      DialogResult r = host.GetUpdateService().ShowMessage(txt, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 
       if (r != DialogResult.Yes)
         return list;
@@ -55,7 +55,7 @@ namespace JalviBex.Mobile.AntiVirus
       ArrayList failedDelete = new ArrayList();
       for (int i=0; i<list.Count; ++i)
       {
-        if (!host.GetHistory().DeleteFile((uint) list[i], -1))
+        if (!host.GetHistory().TryRemove((uint) list[i], -1))
         {
           failedDelete.Add( (uint) list[i]);
         }
@@ -72,7 +72,7 @@ namespace JalviBex.Mobile.AntiVirus
         else
           txt = ResourceLocalizer.Translate("M.DeleteFailed.UnableToDeleteSomeOfTheSelectedFiles");
 
-        host.GetUpdateService().ShowMessageBox(txt, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);            
+        host.GetUpdateService().ShowMessage(txt, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);            
       }
 
       return failedDelete;      
@@ -83,10 +83,10 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     static public void ConfirmRelease(IAntiVirusHost host, uint id)
     {
-      DialogResult r = host.GetUpdateService().ShowMessageBox(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFile"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
+      DialogResult r = host.GetUpdateService().ShowMessage(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFile"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
         MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
 
-      if (r == DialogResult.Yes) host.GetHistory().ReleaseFile(id);
+      if (r == DialogResult.Yes) host.GetHistory().DeactivateItem(id);
     }	
 
     /// <summary>
@@ -95,12 +95,12 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     static public void ConfirmReleaseSelected(IAntiVirusHost host, ArrayList list)
     {
-      DialogResult r = host.GetUpdateService().ShowMessageBox(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFiles"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
+      DialogResult r = host.GetUpdateService().ShowMessage(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFiles"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
         MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
     
       if (r == DialogResult.Yes)
         foreach (uint item in list)
-          host.GetHistory().ReleaseFile(item);
+          host.GetHistory().DeactivateItem(item);
     }
 
     /// <summary>
@@ -112,7 +112,7 @@ namespace JalviBex.Mobile.AntiVirus
       UpdateResult type;
       bool packageInfected;
       string[] virusNames;
-      host.GetHistory().GetFileInfo(id, -1, out path, out type, out packageInfected, false, out virusNames);
+      host.GetHistory().TryGetDetails(id, -1, out path, out type, out packageInfected, false, out virusNames);
       return Path.GetFileName(path);
     }
   }

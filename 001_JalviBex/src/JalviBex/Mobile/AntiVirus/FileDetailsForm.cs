@@ -10,7 +10,7 @@ namespace JalviBex.Mobile.AntiVirus
 	using System.Windows.Forms;
 	using System.Drawing;
 	using System.IO;
-	using Common;
+	using global::Common;
 
 	/// <summary>
 	/// Read-only details of one not-scanned file: name, folder, size in KB and three timestamps.
@@ -74,7 +74,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				e.Graphics.DrawLine(pen, 0, 34, base.Width, 34);
 			}
-			e.Graphics.DrawImage(ImageResources.b(), 0, 0);
+			e.Graphics.DrawImage(ImageResources.Logo, 0, 0);
 			using (Font font = new Font("Nina", 11f, FontStyle.Bold))
 			{
 				e.Graphics.DrawString(ResourceLocalizer.Translate("SP.NotScannedFileDetails.NotScannedFileDetails"), font, brush, 8f, 12f);

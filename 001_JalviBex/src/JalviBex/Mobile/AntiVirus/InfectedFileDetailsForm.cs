@@ -60,27 +60,27 @@ namespace JalviBex.Mobile.AntiVirus
 			filesList.Parent = this;
 			// The detections list starts at y 140, just below the "Infections" label (120 + 16).
 			filesList.Bounds = new Rectangle(0, 140, ClientSize.Width, ClientSize.Height - 140);
-			filesList.ScrollToIndex(filesList.SelectedIndex());
+			filesList.ScrollToIndex(filesList.SelectedIndex);
 			filesList.AddSelectionChanged2(new EventHandler(this.FilesList_SelectionChanged));
 			DataUpdate();
 
 			// Make sure the given key exists
-			instance.GetHistory().su(infectionKey, -1);
+			instance.GetHistory().FlagItem(infectionKey, -1);
 
 			// Infected files list changed handler create
 			infectedFilesListChangedHandler = new EventHandler(this.InfectedFilesListChanged);
 			// The same delegate instance is kept in a field, because Dispose must pass that exact
 			// instance to remove both subscriptions.
-			instance.GetHistory().A(infectedFilesListChangedHandler);
-			instance.GetHistory().B(infectedFilesListChangedHandler);
+			instance.GetHistory().ItemAdded += infectedFilesListChangedHandler;
+			instance.GetHistory().ItemRemoved += infectedFilesListChangedHandler;
 		}
 		
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
-				antiVirusNotifier.GetHistory().a(infectedFilesListChangedHandler);
-				antiVirusNotifier.GetHistory().b(infectedFilesListChangedHandler);
+				antiVirusNotifier.GetHistory().ItemAdded -= infectedFilesListChangedHandler;
+				antiVirusNotifier.GetHistory().ItemRemoved -= infectedFilesListChangedHandler;
 			}
 			
 			base.Dispose(disposing);
@@ -164,7 +164,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			else
 			{
-				this.antiVirusNotifier.GetHistory().a(this.infectionKey);
+				this.antiVirusNotifier.GetHistory().ActivateItem(this.infectionKey);
 			}
 		}
 
@@ -232,11 +232,11 @@ namespace JalviBex.Mobile.AntiVirus
 			string[] threats;
 			// If the key cannot be read, the fields and list are emptied and both actions are
 			// disabled, so nothing is applied to a missing entry.
-			if (!antiVirusNotifier.GetHistory().A(this.infectionKey, -1, out this.infectedFilePath, out this.infectionStatus, out isQuarantined, true, out threats))
+			if (!antiVirusNotifier.GetHistory().TryGetDetails(this.infectionKey, -1, out this.infectedFilePath, out this.infectionStatus, out isQuarantined, true, out threats))
 			{
 				this.textBoxInfectedFileName.Text = "";
 				this.textBoxInfectionFolder.Text = "";
-				this.filesList.Buffer().Clear();
+				this.filesList.Items.Clear();
 				this.menuDelete.Enabled = false;
 				this.menuQuarantine.Enabled = false;
 				return false;
@@ -245,12 +245,12 @@ namespace JalviBex.Mobile.AntiVirus
 			this.textBoxInfectionFolder.Text = System.IO.Path.GetDirectoryName(this.infectedFilePath);
 			this.label1.Text = this.StatusText;
 			// Clear the detections list
-			this.filesList.Buffer().Clear();
+			this.filesList.Items.Clear();
 			// Threats are numbered from 1: "1.", "2.", and so on.
 			int id = 1;
 			foreach(string threat in threats)
 			{
-				this.filesList.Buffer().Add(new LabelPair(threat, id + "."));
+				this.filesList.Items.Add(new LabelPair(threat, id + "."));
 				++id;
 			}
 			if (this.infectionStatus == UpdateResult.Failure)

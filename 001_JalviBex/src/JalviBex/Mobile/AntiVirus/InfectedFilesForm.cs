@@ -66,8 +66,8 @@ namespace JalviBex.Mobile.AntiVirus
 			// The list starts below the caption line at y 34 and fills the rest of the client
 			// area.
 			FilesList.Bounds = new Rectangle(0, 35, ClientSize.Width, ClientSize.Height-35);
-			FilesList.SelectedIndex(0);
-			FilesList.AddClicked(new System.EventHandler(this.FilesListActivated));
+			FilesList.SelectedIndex = 0;
+			FilesList.Clicked += new System.EventHandler(this.FilesListActivated);
 		}
 
 		
@@ -122,7 +122,7 @@ namespace JalviBex.Mobile.AntiVirus
 			this.EventHandlersRemove();
 			// The item count seen on this screen is handed back on close. It comes from the last
 			// DataUpdate.
-			this.antiVirusNotifier.GetHistory().A(this.filesInList);
+			this.antiVirusNotifier.GetHistory().FlagFirst(this.filesInList);
 		}
 
 
@@ -176,9 +176,9 @@ namespace JalviBex.Mobile.AntiVirus
 						// The list-changed handler is detached while several files are deleted, so
 						// one DataUpdate follows instead of one refresh per file. It is attached
 						// again afterwards.
-						this.antiVirusNotifier.GetHistory().b(this.antiVirusListChangedHandler);
+						this.antiVirusNotifier.GetHistory().ItemRemoved -= this.antiVirusListChangedHandler;
 						FileActions.ConfirmAndDeleteSelected(this.antiVirusNotifier, selectedItems);
-						this.antiVirusNotifier.GetHistory().B(this.antiVirusListChangedHandler);
+						this.antiVirusNotifier.GetHistory().ItemRemoved += this.antiVirusListChangedHandler;
 					}
 					catch
 					{
@@ -221,9 +221,9 @@ namespace JalviBex.Mobile.AntiVirus
 
 				default:
 					// Release multiple files
-					this.antiVirusNotifier.GetHistory().a(this.antiVirusResetEventHandler);
+					this.antiVirusNotifier.GetHistory().ItemAdded -= this.antiVirusResetEventHandler;
 					FileActions.ConfirmReleaseSelected(this.antiVirusNotifier, selectedItems);
-					this.antiVirusNotifier.GetHistory().A(this.antiVirusResetEventHandler);
+					this.antiVirusNotifier.GetHistory().ItemAdded += this.antiVirusResetEventHandler;
 					this.DataUpdate(o, e);
 					break;
 			}
@@ -235,7 +235,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </remarks>
 		private void menuSelectNone_Click(object o, EventArgs e)
 		{
-			this.FilesList.ItemHeight();
+			this.FilesList.ChangeToListState();
 		}
 
 
@@ -281,10 +281,10 @@ namespace JalviBex.Mobile.AntiVirus
 			ArrayList items = new ArrayList();
 			// In multi-select mode the keys come from the history. Otherwise at most the one
 			// highlighted key is returned.
-			if (FilesList.Mode() == OptionFlag.a)
+			if (FilesList.Mode == OptionFlag.Selection)
 			{
 				// Multiple items selected
-				items = this.antiVirusNotifier.GetHistory().ss();
+				items = this.antiVirusNotifier.GetHistory().GetIds();
 			}
 			else
 			{
@@ -308,15 +308,15 @@ namespace JalviBex.Mobile.AntiVirus
 			key = 0;
 			// With an empty list this returns false and the key stays 0, so no action receives a
 			// key.
-			if (FilesList.Buffer().Count == 0)
+			if (FilesList.Items.Count == 0)
 			{
 				// Nothing in the list
 				return false;
 			}
 
 			// Something is selected
-			int index = FilesList.SelectedIndex();
-			TrayItem item = (TrayItem)FilesList.Buffer()[index];
+			int index = FilesList.SelectedIndex;
+			TrayItem item = (TrayItem)FilesList.Items[index];
 			key = item.Id;
 			return true;
 		}
@@ -334,14 +334,14 @@ namespace JalviBex.Mobile.AntiVirus
 		private void DataUpdate()
 		{
 			Cursor.Current = Cursors.WaitCursor;
-			this.filesInList = antiVirusNotifier.GetHistory().A();
+			this.filesInList = antiVirusNotifier.GetHistory().Count;
 
 			// The list is given filesInList empty slots. Its count decides below whether the list
 			// or the "no infections" label is shown.
-			this.FilesList.Items(new ArrayList(new TrayItem[this.filesInList]));
+			this.FilesList.Items = new ArrayList(new TrayItem[this.filesInList]);
 
 			// Check if there are any infected files
-			if (this.FilesList.Buffer().Count == 0)
+			if (this.FilesList.Items.Count == 0)
 			{
 				this.FilesList.Visible = false;
 				this.labelNoInfections.Visible = true;
@@ -358,7 +358,7 @@ namespace JalviBex.Mobile.AntiVirus
 				// The bounds are reset to the same layout as in the constructor before scrolling
 				// to the selection.
 				this.FilesList.Bounds = new Rectangle(0, 35, ClientSize.Width, ClientSize.Height-35);
-				this.FilesList.ScrollToIndex(this.FilesList.SelectedIndex());
+				this.FilesList.ScrollToIndex(this.FilesList.SelectedIndex);
 			}
 
 			Cursor.Current = Cursors.Default;
@@ -371,8 +371,8 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			// Both handlers are stored in fields so EventHandlersRemove can remove the same
 			// instances.
-			this.antiVirusNotifier.GetHistory().A(this.antiVirusResetEventHandler);
-			this.antiVirusNotifier.GetHistory().B(this.antiVirusListChangedHandler);
+			this.antiVirusNotifier.GetHistory().ItemAdded += this.antiVirusResetEventHandler;
+			this.antiVirusNotifier.GetHistory().ItemRemoved += this.antiVirusListChangedHandler;
 		}
 
 
@@ -381,8 +381,8 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </remarks>
 		private void EventHandlersRemove()
 		{
-			this.antiVirusNotifier.GetHistory().a(this.antiVirusResetEventHandler);
-			this.antiVirusNotifier.GetHistory().b(this.antiVirusListChangedHandler);
+			this.antiVirusNotifier.GetHistory().ItemAdded -= this.antiVirusResetEventHandler;
+			this.antiVirusNotifier.GetHistory().ItemRemoved -= this.antiVirusListChangedHandler;
 		}
 
 
@@ -465,14 +465,14 @@ namespace JalviBex.Mobile.AntiVirus
 			ArrayList selectedItems = this.GetSelectedItems();
 			// The reset handler is detached while each key is quarantined and attached again
 			// before one final refresh.
-			this.antiVirusNotifier.GetHistory().a(this.antiVirusResetEventHandler);
+			this.antiVirusNotifier.GetHistory().ItemAdded -= this.antiVirusResetEventHandler;
 			// Each element of the ArrayList is unboxed as a uint key.
 			foreach (uint key in selectedItems)
 			{
 				// Quarantine each selected file
-				this.antiVirusNotifier.GetHistory().a(key);
+				this.antiVirusNotifier.GetHistory().ActivateItem(key);
 			}
-			this.antiVirusNotifier.GetHistory().A(this.antiVirusResetEventHandler);
+			this.antiVirusNotifier.GetHistory().ItemAdded += this.antiVirusResetEventHandler;
 			this.DataUpdate();
 		}
 	}

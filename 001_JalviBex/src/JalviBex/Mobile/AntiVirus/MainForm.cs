@@ -11,7 +11,7 @@ namespace JalviBex.Mobile.AntiVirus
 	using System.Windows.Forms;
 	using System.Drawing;
 	using Cipher;
-	using Common;
+	using global::Common;
 	using Controls2;
 	using Crypto;
 	using Hosting;
@@ -78,7 +78,7 @@ namespace JalviBex.Mobile.AntiVirus
 			// The list fills the client area below the 35-pixel header that MainForm_Paint draws,
 			// with its divider at y = 34.
 			this.statusList.Bounds = new Rectangle(0, 35, base.ClientSize.Width, base.ClientSize.Height - 35);
-			this.statusList.AddClicked(new EventHandler(this.StatusList_Clicked));
+			this.statusList.Clicked += new EventHandler(this.StatusList_Clicked);
 			this.settingsChangedHandler = new EventHandler(this.OnSettingsChanged);
 			this.statusHandler = new EventHandler(this.OnStatusChanged);
 			this.historyChangedHandler = new EventHandler(this.OnHistoryChanged);
@@ -122,7 +122,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			// The image is drawn after the divider, so where it overlaps row 34 it covers the
 			// line.
-			e.Graphics.DrawImage(ImageResources.b(), 0, 0);
+			e.Graphics.DrawImage(ImageResources.Logo, 0, 0);
 			using (Font font = new Font("Nina", 11f, FontStyle.Bold))
 			{
 				e.Graphics.DrawString("F-Secure Anti-Virus", font, brush, 8f, 12f);
@@ -183,7 +183,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private void SubscribeMenuItem_Click(object sender, EventArgs e)
 		{
-			ScanStatus status = this.host.GetTaskRunner().B();
+			ScanStatus status = this.host.GetTaskRunner().GetStatus();
 			if (status != ScanStatus.Paused)
 			{
 				this.host.Shutdown();
@@ -244,18 +244,18 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		private void HandleEntry(MenuEntry entry)
 		{
-			ScanStatus status = this.host.GetTaskRunner().B();
+			ScanStatus status = this.host.GetTaskRunner().GetStatus();
 			switch (entry.Kind)
 			{
 			case MenuEntry.MenuKind.RealTimeScanning:
 			{
-				DialogResult result = this.host.GetUpdateService().ShowMessage(entry.a(), null, entry.A(), MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+				DialogResult result = this.host.GetUpdateService().ShowMessage(entry.Detail, null, entry.Buttons, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 				if (result == DialogResult.Yes)
 				{
-					// With real-time scanning off and the scan service's B() true, Yes goes to the
+					// With real-time scanning off but its setting on, Yes goes to the
 					// same Updating-based choice as the Updates row, not to toggling real-time
 					// scanning.
-					if (!this.host.GetScanner().RealTimeScanningEnabled && this.host.GetScanService().B())
+					if (!this.host.GetScanner().RealTimeScanningEnabled && this.host.GetScanService().GetRealTimeScanEnabled())
 					{
 						if (status == ScanStatus.Updating)
 						{
@@ -269,7 +269,7 @@ namespace JalviBex.Mobile.AntiVirus
 					else
 					{
 						// Otherwise Yes flips the scan service flag and saves it at once.
-						this.host.GetScanService().SetRealTimeScanEnabled(!this.host.GetScanService().B());
+						this.host.GetScanService().SetRealTimeScanEnabled(!this.host.GetScanService().GetRealTimeScanEnabled());
 						this.host.GetScanService().Save();
 					}
 				}
@@ -319,7 +319,7 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			bool licensed = this.host.IsLicensed();
 			this.menuMenuItem.Enabled = licensed;
-			ScanStatus status = this.host.GetTaskRunner().B();
+			ScanStatus status = this.host.GetTaskRunner().GetStatus();
 			if (status == ScanStatus.Updating)
 			{
 				this.primaryMenuItem.Text = ResourceLocalizer.Translate("F.Main.B.Activate");
@@ -351,7 +351,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private void UpdateDefinitionsEntry()
 		{
 			MenuEntry entry;
-			ScanStatus status = this.host.GetTaskRunner().B();
+			ScanStatus status = this.host.GetTaskRunner().GetStatus();
 			int definitionsCount;
 			ScanMode mode = this.host.GetDefinitionsUpdater().GetVirusDefinitionsStatus(out definitionsCount);
 			// A mode cast to 0 gets the same not-updated row as Updating status, shown at Maximum
@@ -362,20 +362,20 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			else
 			{
-				string text = string.Format(ResourceLocalizer.Translate("F.Main.LastUpdateDateTime"), this.host.GetScanService().a().ToShortDateString());
+				string text = string.Format(ResourceLocalizer.Translate("F.Main.LastUpdateDateTime"), this.host.GetScanService().GetLastUpdate().ToShortDateString());
 				entry = new MenuEntry(MenuEntry.MenuKind.Updates, Priority.Low, text);
 				// The Low priority passed to the constructor is overwritten here by the mode:
 				// Automatic Minimal, Manual Low, anything else High.
 				switch (mode)
 				{
 				case ScanMode.Automatic:
-					entry.A(Priority.Minimal);
+					entry.Category = Priority.Minimal;
 					break;
 				case ScanMode.Manual:
-					entry.A(Priority.Low);
+					entry.Category = Priority.Low;
 					break;
 				default:
-					entry.A(Priority.High);
+					entry.Category = Priority.High;
 					break;
 				}
 			}
@@ -388,29 +388,29 @@ namespace JalviBex.Mobile.AntiVirus
 			if (this.host.GetScanner().RealTimeScanningEnabled)
 			{
 				entry = new MenuEntry(MenuEntry.MenuKind.RealTimeScanning, Priority.Low, ResourceLocalizer.Translate("SP.Main.RealTimeScanningIsEnabled"));
-				entry.a(ResourceLocalizer.Translate("F.Main.RealTimeScanningIsEnabled") + ".\n\n" + ResourceLocalizer.Translate("SP.Main.RealTimeScanningConfirmDisable"));
+				entry.Detail = ResourceLocalizer.Translate("F.Main.RealTimeScanningIsEnabled") + ".\n\n" + ResourceLocalizer.Translate("SP.Main.RealTimeScanningConfirmDisable");
 			}
 			else
 			{
 				entry = new MenuEntry(MenuEntry.MenuKind.RealTimeScanning, Priority.Maximum, ResourceLocalizer.Translate("SP.Main.RealTimeScanningIsDisabled"));
-				if (this.host.GetScanService().B())
+				if (this.host.GetScanService().GetRealTimeScanEnabled())
 				{
-					entry.a(ResourceLocalizer.Translate("N.DatabaseCorrupted.Msg") + "\n\n" + ResourceLocalizer.Translate("N.DatabaseCorrupted.Question"));
+					entry.Detail = ResourceLocalizer.Translate("N.DatabaseCorrupted.Msg") + "\n\n" + ResourceLocalizer.Translate("N.DatabaseCorrupted.Question");
 				}
 				else
 				{
-					entry.a(ResourceLocalizer.Translate("F.Main.RealTimeScanningIsDisabled") + ".\n\n" + ResourceLocalizer.Translate("SP.Main.RealTimeScanningConfirmEnable"));
+					entry.Detail = ResourceLocalizer.Translate("F.Main.RealTimeScanningIsDisabled") + ".\n\n" + ResourceLocalizer.Translate("SP.Main.RealTimeScanningConfirmEnable");
 				}
 			}
 			// Every real-time row shows its message with Yes and No; HandleEntry acts only on Yes.
-			entry.A(MessageBoxButtons.YesNo);
+			entry.Buttons = MessageBoxButtons.YesNo;
 			((ScrollableList)this.statusList).Items[0] = entry;
 		}
 
 		private void UpdateSubscriptionEntry()
 		{
 			MenuEntry entry;
-			ScanStatus status = this.host.GetTaskRunner().B();
+			ScanStatus status = this.host.GetTaskRunner().GetStatus();
 			if (status == ScanStatus.Updating)
 			{
 				entry = new MenuEntry(MenuEntry.MenuKind.Subscription, Priority.Maximum, ResourceLocalizer.Translate("F.Main.NotActivated"));
@@ -428,7 +428,7 @@ namespace JalviBex.Mobile.AntiVirus
 				DateTime expiry;
 				// expiry is filled only here, in the last branch, and the row priority comes from
 				// the returned state.
-				ScanState state = this.host.GetTaskRunner().b(out expiry);
+				ScanState state = this.host.GetTaskRunner().TryGetLastScanTime(out expiry);
 				string text = string.Format(ResourceLocalizer.Translate("F.Main.ValidUntilDate"), expiry.ToShortDateString());
 				if (state == ScanState.Paused)
 				{
@@ -447,19 +447,19 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 
 		/// <summary>
-		/// Priority uses the history's a() first, then A() or the scan service's a(); a negative
+		/// Priority uses the history's GetActiveCount() first, then Count or GetKnownInfections(); a negative
 		/// count leaves the text empty.
 		/// </summary>
 		private void UpdateInfectionsEntry()
 		{
-			int count = this.host.GetHistory().A();
+			int count = this.host.GetHistory().Count;
 			Priority priority = Priority.High;
 			string text = string.Empty;
-			if (this.host.GetHistory().a() > 0)
+			if (this.host.GetHistory().GetActiveCount() > 0)
 			{
 				priority = Priority.High;
 			}
-			else if (this.host.GetHistory().A() > 0 || this.host.GetScanService().a())
+			else if (this.host.GetHistory().Count > 0 || this.host.GetScanService().GetKnownInfections())
 			{
 				priority = Priority.Minimal;
 			}
@@ -490,11 +490,10 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			this.host.GetScanService().AddChanged(this.settingsChangedHandler);
 			this.host.AddStatusListener(this.statusHandler);
-			// Both history events feed the same handler; DetachHandlers removes it from both with
-			// a() and b().
-			this.host.GetHistory().A(this.historyChangedHandler);
-			this.host.GetHistory().B(this.historyChangedHandler);
-			this.host.GetTaskRunner().A(this.subscriptionChangedHandler);
+			// Both history events feed the same handler; DetachHandlers removes it from both.
+			this.host.GetHistory().ItemAdded += this.historyChangedHandler;
+			this.host.GetHistory().ItemRemoved += this.historyChangedHandler;
+			this.host.GetTaskRunner().AddStatusListener(this.subscriptionChangedHandler);
 			this.host.GetDefinitionsUpdater().VirusDefinitionsStatusChanged += this.definitionsChangedHandler;
 		}
 
@@ -502,11 +501,9 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			this.host.GetScanService().RemoveChanged(this.settingsChangedHandler);
 			this.host.OptionFlagAlt(this.statusHandler);
-			this.host.GetHistory().a(this.historyChangedHandler);
-			this.host.GetHistory().b(this.historyChangedHandler);
-			// The handler is undone through the task runner's AddCompletedHandler, not by name
-			// matching A().
-			this.host.GetTaskRunner().AddCompletedHandler(this.subscriptionChangedHandler);
+			this.host.GetHistory().ItemAdded -= this.historyChangedHandler;
+			this.host.GetHistory().ItemRemoved -= this.historyChangedHandler;
+			this.host.GetTaskRunner().RemoveStatusListener(this.subscriptionChangedHandler);
 			this.host.GetDefinitionsUpdater().VirusDefinitionsStatusChanged -= this.definitionsChangedHandler;
 		}
 

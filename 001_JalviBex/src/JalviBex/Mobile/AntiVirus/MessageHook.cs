@@ -3,7 +3,7 @@ namespace JalviBex.Mobile.AntiVirus
 	using Message = Microsoft.WindowsCE.Forms.Message;
 	using Common;
 
-	public class MessageHook : IMessageFilter
+	public class MessageHook : Interop.IMessageFilter
 	{
 		private IAntiVirusHost host;
 

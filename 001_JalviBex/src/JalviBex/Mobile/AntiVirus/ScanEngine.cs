@@ -5,6 +5,7 @@ using System.Text;
 using Microsoft.WindowsCE.Forms;
 using Common;
 using Controls2;
+using NativeEvents = Crypto.Kernel;
 
 namespace JalviBex.Mobile.AntiVirus
 {
@@ -47,7 +48,7 @@ namespace JalviBex.Mobile.AntiVirus
         {
             get
             {
-                return IsInitialized() && m_theApp.GetScanService().IsRealTimeScanningEnabled();
+                return IsInitialized() && m_theApp.GetScanService().GetRealTimeScanEnabled();
             }
             set
             {
@@ -69,11 +70,11 @@ namespace JalviBex.Mobile.AntiVirus
 
             m_theApp = theApp;
 
-            int fsaStatus = NativeMethods.SetOption(Hwnd, theApp.GetScanService().GetAccount(), theApp.GetScanService().GetEngineKey());
+            int fsaStatus = NativeMethods.SetOption(Hwnd, theApp.GetScanService().GetCurrentKey(), theApp.GetScanService().GetLastKey());
             switch (fsaStatus)
             {
                 case StatusOk:
-                    NativeMethods.SetEnabled(theApp.GetScanService().IsRealTimeScanningEnabled());
+                    NativeMethods.SetEnabled(theApp.GetScanService().GetRealTimeScanEnabled());
                     antiVirusInitialized = true;
                     break;
                 case StatusDatabaseFatal:
@@ -137,7 +138,7 @@ namespace JalviBex.Mobile.AntiVirus
                     switch (status)
                     {
                         case StatusOk:
-                            NativeMethods.SetEnabled(m_theApp.GetScanService().IsRealTimeScanningEnabled());
+                            NativeMethods.SetEnabled(m_theApp.GetScanService().GetRealTimeScanEnabled());
                             antiVirusInitialized = true; // last update succeess
                             return true;
                         case StatusDatabaseFatal:
@@ -189,7 +190,7 @@ namespace JalviBex.Mobile.AntiVirus
                     uint wParam = (uint)(int)m.WParam;
                     uint lParam = (uint)(int)m.LParam;
 
-                    m_theApp.GetHistory().AddNewDetection(wParam, lParam);
+                    m_theApp.GetHistory().AddOrUpdate(wParam, lParam);
                     m_theApp.GetScheduler().Enqueue(DateTime.Now, NotificationKind.NewInfection, null);
                     break;
 
@@ -197,7 +198,7 @@ namespace JalviBex.Mobile.AntiVirus
 
                     wParam = (uint)(int)m.WParam;
                     lParam = (uint)(int)m.LParam;
-                    m_theApp.GetHistory().AddNewDetection(wParam, lParam);
+                    m_theApp.GetHistory().AddOrUpdate(wParam, lParam);
                     break;
 
                 case WmDetectionCleaned:
@@ -212,7 +213,7 @@ namespace JalviBex.Mobile.AntiVirus
                 case WmDetectionAdded:
 
                     wParam = (uint)(int)m.WParam;
-                    m_theApp.GetHistory().AddNewDetection(wParam);
+                    m_theApp.GetHistory().Remove(wParam);
                     break;
 
                 case WmDatabaseAge:
@@ -221,9 +222,9 @@ namespace JalviBex.Mobile.AntiVirus
                     break;
                 case WmDatabaseCount:
 
-                    int current = m_theApp.GetHistory().Count();
-                    m_theApp.GetHistory().Update();
-                    int updated = m_theApp.GetHistory().Count();
+                    int current = m_theApp.GetHistory().Count;
+                    m_theApp.GetHistory().Prune();
+                    int updated = m_theApp.GetHistory().Count;
 
                     if (current != updated)
                     {
@@ -354,7 +355,7 @@ namespace JalviBex.Mobile.AntiVirus
             }
 
             // Enough room for the structure and the file name
-            byte[] buffer = new byte[Marshal.SizeOf(typeof(NativeEvents.FindFileData)) + MaxPath * 2 + 2];
+            byte[] buffer = new byte[Marshal.SizeOf(typeof(NativeEvents.FindData)) + MaxPath * 2 + 2];
 
             IntPtr file = NativeEvents.FindFirstFile(pathToFind + "*.*", buffer);
 
@@ -425,7 +426,7 @@ namespace JalviBex.Mobile.AntiVirus
                     else
                     {
                         eventArgs.State = ScanEventKind.Infected;
-                        m_theApp.GetHistory().AddNewDetection(errorCode, notificationCode);
+                        m_theApp.GetHistory().AddOrUpdate(errorCode, notificationCode);
                     }
                     break;
                 case NativeMethods.AccessKind.High: eventArgs.State = ScanEventKind.Skipped; break;
@@ -480,7 +481,7 @@ namespace JalviBex.Mobile.AntiVirus
             ongoingStatuses[1] = NotificationKind.MemoryCardInserted;
             ongoingStatuses[2] = NotificationKind.ScanDevicePrompt;
             ongoingStatuses[3] = NotificationKind.Notice;
-            Host().GetScheduler().Dismiss(ongoingStatuses);
+            Core.GetScheduler().Dismiss(ongoingStatuses);
 
             NotificationKind[] unavailableStatuses = new NotificationKind[7];
             unavailableStatuses[1] = NotificationKind.ServiceExpiring;
@@ -489,10 +490,10 @@ namespace JalviBex.Mobile.AntiVirus
             unavailableStatuses[4] = NotificationKind.DatabaseOutdated;
             unavailableStatuses[5] = NotificationKind.AutoUpdatesEnabled;
             unavailableStatuses[6] = NotificationKind.DatabaseCorrupted;
-            Host().GetScheduler().Show(unavailableStatuses);                
+            Core.GetScheduler().Show(unavailableStatuses);                
 
-            Host().GetScanner().ManualScanFinished += new EventHandler(OnUpdateFinished);
-            if (Host().GetUpdateService().OpenScreen(ScreenKind.ScanProgress, null, new EventHandler(OnUpdateFinished)) == false)
+            Core.GetScanner().ManualScanFinished += new EventHandler(OnUpdateFinished);
+            if (Core.GetUpdateService().OpenScreen(ScreenKind.ScanProgress, null, new EventHandler(OnUpdateFinished)) == false)
             {
                 return false;
             }
@@ -502,13 +503,13 @@ namespace JalviBex.Mobile.AntiVirus
 
         public override void Leave()
         {
-            Host().GetScanner().ManualScanFinished -= new EventHandler(OnUpdateFinished);
-            if (Host().GetScanService().IsFullScanRequired() && // Full Scan required
-                Host().GetScanner().IsScanPerformed() &&  // And a manual scan was completed
-                Host().GetHistory().Count() == 0) // But full scan was carried through without threats
+            Core.GetScanner().ManualScanFinished -= new EventHandler(OnUpdateFinished);
+            if (Core.GetScanService().IsFullScanRequired() && // Full Scan required
+                Core.GetScanner().IsScanPerformed() &&  // And a manual scan was completed
+                Core.GetHistory().Count == 0) // But full scan was carried through without threats
             {
-                Host().GetScanService().SetFullScanRequired(false); // Reset Full Scan required
-                Host().GetScanService().SaveFullScanRequired();      // Store it to the system
+                Core.GetScanService().SetFullScanRequired(false); // Reset Full Scan required
+                Core.GetScanService().SaveFullScanRequired();      // Store it to the system
             }            
         }
 
@@ -553,7 +554,7 @@ namespace JalviBex.Mobile.AntiVirus
             ongoingStatuses[0] = NotificationKind.ServiceExpiring;
             ongoingStatuses[1] = NotificationKind.ServiceExpired;
             ongoingStatuses[2] = NotificationKind.Notice;
-            Host().GetScheduler().Dismiss(ongoingStatuses);
+            Core.GetScheduler().Dismiss(ongoingStatuses);
 
             NotificationKind[] unavailableStatuses = new NotificationKind[9];
             unavailableStatuses[1] = NotificationKind.NewInfection;
@@ -564,7 +565,7 @@ namespace JalviBex.Mobile.AntiVirus
             unavailableStatuses[6] = NotificationKind.MemoryCardInserted;
             unavailableStatuses[7] = NotificationKind.ScanDevicePrompt;
             unavailableStatuses[8] = NotificationKind.DatabaseCorrupted;
-            Host().GetScheduler().Show(unavailableStatuses);
+            Core.GetScheduler().Show(unavailableStatuses);
 
             statusOngoing = true;
             subscriptionReceiving = new SubscriptionPluginProxy();
@@ -573,13 +574,13 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 subscriptionReceiving.ScheduleScan(
                     new EventHandler(OnOperationCompleted),
-                    Host().GetScanService().GetSubscriptionNumber(),
-                    Host().GetTaskRunner().GetStatus(),
-                    Host().GetScanService().GetExpirationDate());
+                    Core.GetScanService().GetSubscriptionNumber(),
+                    Core.GetTaskRunner().GetStatus(),
+                    Core.GetScanService().GetSubscriptionExpiry());
             }
             else
             {
-                subscriptionReceiving.RunOnce(new EventHandler(OnOperationCompleted), Host().GetScanService().GetSubscriptionNumber());
+                subscriptionReceiving.RunOnce(new EventHandler(OnOperationCompleted), Core.GetScanService().GetSubscriptionNumber());
             }
             return true;
         }
@@ -628,7 +629,7 @@ namespace JalviBex.Mobile.AntiVirus
             if (statusOngoing)
             {
                 base.OnUpdateFinished(sender, e);
-                AppState.Current().Suspend();
+                AppState.Current.Suspend();
             }
         }
 
@@ -667,7 +668,7 @@ namespace JalviBex.Mobile.AntiVirus
 
         public override void Initialize()
         {
-            Transition(new SetupState(Host()));
+            Transition(new SetupState(Core));
         }
     }
 

@@ -12,7 +12,7 @@ namespace JalviBex.Mobile.AntiVirus
     public IntPtr GetWindowHandle()
     {
       this.Capture = true;
-      IntPtr handle = WindowsCeApi.GetCapture();
+      IntPtr handle = JalviBex.Common.PInvokeLibrary.Winuser.GetCapture();
       this.Capture = false;
       return handle;
     }

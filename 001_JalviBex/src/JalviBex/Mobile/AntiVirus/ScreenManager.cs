@@ -84,7 +84,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 			ScanFormBase frm = (ScanFormBase)_uiForms[_uiForms.Count - 1];
 			// Sets the low bit of the handle before the call, then widens it through uint.
-			WindowApi.BringWindowToTop((IntPtr)(long)(uint)((int)frm.GetWindowHandle() | 0x00000001));
+			JalviBex.Common.PInvokeLibrary.Winuser.SetForegroundWindow((IntPtr)(long)(uint)((int)frm.GetWindowHandle() | 0x00000001));
 		}
 
 
@@ -98,11 +98,11 @@ namespace JalviBex.Mobile.AntiVirus
 
 			// The long prompt takes priority when history has items. With no history and automatic
 			// updates off, the app quits without asking.
-			if (_uiEngine.GetHistory().GetCount() > 0)
+			if (_uiEngine.GetHistory().Count > 0)
 			{
 				strMessage = ResourceLocalizer.Translate("M.ConfirmExit.Long");
 			}
-			else if (_uiEngine.GetScanService().AutomaticUpdate)
+			else if (_uiEngine.GetScanService().GetAutomaticUpdate())
 			{
 				strMessage = ResourceLocalizer.Translate("M.ConfirmExit.Short");
 			}
@@ -205,9 +205,9 @@ namespace JalviBex.Mobile.AntiVirus
 				if (type == ScreenKind.Report)
 				{
 					// A report with exactly one history item opens that item's details directly.
-					if (_uiEngine.GetHistory().GetCount() == 1)
+					if (_uiEngine.GetHistory().Count == 1)
 					{
-						removedFormTypes = _uiEngine.GetHistory().GetItems();
+						removedFormTypes = _uiEngine.GetHistory().GetIds();
 						if (removedFormTypes.Count == 1)
 						{
 							Handle = (uint)removedFormTypes[0];

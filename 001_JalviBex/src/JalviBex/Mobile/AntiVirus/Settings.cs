@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using Common;
 using Cipher;
 using Hosting;
+using Controls;
 
 namespace JalviBex.Mobile.AntiVirus
 {
@@ -33,6 +34,7 @@ namespace JalviBex.Mobile.AntiVirus
             internal const String UpdateCriticalWarning = "update.updatecriticalwarningnotification";
             internal const String RealTimeScan = "settings.realtimescan";
             internal const String AutomaticUpdate = "settings.automaticupdate";
+            internal const String FullScanRequired = "status.fullscanrequired";
         }
 
         private const String RegistryKeyPath = "Software\\F-Secure\\Anti-Virus";
@@ -371,6 +373,24 @@ namespace JalviBex.Mobile.AntiVirus
             m_Settings[SettingKeys.AutomaticUpdate] = (value?"1":"0");
         }
 
+        public bool IsFullScanRequired()
+        {
+            return (this.Getdata(SettingKeys.FullScanRequired) == "1");
+        }
+
+        public void SetFullScanRequired(bool value)
+        {
+            m_Settings[SettingKeys.FullScanRequired] = (value?"1":"0");
+        }
+
+        /// <summary>
+        /// Writes the settings file without telling the listeners.
+        /// </summary>
+        public void SaveFullScanRequired()
+        {
+            this.Pack();
+        }
+
         // Internal
 
         /// <summary>
@@ -409,13 +429,13 @@ namespace JalviBex.Mobile.AntiVirus
             try
             {
                 // Existing key check
-                if (!isFirstStartup && !RegistryHelper.GetValue(RegistryHelper.RootKey, Settings.RegistryKeyPath, "id", ref id))
+                if (!isFirstStartup && !RegistryHelper.ReadString(RegistryHelper.HkeyClassesRoot, Settings.RegistryKeyPath, "id", ref id))
                 {
                     isFirstStartup = true;
                 }
                 if (isFirstStartup)
                 {
-                    if (!RegistryHelper.CreateKey(RegistryHelper.RootKey, Settings.RegistryKeyPath))
+                    if (!RegistryHelper.OpenKey(RegistryHelper.HkeyClassesRoot, Settings.RegistryKeyPath))
                     {
                         // Any registry failure falls back to a fixed key, so the file can still be
                         // read and written.
@@ -424,11 +444,11 @@ namespace JalviBex.Mobile.AntiVirus
                     // A new id is made from the current time; changing the format would make older
                     // files impossible to decrypt.
                     id = System.DateTime.Now.ToString("mmMMssddhhyy");
-                    if (!RegistryHelper.SetValue(RegistryHelper.RootKey, Settings.RegistryKeyPath, "id", id))
+                    if (!RegistryHelper.WriteString(RegistryHelper.HkeyClassesRoot, Settings.RegistryKeyPath, "id", id))
                     {
                         return "SETTINGS_KEY_PLACEHOLDER";
                     }
-                    RegistryHelper.Flush(RegistryHelper.RootKey);
+                    RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
                 }
                 return id;
             }

@@ -16,7 +16,7 @@ namespace JalviBex.Mobile.AntiVirus {
       /// Clears every pending notification on entry.
       /// </summary>
       public override bool Enter() {
-         this.Core.b().Clear();
+         this.Core.GetScheduler().Clear();
          return true;
       }
 
@@ -39,7 +39,7 @@ namespace JalviBex.Mobile.AntiVirus {
       /// opposite.
       /// </summary>
       public override bool IsUnregistered() {
-         return this.Core.GetScanService().b() == "";
+         return this.Core.GetScanService().GetCurrentKey() == "";
       }
 
       public override bool TryRegister(bool later) {
@@ -47,7 +47,7 @@ namespace JalviBex.Mobile.AntiVirus {
       }
 
       public override bool IsRegistered() {
-         return this.Core.GetScanService().b() != "";
+         return this.Core.GetScanService().GetCurrentKey() != "";
       }
 
       public override bool TryDeregister(bool x) {

@@ -274,12 +274,12 @@ namespace JalviBex.Mobile.AntiVirus
 
         public ScanStatus GetStatus()
         {
-            DateTime expirationDate = host.GetScanService().GetExpirationDate();
-            if (host.GetScanService().GetAccount() == "")
+            DateTime expirationDate = host.GetScanService().GetSubscriptionExpiry();
+            if (host.GetScanService().GetCurrentKey() == "")
             {
                 return ScanStatus.Updating;
             }
-            if (host.GetScanService().GetSubscriptionState() == 3)
+            if (host.GetScanService().GetServiceState() == 3)
             {
                 return ScanStatus.Paused;
             }
@@ -287,14 +287,14 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 return ScanStatus.Unknown;
             }
-            return (ScanStatus)host.GetScanService().GetSubscriptionState();
+            return (ScanStatus)host.GetScanService().GetServiceState();
         }
 
         public ScanState TryGetLastScanTime(out DateTime expirationDate)
         {
             ScanStatus status = GetStatus();
-            expirationDate = host.GetScanService().GetExpirationDate();
-            if (host.GetScanService().GetAccount() == "")
+            expirationDate = host.GetScanService().GetSubscriptionExpiry();
+            if (host.GetScanService().GetCurrentKey() == "")
             {
                 return ScanState.Unknown;
             }
@@ -307,11 +307,11 @@ namespace JalviBex.Mobile.AntiVirus
                 return ScanState.Completed;
             }
             TimeSpan remaining = expirationDate - DateTime.Now;
-            if (remaining.Days <= host.GetScanService().GetCriticalDays())
+            if (remaining.Days <= host.GetScanService().GetServiceCriticalWarning())
             {
                 return ScanState.Paused;
             }
-            if (remaining.Days <= host.GetScanService().GetWarningDays())
+            if (remaining.Days <= host.GetScanService().GetServiceWarningNotification())
             {
                 return ScanState.Running;
             }

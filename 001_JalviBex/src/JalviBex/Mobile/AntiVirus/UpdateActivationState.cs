@@ -33,7 +33,7 @@ namespace JalviBex.Mobile.AntiVirus {
                                   NotificationKind.DatabaseCorrupted, 
                                   NotificationKind.Notice 
                                };
-         this.Core.b().Dismiss(active);
+         this.Core.GetScheduler().Dismiss(active);
 
          NotificationKind[] idle = new NotificationKind[6] { 
                                 NotificationKind.NewInfection, 
@@ -43,14 +43,14 @@ namespace JalviBex.Mobile.AntiVirus {
                                 NotificationKind.MemoryCardInserted, 
                                 NotificationKind.ScanDevicePrompt 
                              };
-         this.Core.b().Show(idle);
+         this.Core.GetScheduler().Show(idle);
 
-         this.Core.GetUpdateService().e(ScreenKind.Main);
+         this.Core.GetUpdateService().CloseScreen(ScreenKind.Main);
 
          worker = new SubscriptionPluginProxy();
          // For a deferred run, fails the Enter when neither preparation nor the update-service
          // condition calls for activation; Transition then restores the previous state.
-         if (later && !SubscriptionPluginProxy.IsPreparingActivationNeeded() && !this.Core.GetUpdateService().b()) {
+         if (later && !SubscriptionPluginProxy.IsPreparingActivationNeeded() && !this.Core.GetUpdateService().IsAutomaticUpdatesEnabled()) {
             return false;
          }
 
@@ -78,11 +78,11 @@ namespace JalviBex.Mobile.AntiVirus {
          }
          this.Core.GetDefinitionsUpdater().UpdateFinished -= new EventHandler(this.OnUpdateFinished);
 
-         if (this.Core.b().Contains(NotificationKind.DatabaseUpdated)) {
+         if (this.Core.GetScheduler().Contains(NotificationKind.DatabaseUpdated)) {
             NotificationKind[] idle = new NotificationKind[2];
             idle[0] = NotificationKind.MemoryCardInserted;
             idle[1] = NotificationKind.ScanDevicePrompt;
-            this.Core.b().Dismiss(idle);
+            this.Core.GetScheduler().Dismiss(idle);
          }
          this.Core.GetScanService().TryLoad();
       }
@@ -104,7 +104,7 @@ namespace JalviBex.Mobile.AntiVirus {
 
             case Phase.AwaitingUpdater:
                if (!this.Core.GetDefinitionsUpdater().BringUpdaterUiToFront()) {
-                  this.Core.GetUpdateService().a();
+                  this.Core.GetUpdateService().Exit();
                }
                break;
          }

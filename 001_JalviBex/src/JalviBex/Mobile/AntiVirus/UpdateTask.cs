@@ -26,33 +26,33 @@ namespace JalviBex.Mobile.AntiVirus
 			NotificationKind[] optionalStrategies = { NotificationKind.NewInfection, NotificationKind.ServiceExpiring, NotificationKind.ServiceExpired, NotificationKind.AutoUpdatesEnabled, NotificationKind.MemoryCardInserted, NotificationKind.ScanDevicePrompt };
 			NotificationKind[] otherStragies = { default(NotificationKind), NotificationKind.DatabaseUpdated, NotificationKind.UpdateFailed, NotificationKind.DatabaseOutdated, NotificationKind.DatabaseCorrupted, NotificationKind.Notice };
 			
-			Engine.GetScheduler().DisableEvents(otherStragies);
-			Engine.GetScheduler().EnableEvents(optionalStrategies);
+			Core.GetScheduler().Dismiss(otherStragies);
+			Core.GetScheduler().Show(optionalStrategies);
 			
 			// A user-started update first closes the main screen's children and asks for
 			// confirmation; declining returns false.
 			if (!this._updateForOverduedDatabaseOnStartup)
-				Engine.GetUpdateService().CloseScreen(ScreenKind.Main);
+				Core.GetUpdateService().CloseScreen(ScreenKind.Main);
 				
-			if (!this._updateForOverduedDatabaseOnStartup && !Engine.GetUpdateService().HasActiveDatabase())
+			if (!this._updateForOverduedDatabaseOnStartup && !Core.GetUpdateService().HasActiveDatabase())
 				return false;
 
 			this.ready = true;
-			Engine.GetDefinitionsUpdater().UpdateFinished += new EventHandler(this.OnUpdateFinished);
-			return Engine.GetDefinitionsUpdater().StartUpdate(this._updateForOverduedDatabaseOnStartup);
+			Core.GetDefinitionsUpdater().UpdateFinished += new EventHandler(this.OnUpdateFinished);
+			return Core.GetDefinitionsUpdater().StartUpdate(this._updateForOverduedDatabaseOnStartup);
 		}
 
 		public override void Leave()
 		{
-			Engine.GetDefinitionsUpdater().UpdateFinished -= new EventHandler(this.OnUpdateFinished);
+			Core.GetDefinitionsUpdater().UpdateFinished -= new EventHandler(this.OnUpdateFinished);
 			// If an update notice is waiting, the card and scan prompts are suppressed so they do
 			// not stack on top of it.
-			if (Engine.GetScheduler().IsEventPending(NotificationKind.DatabaseUpdated))
+			if (Core.GetScheduler().Contains(NotificationKind.DatabaseUpdated))
 			{
 				NotificationKind[] strategies = { NotificationKind.MemoryCardInserted, NotificationKind.ScanDevicePrompt };
-				Engine.GetScheduler().DisableEvents(strategies);
+				Core.GetScheduler().Dismiss(strategies);
 			}
-			Engine.GetScanService().TryLoad();
+			Core.GetScanService().TryLoad();
 		}
 
 		/// <summary>
@@ -60,13 +60,13 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		public override void Suspend()
 		{
-			if (!Engine.GetDefinitionsUpdater().BringUpdaterUiToFront())
-				Engine.GetUpdateService().Exit();
+			if (!Core.GetDefinitionsUpdater().BringUpdaterUiToFront())
+				Core.GetUpdateService().Exit();
 		}
 
 		public override void Resume()
 		{
-			Engine.GetDefinitionsUpdater().BringUpdaterUiToFront();
+			Core.GetDefinitionsUpdater().BringUpdaterUiToFront();
 		}
 
 		public override bool CheckThreat(NotificationKind update)
@@ -93,7 +93,7 @@ namespace JalviBex.Mobile.AntiVirus
 				base.OnUpdateFinished(sender, e);
 
 				if (!_updateForOverduedDatabaseOnStartup)
-					AppState.GetCurrent().Suspend();
+					AppState.Current.Suspend();
 			}
 		}
 	}

@@ -9,6 +9,8 @@ using Common;
 using Controls;
 using Cipher;
 using Controls2;
+using WindowApi = JalviBex.Common.PInvokeLibrary.Winuser;
+using ShellApi = JalviBex.Common.PInvokeLibrary.Shellapi;
 
 namespace JalviBex.Mobile.AntiVirus
 {
@@ -83,18 +85,18 @@ namespace JalviBex.Mobile.AntiVirus
 			uint unused, licenseTypeCode, purchasedLicenseType, idleProcessorTransientStateNumber;
 			NativeMethods.GetSystemInfo(out unused, out licenseTypeCode, out purchasedLicenseType, out idleProcessorTransientStateNumber);
 
-			if (idleProcessorTransientStateNumber <= 1 || m_uiEngine.GetScanService().LastUpdate == DateTime.MinValue)
+			if (idleProcessorTransientStateNumber <= 1 || m_uiEngine.GetScanService().GetLastUpdate() == DateTime.MinValue)
 			{
 				days = int.MaxValue;
 				return ScanMode.Off;
 			}
 
-			TimeSpan timeSpan = DateTime.Now - m_uiEngine.GetScanService().LastUpdate;
+			TimeSpan timeSpan = DateTime.Now - m_uiEngine.GetScanService().GetLastUpdate();
 			days = (int)timeSpan.Days;
 
-			if (timeSpan.Days >= m_uiEngine.GetScanService().UpdateCriticalWarning)
+			if (timeSpan.Days >= m_uiEngine.GetScanService().GetUpdateCriticalWarning())
 				return ScanMode.Scheduled;
-			else if (timeSpan.Days >= m_uiEngine.GetScanService().UpdateWarning)
+			else if (timeSpan.Days >= m_uiEngine.GetScanService().GetUpdateWarning())
 				return ScanMode.Automatic;
 			else
 				return ScanMode.Manual;
@@ -151,8 +153,8 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				case UpdateMessages.MsgNotifyUser:
 				{
-					if (m_uiEngine.GetScanService().Enabled && (int)m_uiEngine.GetTaskRunner().GetState() != 0)
-						m_uiEngine.GetScheduler().LogEvent(DateTime.Now, NotificationKind.AutoUpdatesEnabled, null);
+					if (m_uiEngine.GetScanService().GetAutomaticUpdate() && (int)m_uiEngine.GetTaskRunner().GetStatus() != 0)
+						m_uiEngine.GetScheduler().Enqueue(DateTime.Now, NotificationKind.AutoUpdatesEnabled, null);
 				}
 				break;
 
@@ -176,9 +178,9 @@ namespace JalviBex.Mobile.AntiVirus
 				// WParam 1 always logs the update. LParam 1 logs it only when automatic updates
 				// are off.
 				if (((int)m.WParam == 1)
-						|| (((int)m.LParam == 1) && !m_uiEngine.GetScanService().AutomaticUpdate))
+						|| (((int)m.LParam == 1) && !m_uiEngine.GetScanService().GetAutomaticUpdate()))
 				{
-					m_uiEngine.GetScheduler().LogEvent(DateTime.Now, NotificationKind.DatabaseUpdated, null);
+					m_uiEngine.GetScheduler().Enqueue(DateTime.Now, NotificationKind.DatabaseUpdated, null);
 				}
 				break;
 
@@ -202,7 +204,7 @@ namespace JalviBex.Mobile.AntiVirus
 				{
 					m_uiEngine.GetScanService().TryLoad();
 
-					bool res = m_uiEngine.GetScanner().UpdateDatabase(AppPaths.GetPpcDataPath(), m_uiEngine.GetScanService().CurrentKey, m_uiEngine.GetScanService().LastKey);
+					bool res = m_uiEngine.GetScanner().UpdateDatabase(AppPaths.GetPpcDataPath(), m_uiEngine.GetScanService().GetCurrentKey(), m_uiEngine.GetScanService().GetLastKey());
 					int resInInt = res ? 1 : 0;
 
 					int msg = UpdateMessages.MsgUpdateDone;
@@ -232,39 +234,39 @@ namespace JalviBex.Mobile.AntiVirus
 			bool weNeedToUpdate = false;
 			uint v = 0;
 
-			if (RegistryHelper.GetDwordValue(RegistryHelper.Local, AntiVirusApplication.GetRegistryKey(), "SelfUpdate", ref v))
+			if (RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "SelfUpdate", ref v))
 			{
 				weNeedToUpdate = v == 1;
-				RegistryHelper.RemoveValue(RegistryHelper.Local, AntiVirusApplication.GetRegistryKey(), "SelfUpdate");
+				RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "SelfUpdate");
 			}
 
 			bool activationDone = false;
-			if (RegistryHelper.GetDwordValue(RegistryHelper.Local, AntiVirusApplication.GetRegistryKey(), "ActivationDone", ref v))
+			if (RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "ActivationDone", ref v))
 			{
 				activationDone = v == 1;
-				RegistryHelper.RemoveValue(RegistryHelper.Local, AntiVirusApplication.GetRegistryKey(), "ActivationDone");
+				RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "ActivationDone");
 			}
 
 			DateTime lastUpdateDate = DateTime.Now;
 			string strLastUpdateDate = "";
-			if (RegistryHelper.GetStringValue(RegistryHelper.Local, AntiVirusApplication.GetRegistryKey(), "LastUpdateDate", ref strLastUpdateDate))
+			if (RegistryHelper.ReadString(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "LastUpdateDate", ref strLastUpdateDate))
 			{
 				// The stored date is parsed as invariant culture and converted to local time. If
 				// it is missing, the current time is used.
 				lastUpdateDate = DateTime.Parse(strLastUpdateDate, CultureInfo.InvariantCulture).ToLocalTime();
 
-				RegistryHelper.RemoveValue(RegistryHelper.Local, AntiVirusApplication.GetRegistryKey(), "LastUpdateDate");
+				RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "LastUpdateDate");
 			}
 
-			RegistryHelper.CloseKey(RegistryHelper.Local);
+			RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
 
-			bool fProductActivated = m_uiEngine.GetScanService().CurrentKey != "";
+			bool fProductActivated = m_uiEngine.GetScanService().GetCurrentKey() != "";
 			if (fProductActivated)
 			{
 				if (activationDone)
 				{
-					if (m_uiEngine.GetScanService().Enabled && (int)m_uiEngine.GetTaskRunner().GetState() != 0)
-						m_uiEngine.GetScheduler().LogEvent(DateTime.Now, NotificationKind.AutoUpdatesEnabled, null);
+					if (m_uiEngine.GetScanService().GetAutomaticUpdate() && (int)m_uiEngine.GetTaskRunner().GetStatus() != 0)
+						m_uiEngine.GetScheduler().Enqueue(DateTime.Now, NotificationKind.AutoUpdatesEnabled, null);
 				}
 			}
 
@@ -278,7 +280,7 @@ namespace JalviBex.Mobile.AntiVirus
 			bool oldDatabaseFileExist = File.Exists(AppPaths.GetPpcDataPath());
 			if (oldDatabaseFileExist)
 			{
-				if (m_uiEngine.GetScanner().UpdateDatabase(AppPaths.GetPpcDataPath(), m_uiEngine.GetScanService().CurrentKey, m_uiEngine.GetScanService().LastKey))
+				if (m_uiEngine.GetScanner().UpdateDatabase(AppPaths.GetPpcDataPath(), m_uiEngine.GetScanService().GetCurrentKey(), m_uiEngine.GetScanService().GetLastKey()))
 					dbUpdateSucceeded = true;
 				else
 				{
@@ -295,9 +297,9 @@ namespace JalviBex.Mobile.AntiVirus
 				}
 			}
 
-			if ((fProductActivated && activationDone) || (!m_uiEngine.GetScanService().AutomaticUpdate))
+			if ((fProductActivated && activationDone) || (!m_uiEngine.GetScanService().GetAutomaticUpdate()))
 			{
-				m_uiEngine.GetScheduler().LogEvent(DateTime.Now, NotificationKind.DatabaseUpdated, null);
+				m_uiEngine.GetScheduler().Enqueue(DateTime.Now, NotificationKind.DatabaseUpdated, null);
 			}
 
 			if (!oldDatabaseFileExist || dbUpdateSucceeded)
@@ -319,13 +321,13 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			m_updateSchedulingTimer.Enabled = false;
 
-			ScanStatus transientState = m_uiEngine.GetTaskRunner().GetState();
-			if (m_uiEngine.GetScanService().Enabled &&
+			ScanStatus transientState = m_uiEngine.GetTaskRunner().GetStatus();
+			if (m_uiEngine.GetScanService().GetAutomaticUpdate() &&
 					(transientState != ScanStatus.Updating) &&
 					((int)transientState != 0))
 			{
 				// Compares calendar dates, not elapsed hours, so at most one scan starts per day.
-				if (DateTime.Now.Date != m_uiEngine.GetScanService().LastUpdate.Date)
+				if (DateTime.Now.Date != m_uiEngine.GetScanService().GetLastUpdate().Date)
 				{
 					// StartScan gets 30000 (thirty seconds).
 					m_backgroundScanner.StartScan(30000);
@@ -359,7 +361,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 				// Also save last title.
 				char[] chTitle = TextUtil.EncodeText(value);
-				RegistryHelper.SetStringValue(RegistryHelper.Local, AntiVirusApplication.GetRegistryKey(), "Title", Encoding.Unicode.GetBytes(chTitle));
+				RegistryHelper.WriteBinary(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Title", Encoding.Unicode.GetBytes(chTitle));
 			}
 		}
 
@@ -469,7 +471,7 @@ namespace JalviBex.Mobile.AntiVirus
 				{
 					fixed (char* pszMasterPath = (strNewRelativeUpdaterPath + "\0").ToCharArray())
 					{
-						ShellApi.ShellExecuteInfo pi = new ShellApi.ShellExecuteInfo();
+						ShellApi.SHELLEXECUTEINFO pi = new ShellApi.SHELLEXECUTEINFO();
 						pi.cbSize = (uint)Marshal.SizeOf(pi);
 						// Asks for the process handle, which the poll timer waits on.
 						pi.fMask = SeeMaskNoCloseProcess;
@@ -477,7 +479,7 @@ namespace JalviBex.Mobile.AntiVirus
 						pi.lpFile = new IntPtr(pszMasterPath);
 						pi.nShow = SwShow;
 						pi.hProcess = IntPtr.Zero;
-						pi.hMonitor = IntPtr.Zero;
+						pi.hIcon = IntPtr.Zero;
 						pi.lpParameters = new IntPtr(pszSlave);
 						pi.hInstApp = IntPtr.Zero;
 
@@ -497,7 +499,7 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			// A zero timeout only polls. Any result other than timeout, including a failure on a
 			// null handle, counts as finished.
-			if (WaitHelper.WaitForSingleObject(m_hndUpdaterProcess, 0) != WaitTimeout)
+			if (Crypto.Kernel.WaitForObject(m_hndUpdaterProcess, 0) != WaitTimeout)
 			{
 				m_UiCheckTimer.Enabled = false;
 
@@ -553,7 +555,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		private void _CheckSelfProtectionStatus(int currentDatabaseDaysAge)
 		{
-			ScanStatus eNumber = m_uiEngine.GetTaskRunner().GetState();
+			ScanStatus eNumber = m_uiEngine.GetTaskRunner().GetStatus();
 			if ((eNumber == ScanStatus.Updating) || ((int)eNumber == 0))
 				return;
 
@@ -565,7 +567,7 @@ namespace JalviBex.Mobile.AntiVirus
 					// In Scheduled it logs once.
 					if (!m_isUpdateInProgess || !m_fUpdateAnnounced)
 					{
-						m_uiEngine.GetScheduler().LogEvent(DateTime.Now,
+						m_uiEngine.GetScheduler().Enqueue(DateTime.Now,
 							NotificationKind.DatabaseOutdated,
 							new string[] { currentDatabaseDaysAge.ToString(),
 								(m_uiEngineSelfProtectionStatus == ScanMode.Scheduled) ? "1" : null });
@@ -590,12 +592,12 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		private void _BackgroundScanCompleted(object sender, EventArgs e)
 		{
-			ScanStatus transientState = m_uiEngine.GetTaskRunner().GetState();
-			if (m_uiEngine.GetScanService().Enabled &&
+			ScanStatus transientState = m_uiEngine.GetTaskRunner().GetStatus();
+			if (m_uiEngine.GetScanService().GetAutomaticUpdate() &&
 					(transientState != ScanStatus.Updating) &&
 					((int)transientState != 0))
 			{
-				if ((DateTime.Now.Date != m_uiEngine.GetScanService().LastUpdate.Date) && !m_uiEngine.SetNotifications(true))
+				if ((DateTime.Now.Date != m_uiEngine.GetScanService().GetLastUpdate().Date) && !m_uiEngine.SetNotifications(true))
 				{
 					m_updateSchedulingTimer.Interval = 60000;
 					m_updateSchedulingTimer.Enabled = true;
