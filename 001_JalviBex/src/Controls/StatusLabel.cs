@@ -31,6 +31,8 @@ namespace Controls
             // Both slots must exist before Text is read or set.
             base.Items.Add(string.Empty);
             base.Items.Add(string.Empty);
+            // Both rows fit the 16-pixel label, so the first resize keeps the scrollbar hidden.
+            ItemHeight = 8;
             ScrollbarControl.Visible = false;
         }
 

@@ -40,7 +40,10 @@ namespace Hosting
 			f3 = new Font("Nina", 10, FontStyle.Bold);
 
 
-			using (Graphics g = CreateGraphics())
+			// Measured on a bitmap: CreateGraphics would create the handle, and its first resize
+			// divides by the row height set below.
+			using (Bitmap b = new Bitmap(1, 1))
+			using (Graphics g = Graphics.FromImage(b))
 			{
 				// Two lines of the bold font with 10% spacing. A text height of 14 gives 15, so
 				// rows are 30.

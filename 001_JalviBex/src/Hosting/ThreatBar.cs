@@ -42,14 +42,14 @@ namespace Hosting
         {
             set
             {
-                base.Bounds = value;
-
                 int h = 1;
 
                 // The height less one pixel is split over BorderWidth (4) rows. For example, a
                 // height of 121 gives rows of 30. The setter hides the base one, so this runs only
-                // through a ThreatBar reference.
-                this.ItemHeight = (base.Height - h) / BorderWidth;
+                // through a ThreatBar reference. The row height is set before the bounds, whose
+                // resize divides by it.
+                this.ItemHeight = (value.Height - h) / BorderWidth;
+                base.Bounds = value;
             }
             get
             {

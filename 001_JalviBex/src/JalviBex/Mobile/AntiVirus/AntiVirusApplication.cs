@@ -337,7 +337,8 @@ namespace JalviBex.Mobile.AntiVirus
                 form = new AboutForm(null);
                 try
                 {
-                    if (form.ShowDialog() != System.Windows.Forms.DialogResult.Yes)
+                    // Without a disclaimer file the form has closed itself: that declines too.
+                    if (form.IsDisposed || form.ShowDialog() != System.Windows.Forms.DialogResult.Yes)
                     {
                         // The Disclaimer value is left in place when declined, so the dialog shows
                         // again on the next start.

@@ -1,7 +1,5 @@
 namespace JalviBex.Mobile.AntiVirus
 {
-    using System;
-
     /// <summary>
     /// Creates the notification queue (Enabled) and the application context (Disabled).
     /// </summary>
@@ -9,8 +7,11 @@ namespace JalviBex.Mobile.AntiVirus
     {
         public object CreateScreen(ToggleState kind, IAntiVirusHost host)
         {
-            // The concrete NotificationScheduler and ScreenManager that it returns are not written yet.
-            throw new NotImplementedException();
+            if (kind == ToggleState.Enabled)
+            {
+                return new NotificationController(host);
+            }
+            return new ScreenController(host);
         }
     }
 }

@@ -505,9 +505,10 @@ namespace JalviBex.Mobile.AntiVirus
                     decryptionContainer.Close();
                     return false;
                 }
-                const int ACCESS_CONST=2;
-                // The first 2 decrypted bytes are skipped, and only Length bytes of GetBuffer are
-                // used, because the buffer can be larger than the data.
+                const int ACCESS_CONST=3;
+                // The first 3 decrypted bytes, the UTF-8 byte order mark that Pack's writer puts
+                // first, are skipped, and only Length bytes of GetBuffer are used, because the
+                // buffer can be larger than the data.
                 String data=System.Text.Encoding.UTF8.GetString(((MemoryStream)decryptionContainer).GetBuffer(), ACCESS_CONST, (int)decryptionContainer.Length-ACCESS_CONST);
                 
                 decryptionContainer.Close();
