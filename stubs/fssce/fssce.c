@@ -62,6 +62,12 @@ static void unix_path(const char *in, char *out, size_t size)
 {
     snprintf(out, size, "%s", in ? in : "");
     device_unix_path(out);
+    /* One separator where Mono joined "dir\" and a name with another ("dir//name"). */
+    char *w = out;
+    for (const char *r = out; *r; r++)
+        if (*r != '/' || w == out || w[-1] != '/')
+            *w++ = *r;
+    *w = 0;
     size_t n = strlen(device_dir());
     if (out[0] != '/' || (strncmp(out, device_dir(), n) == 0 && (out[n] == '/' || !out[n])))
         return;

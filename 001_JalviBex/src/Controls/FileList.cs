@@ -95,7 +95,9 @@ namespace Controls
 
 
 				// The icon is drawn at the row top and the name at x 25, both in one line of text.
-				g.DrawIcon(fileObj.Icon, 5, itemTop);
+				// A file whose icon could not be loaded gets no icon.
+				if (fileObj.Icon != null)
+					g.DrawIcon(fileObj.Icon, 5, itemTop);
                 
                 string shortenFile = Path.GetFileName(fileObj.Name);
                     g.DrawString(shortenFile, f1, new SolidBrush(textColor), 25, itemTop);

@@ -221,7 +221,9 @@ namespace Controls2
                 scrollbar.LargeChange = items.Count;
                 imageBuffer = new Bitmap(ClientSize.Width, ClientSize.Height);
             }
-            scrollbar.Maximum = items.Count - 1;
+            // An empty list keeps Maximum at 0: a Maximum of -1 would pull Minimum and Value down
+            // to -1, and the top row index would stay -1 once items come.
+            scrollbar.Maximum = Math.Max(items.Count - 1, 0);
         }
 
         /// <summary>

@@ -171,7 +171,9 @@ namespace Hosting
 				c = _state == OptionFlag.Selection ? Color.White : Color.DarkGray;
 				g.DrawLine(new Pen(c), 1, itemTop + ItemHeight, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 2), itemTop + ItemHeight);
 
-				g.DrawIcon(fromFile.Icon, 5, itemTop + 4);
+				// A file whose icon could not be loaded gets no icon.
+				if (fromFile.Icon != null)
+					g.DrawIcon(fromFile.Icon, 5, itemTop + 4);
 				if (fromFile.Visible)
 				{
 					g.DrawString(fromFile.Path, f1, new SolidBrush(textColor), 25, itemTop + 3);

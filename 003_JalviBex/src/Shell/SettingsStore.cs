@@ -15,7 +15,7 @@ namespace Shell
 		/// <summary>
 		/// Registry root.
 		/// </summary>
-		private const string RegistryRoot = @"Software\F-Secure\Anti-Virus";
+		internal const string RegistryRoot = @"Software\F-Secure\Anti-Virus";
 
 		/// <summary>
 		/// Changed event handler.
@@ -588,7 +588,7 @@ namespace Shell
 				//decrypt from buid number
 				MemoryStream dec = new MemoryStream();
 				
-				Controls.Decryptor.Decrypt(s,dec,cryptKey);
+				Hosting.LegacyFileCipher.EncryptStream(s,dec,cryptKey);
 
 				if(dec.Length<3)
 				{
@@ -659,7 +659,7 @@ namespace Shell
 				fs.WriteByte(0x00);
 				
 				//crypt and save
-				Controls.Encryptor.Encrypt(orig,fs,cryptKey);
+				Cipher.FileCipher.EncryptStream(orig,fs,cryptKey);
 
 				sw.Close();
 			}			

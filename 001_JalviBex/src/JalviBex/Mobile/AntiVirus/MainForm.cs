@@ -184,7 +184,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private void SubscribeMenuItem_Click(object sender, EventArgs e)
 		{
 			ScanStatus status = this.host.GetTaskRunner().GetStatus();
-			if (status != ScanStatus.Paused)
+			if (status != ScanStatus.Paused || !SubscriptionPluginProxy.CanCancelSubscription())
 			{
 				this.host.Shutdown();
 				return;

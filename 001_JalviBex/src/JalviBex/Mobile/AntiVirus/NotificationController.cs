@@ -1,6 +1,7 @@
 namespace JalviBex.Mobile.AntiVirus
 {
 	using System;
+	using DialogResult = System.Windows.Forms.DialogResult;
 	using global::Common;
 
 	/// <summary>
@@ -11,9 +12,12 @@ namespace JalviBex.Mobile.AntiVirus
 	{
 		private IAntiVirusHost host;
 
+		private NotificationCallback answerHandler;
+
 		public NotificationController(IAntiVirusHost host) : base(host)
 		{
 			this.host = host;
+			this.answerHandler = new NotificationCallback(this.OnAnswer);
 		}
 
 		/// <summary>
@@ -28,7 +32,53 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				return null;
 			}
+			item.AddChangeHandler(this.answerHandler);
 			return item;
+		}
+
+		/// <summary>
+		/// Yes starts what the question offers, through the same host calls as the main screen;
+		/// the current state may refuse it, as it refuses the main screen. A damaged database
+		/// leads to activation while not activated and to an update after, as the main screen's
+		/// real-time row does with the same text.
+		/// </summary>
+		private void OnAnswer(object sender, IndexEventArgs e)
+		{
+			if (e.Index != (int)DialogResult.Yes)
+			{
+				return;
+			}
+			switch (((IScanEntry)sender).GetThreat())
+			{
+			case NotificationKind.Welcome:
+				this.host.SetAutoScan(true);
+				break;
+			case NotificationKind.DatabaseCorrupted:
+				if (this.host.GetTaskRunner().GetStatus() == ScanStatus.Updating)
+				{
+					this.host.SetAutoScan(true);
+				}
+				else
+				{
+					this.host.SetNotifications(false);
+				}
+				break;
+			case NotificationKind.NewInfection:
+				this.host.Flush();
+				break;
+			case NotificationKind.DatabaseOutdated:
+			case NotificationKind.UpdateFailed:
+				this.host.SetNotifications(false);
+				break;
+			case NotificationKind.ServiceExpiring:
+			case NotificationKind.ServiceExpired:
+				this.host.Shutdown();
+				break;
+			case NotificationKind.ScanDevicePrompt:
+			case NotificationKind.MemoryCardInserted:
+				this.host.Refresh();
+				break;
+			}
 		}
 
 		/// <summary>

@@ -32,14 +32,22 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 			case ScreenKind.Main:
 				return new MainForm(host);
+			case ScreenKind.ScanProgress:
+				return new ScanProgressForm(host);
 			case ScreenKind.Report:
 				return new InfectedFilesForm(host);
+			case ScreenKind.InfectedFiles:
+				return new NotScannedFilesForm(host, (System.Collections.ArrayList)parameter);
 			case ScreenKind.ItemDetails:
 				return new InfectedFileDetailsForm(host, (uint)parameter);
 			case ScreenKind.FileDetails:
 				return new FileDetailsForm(host, (string)parameter);
 			case ScreenKind.Updates:
 				return new AboutForm(host);
+			case ScreenKind.Settings:
+				return new SettingsForm(host);
+			case ScreenKind.Message2:
+				return new MessageForm((object[])parameter);
 			default:
 				return null;
 			}

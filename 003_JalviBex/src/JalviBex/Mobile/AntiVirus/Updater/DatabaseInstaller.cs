@@ -15,22 +15,27 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			m_parent = parent;
 		}
 
+		public void Refresh()
+		{
+			RunDatabaseInstall();
+		}
+
 		public void RunDatabaseInstall()
 		{
-			m_parent.Session().SetStatus(Interop.Localizer.GetString("F.Update.InstallingDatabase"));
+			m_parent.Listener.SetStatusText(Interop.Localizer.GetString("F.Update.InstallingDatabase"));
 
-			if(m_parent.SoftwareUpdateOnly()) return;
+			if(m_parent.StopService) return;
 
 			//start updater service
-			m_parent.SendServiceCommand(0x0405);
+			m_parent.PostClientMessage(0x0405);
 
 			//wait
-			while(!m_parent.IsServiceDone())
+			while(!m_parent.HttpCancelled)
 			{
 				Thread.Sleep(100);
 			}
 
-			if(m_parent.ServiceResult() != 1)
+			if(m_parent.HttpCancelCode != 1)
 			{
 				//if update is cancelled the file is already deleted
 				try

@@ -49,7 +49,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			try
 			{
 				// Get product's customer identity
-				using (StreamReader xr = new StreamReader(AppPaths.KeyFilePath()))
+				using (StreamReader xr = new StreamReader(AppPaths.KeyFilePath))
 				{
 
 					string content = xr.ReadToEnd();

@@ -18,9 +18,14 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			m_parent = parent;
 		}
 
+		public void Refresh()
+		{
+			RunSelfUpdate();
+		}
+
 		public void RunSelfUpdate()
 		{
-			m_parent.Session().SetStatus(Interop.Localizer.GetString("F.Update.InstallingSoftwareUpdate"));
+			m_parent.Listener.SetStatusText(Interop.Localizer.GetString("F.Update.InstallingSoftwareUpdate"));
 
 			//tell the updater that we update software, so that the updater should not lose competition with us
 			Controls.RegistryHelper.WriteDword(Controls.RegistryHelper.HkeyClassesRoot,@"Software\F-Secure\Anti-Virus","SelfUpdate",1);
@@ -41,7 +46,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			{
 			}
 
-			m_parent.SetStopService(true);
+			m_parent.StopService = true;
 
 			app = @"\Windows\wceload.exe";
 			par = "\"" + Shell.AppPaths.CabPath + "\"";
@@ -54,17 +59,17 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					{	
 						psi = new AsyncSupport.ShellApi.ShellExecuteInfo();
 
-						psi.cbSize = (uint)Marshal.SizeOf(psi);
-						psi.fMask = SeeMaskFlagNoUi | SeeMaskNoCloseProcess;
-						psi.hwnd = IntPtr.Zero;
-						psi.hProcess = IntPtr.Zero;
-						psi.lpVerb = IntPtr.Zero;
-						psi.lpFile = (IntPtr)t;
-						psi.lpParameters = IntPtr.Zero;
-						psi.nShow = 0;
-						psi.lpDirectory = (IntPtr)s;
+						psi.Size = (uint)Marshal.SizeOf(psi);
+						psi.Mask = SeeMaskFlagNoUi | SeeMaskNoCloseProcess;
+						psi.WindowHandle = IntPtr.Zero;
+						psi.Process = IntPtr.Zero;
+						psi.Verb = IntPtr.Zero;
+						psi.File = (IntPtr)t;
+						psi.Parameters = IntPtr.Zero;
+						psi.Show = 0;
+						psi.Directory = (IntPtr)s;
 						AsyncSupport.ShellApi.ExecuteShell(ref psi);
-						Crypto.Kernel.WaitForObject(psi.hProcess,System.UInt32.MaxValue);
+						Crypto.Kernel.WaitForObject(psi.Process,System.UInt32.MaxValue);
 					}
 
 				}

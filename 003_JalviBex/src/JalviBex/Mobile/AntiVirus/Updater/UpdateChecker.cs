@@ -14,27 +14,32 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			m_parent = parent;
 		}
 
+		public void Refresh()
+		{
+			FileDecryptor();
+		}
+
 		public void FileDecryptor()
 		{
-			m_parent.Session().SetStatus(Interop.Localizer.GetString("F.Update.Initializing"));
+			m_parent.Listener.SetStatusText(Interop.Localizer.GetString("F.Update.Initializing"));
 			//init path session
-			m_parent.InitPaths();
+			string dataFolder = Shell.AppPaths.EnsureDataFolder;
 
-			Shell.SettingsStore v = m_parent.Session().Settings();
+			Shell.SettingsStore v = m_parent.Service.Settings;
 
 			//check if canceled
-			if(m_parent.IsCancelled())
+			if(m_parent.StopRequested)
 			{
 				throw new UpdateContext.UpdateCancelledException();
 			}
 
-			m_parent.Session().SetStatus(Interop.Localizer.GetString("F.Update.CheckingForUpdates"));
+			m_parent.Listener.SetStatusText(Interop.Localizer.GetString("F.Update.CheckingForUpdates"));
 
 			//update files
-			m_parent.UpdateFiles();
+			m_parent.Connect();
 
 			//check if canceled
-			if(m_parent.IsCancelled())
+			if(m_parent.StopRequested)
 			{
 				throw new UpdateContext.UpdateCancelledException();
 			}
@@ -44,58 +49,58 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			System.IO.MemoryStream memory = new System.IO.MemoryStream();
 
-			m_parent.Session().Post(v.UpdateServer,requestParameters,memory);
+			m_parent.Transfer.Post(v.UpdateServer,requestParameters,memory);
 
 			byte[] raw = memory.GetBuffer();
 
 			string cgi_result = System.Text.Encoding.ASCII.GetString(raw,0,(int)memory.Length);
 
-			UpdateResponse res = m_parent.Response();
+			UpdateResponse res = m_parent.Response;
 
 			res.Parse(cgi_result);
 
-			if(res.TransferStatus() == 1)
+			if(res.DeviceChanged == 1)
 			{
-				m_parent.Session().Notify(NotificationKind.SubscriptionTransferred);
+				m_parent.Listener.Notify(NotificationKind.SubscriptionTransferred);
 			}
 
-			m_parent.Session().Settings().SubscriptionExpiry = DateTime.ParseExact(res.ExpiryDate(),"dd.MM.yyyy",null);
-			m_parent.Session().Settings().SubscriptionNumber = res.SubscriptionNumber();
-			m_parent.Session().Settings().ServiceState = res.ServiceState();
+			m_parent.Service.Settings.SubscriptionExpiry = DateTime.ParseExact(res.SubscriptionExpires,"dd.MM.yyyy",null);
+			m_parent.Service.Settings.SubscriptionNumber = res.TicketNumber;
+			m_parent.Service.Settings.ServiceState = res.ServiceState;
 
 			//remember
-			m_parent.Session().Settings().Flush2();
+			m_parent.Service.Settings.Flush2();
 
 			//check if subscription have already expired
-			if(System.DateTime.Now.Date > m_parent.Session().Settings().SubscriptionExpiry)
+			if(System.DateTime.Now.Date > m_parent.Service.Settings.SubscriptionExpiry)
 			{
-				m_parent.SetSubscriptionExpired(true);
+				m_parent.SubscriptionExpired = true;
 			}
 
 			//check if newer version is available from AV1 service
-			if(res.DatabaseVersion() != "" && System.Convert.ToInt32(res.DatabaseVersion()) > m_parent.Session().DatabaseVersion())
+			if(res.LastSignatureId != "" && System.Convert.ToInt32(res.LastSignatureId) > m_parent.Service.ConnectionTimestamp)
 			{
-				m_parent.SetDatabaseUpdateAvailable(true);
+				m_parent.UpdateDatabase = true;
 			}
 
 			//check if the software need to be updated
-			string[] cgi=res.SoftwareVersion().Split(".".ToCharArray());
-			string[] file=res.FileVersion().Split(".".ToCharArray());
-			string[] actual=m_parent.Session().SoftwareVersion().Split(".".ToCharArray());
+			string[] cgi=res.SoftwareVersion.Split(".".ToCharArray());
+			string[] file=res.SoftwareVersionRequired.Split(".".ToCharArray());
+			string[] actual=m_parent.Service.ConnectionName.Split(".".ToCharArray());
 
 
 			//first, compare the versions from cgi output(need to be upgraded/downgraded?)
-			if(m_parent.CheckFileVersion() && (System.Convert.ToInt32(file[0])>=System.Convert.ToInt32(actual[0])))
+			if(m_parent.UpdateDatabase && (System.Convert.ToInt32(file[0])>=System.Convert.ToInt32(actual[0])))
 			{	
 				if(System.Convert.ToInt32(file[0])>System.Convert.ToInt32(actual[0])) {
-					m_parent.SetFileUpdateAvailable(true);
+					m_parent.UpdateSoftware = true;
 				}
 				else if(System.Convert.ToInt32(file[1])>=System.Convert.ToInt32(actual[1])) {
 					if(System.Convert.ToInt32(file[1])>System.Convert.ToInt32(actual[1])) {
-						m_parent.SetFileUpdateAvailable(true);
+						m_parent.UpdateSoftware = true;
 					}
 					else if(System.Convert.ToInt32(file[2])>System.Convert.ToInt32(actual[2])) {
-						m_parent.SetFileUpdateAvailable(true);
+						m_parent.UpdateSoftware = true;
 					}
 				}
 			}
@@ -108,19 +113,19 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			if(System.Convert.ToInt32(cgi[0])>=System.Convert.ToInt32(actual[0])) {
 				if(System.Convert.ToInt32(cgi[0])>System.Convert.ToInt32(actual[0])) {
-					m_parent.SetSoftwareUpdateAvailable(true);
+					m_parent.IsProductOnline = true;
 				}
 				else if(System.Convert.ToInt32(cgi[1])>=System.Convert.ToInt32(actual[1])) {
 					if(System.Convert.ToInt32(cgi[1])>System.Convert.ToInt32(actual[1])) {
-						m_parent.SetSoftwareUpdateAvailable(true);
+						m_parent.IsProductOnline = true;
 					}
 					else if(System.Convert.ToInt32(cgi[2])>System.Convert.ToInt32(actual[2])) {
-						m_parent.SetSoftwareUpdateAvailable(true);
+						m_parent.IsProductOnline = true;
 					}
 				}	
 			}
 
-			if(m_parent.SoftwareUpdateOnly() && !up_to_date)
+			if(m_parent.StopService && !up_to_date)
 			{
 				throw new System.Exception(string.Format(Interop.Localizer.GetString("M.Error.InternalError"),"20"));
 			}
@@ -130,13 +135,13 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		//build up the parameter set for cgi-server
 		private string GetParameters()
 		{
-			Shell.SettingsStore g=m_parent.Session().Settings();
-			Crypto.DeviceInfo config = m_parent.DeviceInfo();
+			Shell.SettingsStore g=m_parent.Service.Settings;
+			Crypto.DeviceInfo config = m_parent.DeviceInfo;
 			string s = "";
 			string p;
 
 			s += "PLATFORM=";
-			s += m_parent.Session().Platform();
+			s += m_parent.Platform;
 			p= g.CurrentKey;
 			if(p=="") p= g.UpdateContract;
 			s += "&KEY=";

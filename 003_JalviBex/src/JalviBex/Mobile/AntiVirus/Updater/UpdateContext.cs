@@ -40,10 +40,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		private UpdateService service = null;
 		private HttpTransfer transfer = null;
 		private UpdateResponse response = null;
-		private global::Crypto.c deviceInfo = null;
+		private global::Crypto.DeviceInfo deviceInfo = null;
 		private String reportClient = null;
 		private IntPtr connectionHandle = IntPtr.Zero;
 		private bool connected = false;
+		private bool stopService = false;
 
 		private bool isProductOnline = false;
 		private bool subscriptionExpired = false;
@@ -70,7 +71,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			{
 				// The client name is passed to the window call first, so ReportClient is only
 				// stored after that call returns.
-				global::Controls.c.A(Hwnd, value);
+				global::Controls.NativeMethods.SetWindowText(Hwnd, value);
 
 				reportClient = value;
 			}
@@ -106,23 +107,23 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				clientWindowName = value;
 				// Finds the client window by name and opens its process; when no window is found,
 				// ClientWindow stays zero and NotifyClient sends nothing.
-				clientWindow = global::Controls.c.A((string)null, value);
+				clientWindow = global::Controls.NativeMethods.FindWindow((string)null, value);
 				UInt32 processId = 0;
-				global::Controls.c.A(clientWindow, ref processId);
+				global::Controls.NativeMethods.GetWindowThreadProcessId(clientWindow, ref processId);
 				clientProcess = Kernel.OpenProcess(0, false, processId);
 			}
 		}
 
-		public global::Crypto.c DeviceInfo
+		public global::Crypto.DeviceInfo DeviceInfo
 		{
 			get
 			{
 				if (deviceInfo == null)
 				{
-					deviceInfo = new global::Crypto.c();
+					deviceInfo = new global::Crypto.DeviceInfo();
 					// A failed probe or an empty result throws; the cache is cleared first, so the
 					// next access probes again.
-					if (!deviceInfo.ke() || deviceInfo.a() == "")
+					if (!deviceInfo.Load() || deviceInfo.Imei() == "")
 					{
 						deviceInfo = null;
 						throw new Exception(Localizer.GetString("M.Error.UnableToGetDeviceInformation"));
@@ -199,6 +200,41 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		{
 			get { return transfer; }
 		}
+		public bool Connected
+		{
+			get { return connected; }
+		}
+
+		/// <summary>
+		/// Platform name sent with every request; the same id the subscription plug-in reports.
+		/// </summary>
+		public string Platform
+		{
+			get { return "SmartPhone"; }
+		}
+
+		/// <summary>
+		/// Set once the old software is being replaced: the client is not told anything more and
+		/// the database is left for the new software to install.
+		/// </summary>
+		public bool StopService
+		{
+			get { return stopService; }
+			set
+			{
+				stopService = value;
+				HideUserInterface = value;
+			}
+		}
+
+		/// <summary>
+		/// The client leaves Reboot=1 in the registry when the device must restart.
+		/// </summary>
+		public bool IsRestartRequired()
+		{
+			uint reboot = 0;
+			return RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, SettingsStore.RegistryRoot, "Reboot", ref reboot) && reboot == 1;
+		}
 
 		public UpdateListener Listener
 		{
@@ -252,19 +288,19 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			ConnectionManager.ConnectionInfo connectionInfo;
 			connectionInfo = new ConnectionManager.ConnectionInfo();
 			// The struct size must be set before the call for the native API to accept the struct.
-			connectionInfo.A = (uint)Marshal.SizeOf(connectionInfo);
-			connectionInfo.a = 1;
-			connectionInfo.B = 1;
-			connectionInfo.b = 32768;
-			connectionInfo.cn = 0;
-			connectionInfo.co = 0;
-			connectionInfo.cp = guidDestId;
-			connectionInfo.cq = IntPtr.Zero;
-			connectionInfo.C = 0;
-			connectionInfo.cr = IntPtr.Zero;
-			connectionInfo.c = 0;
-			connectionInfo.D = 0;
-			connectionInfo.d = 0;
+			connectionInfo.Size = (uint)Marshal.SizeOf(connectionInfo);
+			connectionInfo.Params = 1;
+			connectionInfo.Flags = 1;
+			connectionInfo.Priority = 32768;
+			connectionInfo.Exclusive = 0;
+			connectionInfo.Disabled = 0;
+			connectionInfo.DestinationNetwork = guidDestId;
+			connectionInfo.WindowHandle = IntPtr.Zero;
+			connectionInfo.Message = 0;
+			connectionInfo.LParam = IntPtr.Zero;
+			connectionInfo.MaxCost = 0;
+			connectionInfo.MinReceiveBandwidth = 0;
+			connectionInfo.MaxConnectionLatency = 0;
 
 			UInt32 pdwStatus = 0;
 
@@ -369,7 +405,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					throw new UpdateCancelledException();
 				}
 
-				new a(this).A();
+				new KeyUpdateTask(this).Execute();
 
 				if (SubscriptionExpired == true)
 				{
@@ -409,7 +445,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 					Listener.SetPhase(UpdatePhase.Downloading);
 
-					new b(this).A();
+					new DatabaseUpdateTask(this).Execute();
 				}
 
 				if (StopRequested == true)
@@ -427,7 +463,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 					Listener.SetPhase(UpdatePhase.Downloaded);
 
-					new B(this).A();
+					new SoftwareUpdateTask(this).Execute();
 				}
 
 				if (service.SkipControlset == true)
@@ -609,11 +645,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			if (post == false)
 			{
-				global::Controls.c.A(ClientWindow, (UInt32)type, wParam, lParam);
+				global::Controls.NativeMethods.SendMessage(ClientWindow, (UInt32)type, wParam, lParam);
 			}
 			else
 			{
-				global::Controls.c.a(ClientWindow, (UInt32)type, wParam, lParam);
+				global::Controls.NativeMethods.PostMessage(ClientWindow, (UInt32)type, wParam, lParam);
 			}
 		}
 	}

@@ -92,13 +92,13 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		}
 
 		/// <summary>
-		/// Capturing the mouse briefly lets WindowCapture.GetCapture return this form's native
+		/// Capturing the mouse briefly lets GetCapture return this form's native
 		/// handle; capture is released before returning.
 		/// </summary>
 		public IntPtr GetWindowHandle()
 		{
 			base.Capture = true;
-			this.parentWindow = WindowCapture.GetCapture();
+			this.parentWindow = global::Controls.NativeMethods.GetCapture();
 			base.Capture = false;
 			return this.parentWindow;
 		}
@@ -130,7 +130,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			this.textStatus.Height = 50;
 			// Download and install marks are reset to image 0 only when nothing is left to do: no
 			// restart, no pending install, and up to date.
-			if (!this.myScheduler.GetContext().IsRestartRequired() && !this.myScheduler.GetContext().HasPendingInstall() && outcome == UpdateOutcome.UpToDate)
+			if (!this.myScheduler.Context.IsRestartRequired() && !this.myScheduler.Context.StopService && outcome == UpdateOutcome.UpToDate)
 			{
 				this.DownloadUpdatesCheckBox.SetImageIndex(0);
 				this.InstallUpdatesCheckBox.SetImageIndex(0);
@@ -157,18 +157,18 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				{
 					// The connection dialog is left open when a restart is needed; other outcomes
 					// always close it if it was used.
-					if (this.myScheduler.UsedConnectionDialog() && !this.myScheduler.GetContext().IsRestartRequired())
+					if (this.myScheduler.UsedConnectionDialog() && !this.myScheduler.Context.IsRestartRequired())
 					{
 						ConnectionDialog.Close();
 					}
 					Cursor.Current = Cursors.Default;
 					string text = string.Empty;
-					if (this.myScheduler.IsFirstSetup())
+					if (this.myScheduler.HideControlset)
 					{
 						text = Localizer.GetString("F.Update.ProductActivationComplete") + " ";
 					}
 					text += Localizer.GetString("F.Update.VirusProtectionUpToDate");
-					if (this.myScheduler.GetContext().IsRestartRequired())
+					if (this.myScheduler.Context.IsRestartRequired())
 					{
 						text = text + " " + Localizer.GetString("M.ConfirmDeviceRestart.Msg");
 					}
@@ -185,7 +185,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					}
 					Cursor.Current = Cursors.Default;
 					this.mainMenuButtonCancel.Text = Localizer.GetString("B.Retry");
-					if (this.myScheduler.GetContext().IsUpdateBlocked())
+					if (this.myScheduler.Context.SubscriptionExpired)
 					{
 						this.mainMenuButtonCancel.Enabled = false;
 					}
@@ -257,7 +257,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					}
 					// When a restart is required the download step keeps its look and the bar
 					// stays visible.
-					if (!this.myScheduler.GetContext().IsRestartRequired())
+					if (!this.myScheduler.Context.IsRestartRequired())
 					{
 						this.DownloadUpdatesCheckBox.Font = this.myFontSmall;
 						this.DownloadUpdatesCheckBox.SetImageIndex(0);
@@ -275,7 +275,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					break;
 				case UpdatePhase.Installed:
 					// With an install still pending, the install step is not marked done.
-					if (!this.myScheduler.GetContext().HasPendingInstall())
+					if (!this.myScheduler.Context.StopService)
 					{
 						this.InstallUpdatesCheckBox.Font = this.myFontSmall;
 						this.InstallUpdatesCheckBox.SetImageIndex(0);
@@ -317,10 +317,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			this.InitializeComponent();
 			this.UpdateTexts();
 			this.UpdateLabels();
-			// The scheduler must be set before anything calls GetContext; InitializeComponent only
+			// The scheduler must be set before anything reads its Context; InitializeComponent only
 			// starts the timer, whose first tick comes later.
 			this.myScheduler = scheduler;
-			if (scheduler.IsFirstSetup())
+			if (scheduler.HideControlset)
 			{
 				this.configurationCaption = Localizer.GetString("F.Update.ProductActivation");
 			}
@@ -341,7 +341,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			try
 			{
 				UpdateService service = new UpdateService();
-				service.Run(args);
+				service.Start(args);
 			}
 			catch (Exception ex)
 			{
@@ -428,7 +428,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			this.mainMenuButtonCancel.Enabled = true;
 			this.textStatus.Text = "";
 			this.textStatus.Height = 40;
-			this.myScheduler.StartUpdate();
+			this.myScheduler.RunInBackground();
 		}
 
 		private void mainMenuButtonCancel_Click(object sender, EventArgs e)
@@ -440,7 +440,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				Cursor.Current = Cursors.WaitCursor;
 				this.mainMenuButtonCancel.Enabled = false;
 				// Cancel only sets a flag; the result comes back later through ApplyOutcome.
-				this.myScheduler.GetContext().SetCancelRequested(true);
+				this.myScheduler.Context.StopRequested = true;
 				return;
 			}
 			if (this.mainMenuButtonCancel.Text == Localizer.GetString("B.Retry"))
@@ -458,7 +458,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			// panel.
 			rectangle.Width--;
 			rectangle.Height--;
-			PanelPainter.DrawTextBoxWithTitle(e.Graphics, rectangle, Localizer.GetString("F.Update.Status"), Color.Black, this.myFontBoldSmall);
+			global::Common.GraphicsHelper.DrawLabelWithFont(e.Graphics, rectangle, Localizer.GetString("F.Update.Status"), Color.Black, this.myFontBoldSmall);
 		}
 
 		private void mainMenuButtonDone_Click(object sender, EventArgs e)
@@ -483,7 +483,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		{
 			// The handler is cleared first so the service stops calling into a form that is
 			// closing.
-			this.myScheduler.SetProgressHandler(null);
+			this.myScheduler.MainForm = null;
 			this.OnIdle();
 			ConnectionDialog.Close();
 		}

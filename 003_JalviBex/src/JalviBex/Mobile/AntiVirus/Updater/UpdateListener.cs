@@ -17,7 +17,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 	{
 		private IUpdateForm form = null;
 
-		private global::Crypto.A dispatcher = new global::Crypto.A();
+		private global::Crypto.WindowMessenger dispatcher = new global::Crypto.WindowMessenger();
 
 		private UpdateListener()
 		{
@@ -53,6 +53,16 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			Dispatch(new ProgressEventArgs(percent));
 		}
 
+		public void SetTotalSteps(int total)
+		{
+			Dispatch(new ProgressTotalEventArgs(total, false));
+		}
+
+		public void SetTotalBytes(int total)
+		{
+			Dispatch(new ProgressTotalEventArgs(total, true));
+		}
+
 		/// <summary>
 		/// The answer is read right after Dispatch returns, so this relies on the dispatcher
 		/// running the handler before it returns; otherwise the default false would come back.
@@ -71,7 +81,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		private void Dispatch(EventArgs e)
 		{
-			dispatcher.fq(new EventHandler(this.OnDispatched), null, e);
+			dispatcher.Invoke(new EventHandler(this.OnDispatched), null, e);
 		}
 
 		private void OnDispatched(object sender, EventArgs e)
@@ -116,6 +126,15 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			{
 				ProgressEventArgs ue = ((ProgressEventArgs)e);
 				form.UpdateProgress(ue.Value);
+			}
+
+			else if (e is ProgressTotalEventArgs)
+			{
+				ProgressTotalEventArgs ue = ((ProgressTotalEventArgs)e);
+				if (ue.Bytes)
+					form.SetTotalBytes(ue.Value);
+				else
+					form.SetTotalSteps(ue.Value);
 			}
 
 			else if (e is ConfirmEventArgs)
@@ -241,6 +260,32 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		public int Value
 		{
 			get { return value; }
+		}
+	}
+
+
+	/// <summary>
+	/// Total of a download: in bytes for the database, in steps for the software.
+	/// </summary>
+	public class ProgressTotalEventArgs : EventArgs
+	{
+		private int value;
+		private bool bytes;
+
+		public ProgressTotalEventArgs(int total, bool bytes)
+		{
+			value = total;
+			this.bytes = bytes;
+		}
+
+		public int Value
+		{
+			get { return value; }
+		}
+
+		public bool Bytes
+		{
+			get { return bytes; }
 		}
 	}
 

@@ -47,7 +47,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				// filled from the key file's custom ID and identity.
 				if (settings == null)
 				{
-					settings = new SettingsStore(AppPaths.IniPath());
+					settings = new SettingsStore(AppPaths.IniPath);
 					settings.ValidateStore();
 					if (settings.UpdateServer == "" || settings.UpdateContract == "")
 					{
@@ -71,6 +71,14 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			get { return context; }
 		}
 
+		/// <summary>
+		/// True when the run went through the connection manager.
+		/// </summary>
+		public bool UsedConnectionDialog()
+		{
+			return context.Connected;
+		}
+
 		public IUpdateForm MainForm
 		{
 			get { return form; }
@@ -81,7 +89,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		{
             try
             {
-                String s = "file:" + AppPaths.HelpPagePath();
+                String s = "file:" + AppPaths.HelpPagePath;
                 Kernel.CreateProcess("peghelp.exe", s, IntPtr.Zero, IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, (Kernel.ProcessInformation)null);
             }
             catch { }
@@ -99,7 +107,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				// The window handle with its low bit set is passed to the call below.
 				if (form.GetWindowHandle() != IntPtr.Zero)
 				{
-					global::Controls.c.A((IntPtr)((int)form.GetWindowHandle() | 0x01));
+					global::Controls.NativeMethods.SetForegroundWindow((IntPtr)((int)form.GetWindowHandle() | 0x01));
 				}
 			}
 		}
@@ -154,8 +162,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				userInterfaceShown = true;
 			}
 
-			global::AsyncSupport.A.au(new ForegroundMessageFilter(this));
-			global::AsyncSupport.A.au(new BackgroundHostForm());
+			global::Common.MessageLoop.RegisterFilter(new ForegroundMessageFilter(this));
+			global::Common.MessageLoop.RunWithForm(new HiddenForm());
 		}
 
 		/// <summary>

@@ -16,41 +16,48 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			_updaterForm = form;
 		}
 
+		public void Refresh()
+		{
+			Execute();
+		}
+
 		public void Execute()
 		{
-			UpdateResponse kd = _updaterForm.GetKeyDownloader();
-			SettingsStore keys = _updaterForm.GetConfig().GetSettings();
+			UpdateResponse kd = _updaterForm.Response;
+			SettingsStore keys = _updaterForm.Service.Settings;
 
 			String reqParams = getKeyDownloadParameters();
+			bool subscriptionSucceeded = false;
 
 			try
 			{
 				// Get the server response for subscribing
-				_updaterForm.GetMASubMgr().Download(
-								keys.UpdateServer(),
+				_updaterForm.Transfer.Post(
+								keys.UpdateServer,
 								reqParams,
 								null
 								);
+				subscriptionSucceeded = true;
 			}
 			finally
 			{
 				String subsKey = "";
-				if (keys.CurrentKey().Length != 0)
+				if (keys.CurrentKey.Length != 0)
 				{
-					subsKey = keys.CurrentKey();
+					subsKey = keys.CurrentKey;
 				}
 				else
 				{
-					subsKey = keys.UpdateContract();
+					subsKey = keys.UpdateContract;
 				}
 
 				//  Store the new subscriptions key we may have aquired
-				UpdateKeys(kd.GetNewKey(), subsKey);
+				UpdateKeys(kd.Key, subsKey);
 
 				// Store the key if subscription succesful
-				if (_updaterForm.GetMASubMgr().SubscriptionSucceeded())
+				if (subscriptionSucceeded)
 				{
-					_updaterForm.StoreNewKey(true);
+					_updaterForm.HasRestarted = true;
 				}
 			}
 		}
@@ -59,28 +66,28 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		// Construct the parameters to ask a new key with
 		private String getKeyDownloadParameters()
 		{
-			SettingsStore keys = _updaterForm.GetConfig().GetSettings();
+			SettingsStore keys = _updaterForm.Service.Settings;
 
 			String subsKey = "";
-			if (keys.CurrentKey().Length != 0)
+			if (keys.CurrentKey.Length != 0)
 			{
-				subsKey = keys.CurrentKey();
+				subsKey = keys.CurrentKey;
 			}
 			else
 			{
-				subsKey = keys.UpdateContract();
+				subsKey = keys.UpdateContract;
 			}
 
 
-			String url = "PLATFORM=" + _updaterForm.GetConfig().GetPlatform() + "&KEY=" + subsKey;
-			if (keys.LastKey().Length > 0) {
-				url += "&OLD_KEY=" + keys.LastKey();
+			String url = "PLATFORM=" + _updaterForm.Platform + "&KEY=" + subsKey;
+			if (keys.LastKey.Length > 0) {
+				url += "&OLD_KEY=" + keys.LastKey;
 			}
 
-			url += "&NEW_KEY=" + _updaterForm.GetKeyDownloader().GetNewKey();
-			url += "&IMEI=" + _updaterForm.GetConfig().GetImei();
+			url += "&NEW_KEY=" + _updaterForm.Response.Key;
+			url += "&IMEI=" + _updaterForm.DeviceInfo.Imei();
 			url += "&AVS_ID_CODE=";
-			url += keys.SubscriptionNumber();
+			url += keys.SubscriptionNumber;
 
 			return url;
 		}
@@ -88,10 +95,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		// Save db for subscribe information
 		private void UpdateKeys(String newKey, String key)
 		{
-			SettingsStore keys = _updaterForm.GetConfig().GetSettings();
+			SettingsStore keys = _updaterForm.Service.Settings;
 
-			keys.CurrentKey(newKey);
-			keys.LastKey(key);
+			keys.CurrentKey = newKey;
+			keys.LastKey = key;
 			keys.Flush2();
 		}
 	}
@@ -107,17 +114,22 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		}
 
 
+		public void Refresh()
+		{
+			Execute();
+		}
+
 		public void Execute()
 		{
-			_updaterForm.GetPortalDownloader().NotifyUser(Localizer.GetString("F.Update.DownloadingNewSoftwareUpdate"));
+			_updaterForm.Listener.SetStatusText(Localizer.GetString("F.Update.DownloadingNewSoftwareUpdate"));
 
-			_updaterForm.GetPortalDownloader().GetProgressBar().Max = Convert.ToInt32(_updaterForm.GetConfig().GetMaxProgress());
+			_updaterForm.Listener.SetTotalSteps(Convert.ToInt32(_updaterForm.Response.SoftwareSize));
 
 			// Download the software update package
-			String reqURL = "?PLATFORM=" + _updaterForm.GetConfig().GetPlatform() + "&KEY=" + _updaterForm.GetConfig().GetSettings().CurrentKey() + "&IMEI=" + _updaterForm.GetConfig().GetImei() + "&AVS_ID_CODE=";
-			reqURL += _updaterForm.GetConfig().GetSettings().SubscriptionNumber();
+			String reqURL = "?PLATFORM=" + _updaterForm.Platform + "&KEY=" + _updaterForm.Service.Settings.CurrentKey + "&IMEI=" + _updaterForm.DeviceInfo.Imei() + "&AVS_ID_CODE=";
+			reqURL += _updaterForm.Service.Settings.SubscriptionNumber;
 
-			String filename = AppPaths.CabPath();
+			String filename = AppPaths.CabPath;
 
 			FileStream fileStream = null;
 
@@ -138,8 +150,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			try
 			{
-				_updaterForm.GetPortalDownloader().Download(
-					_updaterForm.GetConfig().GetPortal() + reqURL,
+				_updaterForm.Transfer.Get(
+					_updaterForm.Response.SoftwareFileName + reqURL,
 					fileStream
 				);
 			}
@@ -160,17 +172,22 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			_updaterForm = form;
 		}
 
+		public void Refresh()
+		{
+			Execute();
+		}
+
 		public void Execute()
 		{
-			_updaterForm.GetPortalDownloader().NotifyUser(Localizer.GetString("F.Update.DownloadingDatabase"));
-			_updaterForm.GetPortalDownloader().GetProgressBar().Max = Convert.ToInt32(_updaterForm.GetConfig().GetMaxDbProgress());
+			_updaterForm.Listener.SetStatusText(Localizer.GetString("F.Update.DownloadingDatabase"));
+			_updaterForm.Listener.SetTotalBytes(Convert.ToInt32(_updaterForm.Response.DatabaseSize));
 
 
 			// Download the database file
-			String reqURL = "?PLATFORM=" + _updaterForm.GetConfig().GetPlatform() + "&KEY=" + _updaterForm.GetConfig().GetSettings().CurrentKey() + "&IMEI=" + _updaterForm.GetConfig().GetImei() + "&AVS_ID_CODE=";
-			reqURL += _updaterForm.GetConfig().GetSettings().SubscriptionNumber();
+			String reqURL = "?PLATFORM=" + _updaterForm.Platform + "&KEY=" + _updaterForm.Service.Settings.CurrentKey + "&IMEI=" + _updaterForm.DeviceInfo.Imei() + "&AVS_ID_CODE=";
+			reqURL += _updaterForm.Service.Settings.SubscriptionNumber;
 
-			String filename = AppPaths.NewDatabasePath();
+			String filename = AppPaths.NewDatabasePath;
 
 			FileStream fileStream = null;
 
@@ -191,8 +208,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			try
 			{
-			_updaterForm.GetPortalDownloader().Download(
-				_updaterForm.GetConfig().GetDatabases() + reqURL,
+			_updaterForm.Transfer.Get(
+				_updaterForm.Response.DatabaseFileName + reqURL,
 				fileStream
 			);
 
