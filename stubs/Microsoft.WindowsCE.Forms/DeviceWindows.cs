@@ -147,6 +147,8 @@ namespace Microsoft.WindowsCE.Forms
 
         internal static void SetTitle(IntPtr hwnd, string title)
         {
+            if (hwnd == IntPtr.Zero)
+                return;
             if (title.Length > 0)
                 coredll_win_register(hwnd, title);
             else

@@ -29,6 +29,7 @@ namespace Crypto
 		/// <summary>
 		/// Structure for Video utilities.
 		/// </summary>
+		[StructLayout(LayoutKind.Sequential)]
 		public class DibHeader
 		{
 			/// <summary>

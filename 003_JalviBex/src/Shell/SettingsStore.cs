@@ -596,7 +596,8 @@ namespace Shell
 					return false;
 				}
 
-				string res = Encoding.UTF8.GetString(dec.GetBuffer(),2,(int)dec.Length-2);
+				// The first 3 bytes are the UTF-8 byte order mark that Save's writer puts first.
+				string res = Encoding.UTF8.GetString(dec.GetBuffer(),3,(int)dec.Length-3);
 
 				dec.Close();
 

@@ -1,0 +1,33 @@
+using JalviBex.Mobile.AntiVirus;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("program")]
+    public class ProgramTests
+    {
+        private readonly RunningProgram program;
+
+        public ProgramTests(RunningProgram program)
+        {
+            this.program = program;
+        }
+
+        [Fact]
+        public void StartShowsTheMainScreen()
+        {
+            MainForm main = program.Screen<MainForm>();
+            Assert.True(main.Visible);
+        }
+
+        [Fact]
+        public void ASecondStartQuitsAtTheSingleInstanceCheck()
+        {
+            using (System.Diagnostics.Process second = Device.Start("Anti-Virus.exe", ""))
+            {
+                Assert.True(second.WaitForExit(30000), "a second Anti-Virus.exe kept running");
+                Assert.Equal(0, second.ExitCode);
+            }
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Common;
+using JalviBex.Mobile.AntiVirus;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Anti-Virus.exe started in this process as its Main starts it, on its own thread, for the tests of the
+    /// running program; ended as Menu > Exit ends it.
+    /// </summary>
+    public sealed class RunningProgram : IDisposable
+    {
+        private readonly Thread ui;
+        public readonly IAntiVirusHost Host;
+
+        public RunningProgram()
+        {
+            Device.WaitFor(() => true, 0);
+            MethodInfo main = typeof(AppLauncher).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            ui = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
+            ui.Start();
+            Assert.True(Device.WaitFor(() => Screen<MainForm>() != null, 60), "the main screen did not open");
+            Host = AppState.Current.Core;
+        }
+
+        /// <summary>The open screen of the given type, or null.</summary>
+        public T Screen<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>Runs the action on the program's thread, as its own handlers run.</summary>
+        public void OnUi(Action action)
+        {
+            Screen<HiddenForm>().Invoke(action);
+        }
+
+        public void Dispose()
+        {
+            OnUi(() => MessageLoop.Quit());
+            ui.Join(30000);
+        }
+    }
+
+    [CollectionDefinition("program")]
+    public class ProgramCollection : ICollectionFixture<RunningProgram>
+    {
+    }
+}
