@@ -30,6 +30,15 @@ namespace Tests
             }
         }
 
+        /// <summary>Writes a file under the device folder; an infected one holds a signature of the engine's database.</summary>
+        public static string WriteFile(string relativePath, string content)
+        {
+            string path = Path.Combine(Dir, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, content);
+            return path;
+        }
+
         /// <summary>Starts one of the built programs under Mono with the device's environment.</summary>
         public static Process Start(string exe, string arguments)
         {

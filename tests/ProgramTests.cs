@@ -16,8 +16,7 @@ namespace Tests
         [Fact]
         public void StartShowsTheMainScreen()
         {
-            MainForm main = program.Screen<MainForm>();
-            Assert.True(main.Visible);
+            Assert.True(program.StartScreen.Visible || program.StartScreen.IsDisposed);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -17,14 +19,21 @@ namespace Tests
     {
         private readonly Thread ui;
         public readonly IAntiVirusHost Host;
+        public readonly MainForm StartScreen;
 
         public RunningProgram()
         {
-            Device.WaitFor(() => true, 0);
+            // The files that the scan of the whole device meets: two infected, one clean, one it cannot read.
+            ScanTests.Infected = new string[] {
+                Device.WriteFile("My Documents/scan/a.txt", "mail TEST-SAMPLE-A:INFECTED end"),
+                Device.WriteFile("My Documents/scan/b.bin", "TEST-SAMPLE-B:INFECTED") };
+            Device.WriteFile("My Documents/scan/clean.txt", "nothing here");
+            Process.Start("mkfifo", "\"" + Path.Combine(Device.Dir, "My Documents/scan/pipe") + "\"").WaitForExit();
             MethodInfo main = typeof(AppLauncher).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             ui = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
             ui.Start();
             Assert.True(Device.WaitFor(() => Screen<MainForm>() != null, 60), "the main screen did not open");
+            StartScreen = Screen<MainForm>();
             Host = AppState.Current.Core;
         }
 

@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using JalviBex.Mobile.AntiVirus;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("program")]
+    public class ScanTests
+    {
+        public static string[] Infected;
+        private readonly RunningProgram program;
+
+        public ScanTests(RunningProgram program)
+        {
+            this.program = program;
+        }
+
+        private string PathOf(uint id)
+        {
+            string path;
+            UpdateResult state;
+            bool ready;
+            string[] names;
+            program.Host.GetHistory().TryGetDetails(id, -1, out path, out state, out ready, false, out names);
+            return path == null ? null : path.Replace('\\', '/').Replace("//", "/");
+        }
+
+        private List<string> Paths()
+        {
+            List<string> paths = new List<string>();
+            foreach (uint id in program.Host.GetHistory().GetIds())
+            {
+                paths.Add(PathOf(id));
+            }
+            return paths;
+        }
+
+        [Fact]
+        public void ScanAllFindsTheInfectedFilesAndListsWhatItCouldNotScan()
+        {
+            program.OnUi(() => program.Host.Refresh());
+            Assert.True(Device.WaitFor(() => program.Screen<NotScannedFilesForm>() != null, 120), "the scan did not end with the not-scanned files");
+            Assert.NotNull(program.Screen<InfectedFilesForm>());
+            foreach (string path in Infected)
+            {
+                Assert.Contains(path, Paths());
+                Assert.False(File.Exists(path), path + " was not put into quarantine");
+            }
+        }
+
+        [Fact]
+        public void AFileWrittenWhileRealTimeScanningIsOnIsQuarantinedAndAnnounced()
+        {
+            string path = Device.WriteFile("My Documents/live/new.txt", "TEST-SAMPLE-A:INFECTED");
+            Assert.True(Device.WaitFor(() => Paths().Contains(path), 30), "the new infection was not added");
+            Assert.False(File.Exists(path));
+            Assert.True(Device.WaitFor(() => program.Screen<MessageForm>() != null, 30), "no notification was shown");
+        }
+
+        [Fact]
+        public void AnInfectionIsReleasedQuarantinedAgainAndDeleted()
+        {
+            string path = Device.WriteFile("My Documents/items/x.txt", "TEST-SAMPLE-B:INFECTED");
+            Assert.True(Device.WaitFor(() => Paths().Contains(path), 30), "the infection was not added");
+            ThreatList history = program.Host.GetHistory();
+            uint id = 0;
+            foreach (uint each in history.GetIds())
+            {
+                if (PathOf(each) == path)
+                {
+                    id = each;
+                }
+            }
+
+            // Each action runs on the program's thread, as the list and details screens run them.
+            bool done = false;
+            program.OnUi(() => done = history.DeactivateItem(id));
+            Assert.True(done && File.Exists(path), "release did not put the file back");
+            program.OnUi(() => done = history.ActivateItem(id));
+            Assert.True(done && !File.Exists(path), "quarantine did not take the file away");
+            program.OnUi(() => done = history.TryRemove(id, -1));
+            Assert.True(done);
+            Assert.DoesNotContain(id, history.GetIds().Cast<uint>());
+            program.OnUi(() => done = history.DeactivateItem(id));
+            Assert.False(done || File.Exists(path), "a deleted file came back");
+        }
+    }
+}
