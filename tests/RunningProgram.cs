@@ -20,6 +20,7 @@ namespace Tests
         private readonly Thread ui;
         public readonly IAntiVirusHost Host;
         public readonly MainForm StartScreen;
+        private Form hidden;
 
         public RunningProgram()
         {
@@ -34,6 +35,7 @@ namespace Tests
             ui.Start();
             Assert.True(Device.WaitFor(() => Screen<MainForm>() != null, 60), "the main screen did not open");
             StartScreen = Screen<MainForm>();
+            Assert.True(Device.WaitFor(() => (hidden = Screen<HiddenForm>()) != null, 10));
             Host = AppState.Current.Core;
         }
 
@@ -46,7 +48,7 @@ namespace Tests
         /// <summary>Runs the action on the program's thread, as its own handlers run.</summary>
         public void OnUi(Action action)
         {
-            Screen<HiddenForm>().Invoke(action);
+            hidden.Invoke(action);
         }
 
         public void Dispose()

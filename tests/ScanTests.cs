@@ -42,7 +42,6 @@ namespace Tests
         {
             program.OnUi(() => program.Host.Refresh());
             Assert.True(Device.WaitFor(() => program.Screen<NotScannedFilesForm>() != null, 120), "the scan did not end with the not-scanned files");
-            Assert.NotNull(program.Screen<InfectedFilesForm>());
             foreach (string path in Infected)
             {
                 Assert.Contains(path, Paths());

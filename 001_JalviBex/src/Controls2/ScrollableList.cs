@@ -131,7 +131,8 @@ namespace Controls2
         {
             if (index < scrollbar.Value)
             {
-                scrollbar.Value = index;
+                // No selection (-1) scrolls to the first row.
+                scrollbar.Value = Math.Max(index, 0);
                 Refresh();
                 return;
             }

@@ -85,6 +85,9 @@ namespace JalviBex.Mobile.AntiVirus
 			ScanFormBase frm = (ScanFormBase)_uiForms[_uiForms.Count - 1];
 			// Sets the low bit of the handle before the call, then widens it through uint.
 			JalviBex.Common.PInvokeLibrary.Winuser.SetForegroundWindow((IntPtr)(long)(uint)((int)frm.GetWindowHandle() | 0x00000001));
+			// The device raises GotFocus for the form brought to the top; Mono's forms, whose focus
+			// goes to a child control, do not.
+			_UIWindow_GotFocus(frm, EventArgs.Empty);
 		}
 
 
