@@ -14,9 +14,10 @@ namespace Tests
         }
 
         [Fact]
-        public void StartShowsTheMainScreen()
+        public void AFirstStartShowsTheMainScreenAndTheWelcomeNotification()
         {
             Assert.True(program.StartScreen.Visible || program.StartScreen.IsDisposed);
+            Assert.NotNull(program.StartMessage);
         }
 
         [Fact]

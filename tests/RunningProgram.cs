@@ -20,6 +20,7 @@ namespace Tests
         private readonly Thread ui;
         public readonly IAntiVirusHost Host;
         public readonly MainForm StartScreen;
+        public readonly MessageForm StartMessage;
         private Form hidden;
 
         public RunningProgram()
@@ -36,6 +37,7 @@ namespace Tests
             Assert.True(Device.WaitFor(() => Screen<MainForm>() != null, 60), "the main screen did not open");
             StartScreen = Screen<MainForm>();
             Assert.True(Device.WaitFor(() => (hidden = Screen<HiddenForm>()) != null, 10));
+            StartMessage = WaitForMessage("N.Welcome.Msg");
             Host = AppState.Current.Core;
         }
 
@@ -43,6 +45,42 @@ namespace Tests
         public T Screen<T>() where T : Form
         {
             return Application.OpenForms.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>The open screen whose type has the given name (the plug-in's forms), or null.</summary>
+        public Form Screen(string typeName)
+        {
+            return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName);
+        }
+
+        /// <summary>Waits for the notification screen that shows the text of the given key.</summary>
+        public MessageForm WaitForMessage(string key)
+        {
+            string text = ResourceLocalizer.Translate(key);
+            MessageForm found = null;
+            Device.WaitFor(() => (found = Application.OpenForms.OfType<MessageForm>().FirstOrDefault(
+                f => f.Controls.Cast<Control>().Any(c => c.Text.StartsWith(text)))) != null, 30);
+            Assert.True(found != null, "no notification says: " + text);
+            return found;
+        }
+
+        /// <summary>Chooses the soft key or menu item with the given text, as the user does.</summary>
+        public void Click(Form form, string text)
+        {
+            OnUi(() => Find(form.Menu.MenuItems, text).PerformClick());
+        }
+
+        private static MenuItem Find(Menu.MenuItemCollection items, string text)
+        {
+            foreach (MenuItem item in items)
+            {
+                MenuItem found = item.Text == text ? item : Find(item.MenuItems, text);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
         }
 
         /// <summary>Runs the action on the program's thread, as its own handlers run.</summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using Common;
 using JalviBex.Mobile.AntiVirus;
 using Xunit;
 
@@ -50,12 +51,14 @@ namespace Tests
         }
 
         [Fact]
-        public void AFileWrittenWhileRealTimeScanningIsOnIsQuarantinedAndAnnounced()
+        public void AFileWrittenWhileRealTimeScanningIsOnIsQuarantinedAndItsNotificationOpensTheList()
         {
             string path = Device.WriteFile("My Documents/live/new.txt", "TEST-SAMPLE-A:INFECTED");
             Assert.True(Device.WaitFor(() => Paths().Contains(path), 30), "the new infection was not added");
             Assert.False(File.Exists(path));
-            Assert.True(Device.WaitFor(() => program.Screen<MessageForm>() != null, 30), "no notification was shown");
+            program.Click(program.WaitForMessage("N.NewInfection.Msg"), ResourceLocalizer.Translate("SP.Menu.Yes"));
+            Assert.True(Device.WaitFor(() => program.Screen<InfectedFilesForm>() != null || program.Screen<InfectedFileDetailsForm>() != null, 30),
+                "Yes did not open the infected files");
         }
 
         [Fact]

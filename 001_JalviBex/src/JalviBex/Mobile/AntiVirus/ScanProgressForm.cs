@@ -165,8 +165,9 @@ namespace JalviBex.Mobile.AntiVirus
 
 
 		/// <remarks>
-		/// The scan has ended: show the final counts, then hand the infections and the files that
-		/// were not scanned on to their screens.
+		/// The scan has ended: the screen closes, which ends the scan's state as ManualScanFinished
+		/// does, then hands the infections and the files that were not scanned on to their
+		/// screens (opened after it closes, since closing a screen closes those ranked above it).
 		/// </remarks>
 		private void ScanFinished(object o, EventArgs e)
 		{
@@ -175,10 +176,7 @@ namespace JalviBex.Mobile.AntiVirus
 				return;
 			}
 			this.scanning = false;
-			this.currentFile = "";
-			this.ShowProgress(o, e);
-			this.menuCancel.Text = ResourceLocalizer.Translate("SP.Menu.Done");
-			this.Invalidate();
+			this.Close();
 
 			if (this.filesInfected > 0)
 			{
@@ -192,7 +190,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 
 		/// <remarks>
-		/// Cancel while scanning, Done afterwards
+		/// Cancel stops the scan
 		/// </remarks>
 		private void MenuCancel_Click(object o, EventArgs e)
 		{
@@ -220,8 +218,7 @@ namespace JalviBex.Mobile.AntiVirus
 			using (Font titleFont = new Font("Nina", 11, FontStyle.Bold))
 			{
 				ea.Graphics.DrawImage(ImageResources.Logo, 0, 0);
-				string title = this.scanning ? "F.ScanProgress.Scanning" : "F.ScanProgress.Finished";
-				ea.Graphics.DrawString(ResourceLocalizer.Translate(title), titleFont, blackBrush, 8, 12);
+				ea.Graphics.DrawString(ResourceLocalizer.Translate("F.ScanProgress.Scanning"), titleFont, blackBrush, 8, 12);
 			}
 		}
 

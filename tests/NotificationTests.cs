@@ -1,0 +1,77 @@
+using System;
+using System.Windows.Forms;
+using Common;
+using JalviBex.Mobile.AntiVirus;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("program")]
+    public class NotificationTests
+    {
+        private readonly RunningProgram program;
+
+        public NotificationTests(RunningProgram program)
+        {
+            this.program = program;
+        }
+
+        [Fact]
+        public void WelcomeYesOpensThePluginsActivationScreenAndCancelReturns()
+        {
+            INotificationQueue queue = program.Host.GetScheduler();
+            program.OnUi(() =>
+            {
+                queue.Dismiss(new NotificationKind[] { NotificationKind.Welcome });
+                queue.Enqueue(DateTime.Now, NotificationKind.Welcome, null);
+            });
+            program.Click(program.WaitForMessage("N.Welcome.Msg"), ResourceLocalizer.Translate("SP.Menu.Yes"));
+
+            Form activation = null;
+            Assert.True(Device.WaitFor(() => (activation = program.Screen("ActivationForm")) != null, 30), "no activation screen");
+            Assert.IsType<UpdateActivationState>(AppState.Current);
+            program.Click(activation, "Cancel");
+            Assert.True(Device.WaitFor(() => AppState.Current is SetupState, 30), "cancelled activation did not end");
+            Assert.Equal("", program.Host.GetScanService().GetCurrentKey());
+        }
+
+        [Fact]
+        public void TheSettingsScreenSwitchesBothSettingsAndSavesThem()
+        {
+            Settings settings = program.Host.GetScanService();
+            bool realTime = settings.GetRealTimeScanEnabled(), automatic = settings.GetAutomaticUpdate();
+            try
+            {
+                program.OnUi(() => program.Host.ReloadSettings());
+                SettingsForm screen = null;
+                Assert.True(Device.WaitFor(() => (screen = program.Screen<SettingsForm>()) != null, 30));
+                program.OnUi(() =>
+                {
+                    foreach (Control control in screen.Controls)
+                    {
+                        if (control is CheckBox)
+                        {
+                            ((CheckBox)control).Checked = !((CheckBox)control).Checked;
+                        }
+                    }
+                });
+                program.Click(screen, ResourceLocalizer.Translate("SP.Menu.Done"));
+
+                Settings saved = new Settings(AppPaths.GetIniPath());
+                Assert.True(saved.TryLoad());
+                Assert.Equal(!realTime, saved.GetRealTimeScanEnabled());
+                Assert.Equal(!automatic, saved.GetAutomaticUpdate());
+                Assert.Equal(!realTime, program.Host.GetScanner().RealTimeScanningEnabled);
+            }
+            finally
+            {
+                program.OnUi(() =>
+                {
+                    settings.SetRealTimeScanEnabled(realTime);
+                    settings.SetAutomaticUpdate(automatic);
+                    settings.Save();
+                });
+            }
+        }
+    }
+}
