@@ -42,7 +42,8 @@ namespace Tests
         public void ScanAllFindsTheInfectedFilesAndListsWhatItCouldNotScan()
         {
             program.OnUi(() => program.Host.Refresh());
-            Assert.True(Device.WaitFor(() => program.Screen<NotScannedFilesForm>() != null, 120), "the scan did not end with the not-scanned files");
+            // The one file it could not read opens its details straight away.
+            Assert.True(Device.WaitFor(() => program.Screen<FileDetailsForm>() != null, 120), "the scan did not end with the file not scanned");
             foreach (string path in Infected)
             {
                 Assert.Contains(path, Paths());

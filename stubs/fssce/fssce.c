@@ -616,7 +616,8 @@ void fssce_3(int stop)
 }
 
 /* #14: scans one file. 0 = scanned (*id 0 clean, else the item id and *ts its timestamp),
- * 1 = stopped by #3, 2 = not scanned (unreadable, not a file, in the quarantine, engine stopped). */
+ * 1 = stopped by #3, 2 = not scanned (unreadable, not a file, engine stopped). The engine's own
+ * quarantine holds its files out of reach of any scan: they count as clean. */
 int fssce_14(const char *path, uint32_t *id, uint32_t *ts)
 {
     char upath[PATH_MAX], names[512], qdir[PATH_MAX];
@@ -628,8 +629,10 @@ int fssce_14(const char *path, uint32_t *id, uint32_t *ts)
     snprintf(qdir, sizeof qdir, "%s/" QUARANTINE_NAME, engine_dir);
     pthread_mutex_unlock(&lock);
     unix_path(path, upath, sizeof upath);
-    if (!on || under(upath, qdir))
+    if (!on)
         return 2;
+    if (under(upath, qdir))
+        return 0;
     switch (scan_file(upath, 1, names, sizeof names)) {
     case SCAN_ABORTED:
         return 1;

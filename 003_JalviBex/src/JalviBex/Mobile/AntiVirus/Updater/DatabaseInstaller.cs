@@ -29,8 +29,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			//start updater service
 			m_parent.PostClientMessage(0x0405);
 
-			//wait
-			while(!m_parent.HttpCancelled)
+			//wait (for nothing when no client was found to post to)
+			while(!m_parent.HttpCancelled && m_parent.ClientWindow != IntPtr.Zero)
 			{
 				Thread.Sleep(100);
 			}

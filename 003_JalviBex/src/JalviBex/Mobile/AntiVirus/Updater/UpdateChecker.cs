@@ -67,6 +67,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			m_parent.Service.Settings.SubscriptionExpiry = DateTime.ParseExact(res.SubscriptionExpires,"dd.MM.yyyy",null);
 			m_parent.Service.Settings.SubscriptionNumber = res.TicketNumber;
 			m_parent.Service.Settings.ServiceState = res.ServiceState;
+			m_parent.Service.Settings.ServiceWarningNotification = System.Convert.ToUInt32(res.ServiceWarningNotification);
+			m_parent.Service.Settings.ServiceCriticalWarningNotification = System.Convert.ToUInt32(res.ServiceCriticalWarningNotification);
+			m_parent.Service.Settings.UpdateWarningNotification = System.Convert.ToUInt32(res.UpdateWarningNotification);
+			m_parent.Service.Settings.UpdateCriticalWarningNotification = System.Convert.ToUInt32(res.UpdateCriticalWarningNotification);
 
 			//remember
 			m_parent.Service.Settings.Flush2();

@@ -593,6 +593,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 						SendClientMessage(UpdateMessage.Completed, (uint)0, (uint)bVersionsUpdated);
 					}
 
+					if (IsRestartRequired())
+						Listener.Notify(NotificationKind.RestartRequired);
+
 					Listener.SetPhase(UpdatePhase.Idle);
 					Listener.SetOutcome(UpdateOutcome.UpToDate);
 				}

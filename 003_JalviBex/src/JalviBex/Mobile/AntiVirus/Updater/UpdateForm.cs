@@ -207,6 +207,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					this.MarkCurrentStep(1);
 					break;
 			}
+			// A silent run whose form was never shown has nobody to press Done: it ends here.
+			if (!base.Visible)
+			{
+				global::Common.MessageLoop.Quit();
+			}
 		}
 
 		/// <summary>
@@ -377,6 +382,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		public void OnIdle()
 		{
+			global::Common.MessageLoop.Quit();
 		}
 
 		/// <summary>

@@ -52,9 +52,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					if (settings.UpdateServer == "" || settings.UpdateContract == "")
 					{
 						DeviceIdentity device = new DeviceIdentity();
-						// When the key file cannot be read these become null.
-						settings.UpdateServer = device.CustomId;
-						settings.UpdateContract = device.Identity;
+						// When the key file cannot be read these stay empty.
+						settings.UpdateServer = device.CustomId ?? "";
+						settings.UpdateContract = device.Identity ?? "";
 					}
 				}
 				return settings;

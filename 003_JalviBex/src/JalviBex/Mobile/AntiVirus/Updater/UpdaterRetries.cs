@@ -35,7 +35,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				_updaterForm.Transfer.Post(
 								keys.UpdateServer,
 								reqParams,
-								null
+								new MemoryStream()
 								);
 				subscriptionSucceeded = true;
 			}
