@@ -58,10 +58,15 @@ namespace Tests
         {
             string text = ResourceLocalizer.Translate(key);
             MessageForm found = null;
-            Device.WaitFor(() => (found = Application.OpenForms.OfType<MessageForm>().FirstOrDefault(
-                f => f.Controls.Cast<Control>().Any(c => c.Text.StartsWith(text)))) != null, 30);
+            Device.WaitFor(() => (found = Application.OpenForms.OfType<MessageForm>().FirstOrDefault(f => Shows(f, text))) != null, 30);
             Assert.True(found != null, "no notification says: " + text);
             return found;
+        }
+
+        /// <summary>Whether a control of the form, or of its panels, shows the text.</summary>
+        public static bool Shows(Control form, string text)
+        {
+            return form.Controls.Cast<Control>().Any(c => c.Text.Contains(text) || Shows(c, text));
         }
 
         /// <summary>Chooses the soft key or menu item with the given text, as the user does.</summary>
