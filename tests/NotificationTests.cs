@@ -1,3 +1,4 @@
+extern alias updater;
 using System;
 using System.Windows.Forms;
 using Common;
@@ -62,6 +63,11 @@ namespace Tests
                 Assert.Equal(!realTime, saved.GetRealTimeScanEnabled());
                 Assert.Equal(!automatic, saved.GetAutomaticUpdate());
                 Assert.Equal(!realTime, program.Host.GetScanner().RealTimeScanningEnabled);
+                // The updater reads the same file.
+                updater::Shell.SettingsStore store = new updater::Shell.SettingsStore(AppPaths.GetIniPath());
+                Assert.True(store.ValidateStore());
+                Assert.Equal(!realTime, store.RealtimeScan);
+                Assert.Equal(!automatic, store.AutomaticUpdate);
             }
             finally
             {

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Common;
+using Controls;
 using JalviBex.Mobile.AntiVirus;
 using Xunit;
 
@@ -31,6 +32,8 @@ namespace Tests
                 Device.WriteFile("My Documents/scan/b.bin", "TEST-SAMPLE-B:INFECTED") };
             Device.WriteFile("My Documents/scan/clean.txt", "nothing here");
             Process.Start("mkfifo", "\"" + Path.Combine(Device.Dir, "My Documents/scan/pipe") + "\"").WaitForExit();
+            // A pending restart whose marker file is gone: the start clears the flag.
+            RegistryHelper.WriteDword(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Reboot", 1);
             MethodInfo main = typeof(AppLauncher).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             ui = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
             ui.Start();
@@ -94,10 +97,16 @@ namespace Tests
             hidden.Invoke(action);
         }
 
+        /// <summary>Menu > Exit, answered Yes: the program's thread ends.</summary>
         public void Dispose()
         {
-            OnUi(() => MessageLoop.Quit());
-            ui.Join(30000);
+            MainForm main = Screen<MainForm>();
+            main.BeginInvoke(new MethodInvoker(() => Find(main.Menu.MenuItems, ResourceLocalizer.Translate("F.Main.MI.Exit")).PerformClick()));
+            Form question = null;
+            Assert.True(Device.WaitFor(() => (question = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResourceLocalizer.Translate("M.ConfirmExit.Caption"))) != null, 30),
+                "Exit did not ask");
+            question.Invoke(new MethodInvoker(() => question.Controls.OfType<Button>().First(b => b.Text == "Yes").PerformClick()));
+            Assert.True(ui.Join(30000), "the program did not end");
         }
     }
 
