@@ -54,8 +54,7 @@ namespace Tests
         [Fact]
         public void AboutOpensFromTheMenu()
         {
-            MainForm main = program.Screen<MainForm>();
-            program.Click(main, ResourceLocalizer.Translate("F.Main.MI.About"));
+            program.Click(program.MainScreen(), ResourceLocalizer.Translate("F.Main.MI.About"));
             Assert.True(Device.WaitFor(() => program.Screen<AboutForm>() != null, 30), "About did not open");
         }
 

@@ -50,6 +50,13 @@ namespace Tests
             return Application.OpenForms.OfType<T>().FirstOrDefault();
         }
 
+        /// <summary>The main screen, once it is open again after a job that closed it.</summary>
+        public MainForm MainScreen()
+        {
+            Assert.True(Device.WaitFor(() => Screen<MainForm>() != null, 30), "the main screen is not open");
+            return Screen<MainForm>();
+        }
+
         /// <summary>The open screen whose type has the given name (the plug-in's forms), or null.</summary>
         public Form Screen(string typeName)
         {
@@ -100,7 +107,7 @@ namespace Tests
         /// <summary>Menu > Exit, answered Yes: the program's thread ends.</summary>
         public void Dispose()
         {
-            MainForm main = Screen<MainForm>();
+            MainForm main = MainScreen();
             main.BeginInvoke(new MethodInvoker(() => Find(main.Menu.MenuItems, ResourceLocalizer.Translate("F.Main.MI.Exit")).PerformClick()));
             Form question = null;
             Assert.True(Device.WaitFor(() => (question = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResourceLocalizer.Translate("M.ConfirmExit.Caption"))) != null, 30),

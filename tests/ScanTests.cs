@@ -38,6 +38,13 @@ namespace Tests
             return paths;
         }
 
+        /// <summary>Waits for the infection that real-time scanning finds in the file, and gives its id.</summary>
+        private uint WaitForItem(string path)
+        {
+            Assert.True(Device.WaitFor(() => Paths().Contains(path), 30), "the infection was not added");
+            return program.Host.GetHistory().GetIds().Cast<uint>().First(id => PathOf(id) == path);
+        }
+
         [Fact]
         public void ScanAllFindsTheInfectedFilesAndListsWhatItCouldNotScan()
         {
@@ -63,19 +70,27 @@ namespace Tests
         }
 
         [Fact]
+        public void AStorageCardPutInIsAnnouncedAndTakenOutWithAReleasedInfectionOnIt()
+        {
+            string card = Path.Combine(Device.Dir, "Storage Card");
+            Directory.CreateDirectory(card);
+            program.WaitForMessage("N.MemoryCardInserted.Msg");
+            uint id = WaitForItem(Device.WriteFile("Storage Card/y.txt", "TEST-SAMPLE-A:INFECTED"));
+            bool released = false;
+            program.OnUi(() => released = program.Host.GetHistory().DeactivateItem(id));
+            Assert.True(released);
+
+            Directory.Delete(card, true);
+            program.WaitForMessage("N.MemoryCardRemoved.Msg");
+            Assert.DoesNotContain(id, program.Host.GetHistory().GetIds().Cast<uint>());
+        }
+
+        [Fact]
         public void AnInfectionIsReleasedQuarantinedAgainAndDeleted()
         {
             string path = Device.WriteFile("My Documents/items/x.txt", "TEST-SAMPLE-B:INFECTED");
-            Assert.True(Device.WaitFor(() => Paths().Contains(path), 30), "the infection was not added");
+            uint id = WaitForItem(path);
             ThreatList history = program.Host.GetHistory();
-            uint id = 0;
-            foreach (uint each in history.GetIds())
-            {
-                if (PathOf(each) == path)
-                {
-                    id = each;
-                }
-            }
 
             // Each action runs on the program's thread, as the list and details screens run them.
             bool done = false;

@@ -146,6 +146,12 @@ namespace Hosting
 				{
 					fromFile = (TrayItem)base.Items[i];
 				}
+				// An item whose details can no longer be read (its storage card was taken out) is
+				// about to be pruned from the list: it is not drawn.
+				if (fromFile == null)
+				{
+					continue;
+				}
 
 				Color textColor;
 				if (i == SelectedIndex && _state == OptionFlag.List)

@@ -1,0 +1,53 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using Common;
+using JalviBex.Mobile.AntiVirus;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("program")]
+    public class SubscriptionTests
+    {
+        private readonly RunningProgram program;
+
+        public SubscriptionTests(RunningProgram program)
+        {
+            this.program = program;
+        }
+
+        [Fact]
+        public void SubscribeShowsThePluginsSubscriptionScreenWithTheNumberAndDoneReturns()
+        {
+            // Begins behind the licence check: an activated, subscribed product, as the server once said.
+            Settings settings = program.Host.GetScanService();
+            program.OnUi(() =>
+            {
+                settings.SetCurrentKey("TESTKEY");
+                settings.SetServiceState(3);
+                settings.SetSubscriptionExpiry(DateTime.Now.AddYears(1));
+                settings.SetSubscriptionNumber("ABCD1210EFGH");
+                settings.Save();
+            });
+            try
+            {
+                program.Click(program.MainScreen(), ResourceLocalizer.Translate("F.Main.MI.Subscribe"));
+                Form subscription = null;
+                Assert.True(Device.WaitFor(() => (subscription = program.Screen("SubscriptionForm")) != null, 30), "no subscription screen");
+                FieldInfo number = subscription.GetType().BaseType.GetField("subNumber", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Equal("ABCD1210EFGH", number.GetValue(subscription));
+                program.Click(subscription, "Done");
+                Assert.True(Device.WaitFor(() => AppState.Current is SetupState, 30), "Done did not return");
+            }
+            finally
+            {
+                program.OnUi(() =>
+                {
+                    settings.SetCurrentKey("");
+                    settings.Save();
+                });
+            }
+        }
+    }
+}
