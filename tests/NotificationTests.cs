@@ -1,5 +1,6 @@
 extern alias updater;
 using System;
+using System.IO;
 using System.Windows.Forms;
 using Common;
 using JalviBex.Mobile.AntiVirus;
@@ -34,6 +35,37 @@ namespace Tests
             program.Click(activation, "Cancel");
             Assert.True(Device.WaitFor(() => AppState.Current is SetupState, 30), "cancelled activation did not end");
             Assert.Equal("", program.Host.GetScanService().GetCurrentKey());
+        }
+
+        [Fact]
+        public void ChangingTheDeviceClockMakesTheProgramCheckTheSubscriptionAgain()
+        {
+            // The first check runs 10 seconds after the start, the next one at noon: a check now comes from the clock.
+            Assert.True(Device.WaitFor(() => DateTime.Now > program.Started.AddSeconds(12), 20));
+            // Begins behind the licence check: a valid subscription that ends in 8 days.
+            Settings settings = program.Host.GetScanService();
+            program.OnUi(() =>
+            {
+                settings.SetCurrentKey("TESTKEY");
+                settings.SetServiceState(1);
+                settings.SetSubscriptionExpiry(DateTime.Now.AddDays(8));
+                settings.Save();
+            });
+            string clock = Path.Combine(Device.Dir, "clock");
+            try
+            {
+                File.WriteAllText(clock, "3600");
+                program.WaitForMessage("N.ServiceExpiring.Msg");
+            }
+            finally
+            {
+                File.Delete(clock);
+                program.OnUi(() =>
+                {
+                    settings.SetCurrentKey("");
+                    settings.Save();
+                });
+            }
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace Tests
         public readonly IAntiVirusHost Host;
         public readonly MainForm StartScreen;
         public readonly MessageForm StartMessage;
+        public readonly DateTime Started = DateTime.Now;
         private Form hidden;
 
         public RunningProgram()
@@ -66,7 +67,7 @@ namespace Tests
         /// <summary>Waits for the notification screen that shows the text of the given key.</summary>
         public MessageForm WaitForMessage(string key)
         {
-            string text = ResourceLocalizer.Translate(key);
+            string text = ResourceLocalizer.Translate(key).Split('{')[0];
             MessageForm found = null;
             Device.WaitFor(() => (found = Application.OpenForms.OfType<MessageForm>().FirstOrDefault(f => Shows(f, text))) != null, 30);
             Assert.True(found != null, "no notification says: " + text);
@@ -110,7 +111,7 @@ namespace Tests
             MainForm main = MainScreen();
             main.BeginInvoke(new MethodInvoker(() => Find(main.Menu.MenuItems, ResourceLocalizer.Translate("F.Main.MI.Exit")).PerformClick()));
             Form question = null;
-            Assert.True(Device.WaitFor(() => (question = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResourceLocalizer.Translate("M.ConfirmExit.Caption"))) != null, 30),
+            Assert.True(Device.WaitFor(() => (question = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResourceLocalizer.Translate("M.ConfirmExit.Caption") && f.Controls.OfType<Button>().Any(b => b.Text == "Yes"))) != null, 30),
                 "Exit did not ask");
             question.Invoke(new MethodInvoker(() => question.Controls.OfType<Button>().First(b => b.Text == "Yes").PerformClick()));
             Assert.True(ui.Join(30000), "the program did not end");
