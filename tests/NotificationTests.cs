@@ -42,15 +42,8 @@ namespace Tests
         {
             // The first check runs 10 seconds after the start, the next one at noon: a check now comes from the clock.
             Assert.True(Device.WaitFor(() => DateTime.Now > program.Started.AddSeconds(12), 20));
-            // Begins behind the licence check: a valid subscription that ends in 8 days.
-            Settings settings = program.Host.GetScanService();
-            program.OnUi(() =>
-            {
-                settings.SetCurrentKey("TESTKEY");
-                settings.SetServiceState(1);
-                settings.SetSubscriptionExpiry(DateTime.Now.AddDays(8));
-                settings.Save();
-            });
+            // A valid subscription that ends in 8 days.
+            program.Activate(1, DateTime.Now.AddDays(8));
             string clock = Path.Combine(Device.Dir, "clock");
             try
             {
@@ -60,11 +53,7 @@ namespace Tests
             finally
             {
                 File.Delete(clock);
-                program.OnUi(() =>
-                {
-                    settings.SetCurrentKey("");
-                    settings.Save();
-                });
+                program.Deactivate();
             }
         }
 

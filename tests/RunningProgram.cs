@@ -51,6 +51,32 @@ namespace Tests
             return Application.OpenForms.OfType<T>().FirstOrDefault();
         }
 
+        /// <summary>
+        /// Begins behind the licence check, which the server stand-in never passes: the product activated, with the
+        /// subscription state and end that a server once gave.
+        /// </summary>
+        public void Activate(int serviceState, DateTime expiry)
+        {
+            Settings settings = Host.GetScanService();
+            OnUi(() =>
+            {
+                settings.SetCurrentKey("TESTKEY");
+                settings.SetServiceState(serviceState);
+                settings.SetSubscriptionExpiry(expiry);
+                settings.Save();
+            });
+        }
+
+        /// <summary>Back to a product that is not activated.</summary>
+        public void Deactivate()
+        {
+            OnUi(() =>
+            {
+                Host.GetScanService().SetCurrentKey("");
+                Host.GetScanService().Save();
+            });
+        }
+
         /// <summary>The main screen, once it is open again after a job that closed it.</summary>
         public MainForm MainScreen()
         {

@@ -20,15 +20,11 @@ namespace Tests
         [Fact]
         public void SubscribeShowsThePluginsSubscriptionScreenWithTheNumberAndDoneReturns()
         {
-            // Begins behind the licence check: an activated, subscribed product, as the server once said.
-            Settings settings = program.Host.GetScanService();
+            program.Activate(3, DateTime.Now.AddYears(1));
             program.OnUi(() =>
             {
-                settings.SetCurrentKey("TESTKEY");
-                settings.SetServiceState(3);
-                settings.SetSubscriptionExpiry(DateTime.Now.AddYears(1));
-                settings.SetSubscriptionNumber("ABCD1210EFGH");
-                settings.Save();
+                program.Host.GetScanService().SetSubscriptionNumber("ABCD1210EFGH");
+                program.Host.GetScanService().Save();
             });
             try
             {
@@ -42,11 +38,7 @@ namespace Tests
             }
             finally
             {
-                program.OnUi(() =>
-                {
-                    settings.SetCurrentKey("");
-                    settings.Save();
-                });
+                program.Deactivate();
             }
         }
     }

@@ -66,15 +66,7 @@ namespace Tests
         [Fact]
         public void AnUpdateIsRefusedByTheServerAndBehindItsCheckANewDatabaseIsInstalledAndLoaded()
         {
-            // Begins behind the licence check: the product is activated and subscribed, as the server once said.
-            Settings settings = program.Host.GetScanService();
-            program.OnUi(() =>
-            {
-                settings.SetCurrentKey("TESTKEY");
-                settings.SetServiceState(3);
-                settings.SetSubscriptionExpiry(DateTime.Now.AddYears(1));
-                settings.Save();
-            });
+            program.Activate(3, DateTime.Now.AddYears(1));
             IDefinitionsUpdater updater = program.Host.GetDefinitionsUpdater();
             bool finished = false;
             EventHandler onFinished = (s, e) => finished = true;
