@@ -141,6 +141,7 @@ namespace Tests
                 "Exit did not ask");
             question.Invoke(new MethodInvoker(() => question.Controls.OfType<Button>().First(b => b.Text == "Yes").PerformClick()));
             Assert.True(ui.Join(30000), "the program did not end");
+            Directory.Delete(Device.Dir, true);
         }
     }
 
