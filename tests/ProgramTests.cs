@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Common;
 using Controls;
 using JalviBex.Mobile.AntiVirus;
@@ -52,10 +55,21 @@ namespace Tests
         }
 
         [Fact]
-        public void AboutOpensFromTheMenu()
+        public void AboutOpensFromTheMenuAndItsWebLinkOpensTheAddress()
         {
             program.Click(program.MainScreen(), ResourceLocalizer.Translate("F.Main.MI.About"));
-            Assert.True(Device.WaitFor(() => program.Screen<AboutForm>() != null, 30), "About did not open");
+            AboutForm about = null;
+            Assert.True(Device.WaitFor(() => (about = program.Screen<AboutForm>()) != null, 30), "About did not open");
+
+            // Enter on the selected link, as the device's keys give it.
+            string address = ResourceLocalizer.Translate("F.About.Hyperlink");
+            Control link = about.Controls.Cast<Control>().First(c => c.Text == address);
+            program.OnUi(() =>
+            {
+                link.GetType().GetProperty("SelectedIndex").SetValue(link, 1);
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new KeyPressEventArgs('\r') });
+            });
+            Assert.Contains(address, File.ReadAllText(Path.Combine(Device.Dir, "shell.log")));
         }
 
         [Fact]
