@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -70,6 +71,29 @@ namespace Tests
                 typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new KeyPressEventArgs('\r') });
             });
             Assert.Contains(address, File.ReadAllText(Path.Combine(Device.Dir, "shell.log")));
+        }
+
+        [Fact]
+        public void TheRealTimeRowSwitchesRealTimeScanningAndTheSwitchIsKept()
+        {
+            MainForm main = program.MainScreen();
+            Control rows = main.Controls.Cast<Control>().First(c => c.GetType().Name == "ThreatBar");
+            bool before = program.Host.GetScanService().GetRealTimeScanEnabled();
+            for (int i = 0; i < 2; i++)
+            {
+                // Enter on the first row, then Yes to its question.
+                main.BeginInvoke(new MethodInvoker(() =>
+                {
+                    rows.GetType().GetProperty("SelectedIndex").SetValue(rows, 0);
+                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(rows, new object[] { EventArgs.Empty });
+                }));
+                program.AnswerYes("");
+                bool expected = i == 0 ? !before : before;
+                Assert.True(Device.WaitFor(() => program.Host.GetScanner().RealTimeScanningEnabled == expected, 10), "the scanner was not switched");
+                Settings saved = new Settings(AppPaths.GetIniPath());
+                Assert.True(saved.TryLoad());
+                Assert.Equal(expected, saved.GetRealTimeScanEnabled());
+            }
         }
 
         [Fact]

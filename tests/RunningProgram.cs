@@ -106,6 +106,15 @@ namespace Tests
             return form.Controls.Cast<Control>().Any(c => c.Text.Contains(text) || Shows(c, text));
         }
 
+        /// <summary>Answers Yes to the program's question (a message box) with the given caption.</summary>
+        public void AnswerYes(string caption)
+        {
+            Form question = null;
+            Assert.True(Device.WaitFor(() => (question = Application.OpenForms.Cast<Form>().FirstOrDefault(
+                f => f.Text == caption && f.Controls.OfType<Button>().Any(b => b.Text == "Yes"))) != null, 30), "no question: " + caption);
+            question.Invoke(new MethodInvoker(() => question.Controls.OfType<Button>().First(b => b.Text == "Yes").PerformClick()));
+        }
+
         /// <summary>Chooses the soft key or menu item with the given text, as the user does.</summary>
         public void Click(Form form, string text)
         {
@@ -136,10 +145,7 @@ namespace Tests
         {
             MainForm main = MainScreen();
             main.BeginInvoke(new MethodInvoker(() => Find(main.Menu.MenuItems, ResourceLocalizer.Translate("F.Main.MI.Exit")).PerformClick()));
-            Form question = null;
-            Assert.True(Device.WaitFor(() => (question = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResourceLocalizer.Translate("M.ConfirmExit.Caption") && f.Controls.OfType<Button>().Any(b => b.Text == "Yes"))) != null, 30),
-                "Exit did not ask");
-            question.Invoke(new MethodInvoker(() => question.Controls.OfType<Button>().First(b => b.Text == "Yes").PerformClick()));
+            AnswerYes(ResourceLocalizer.Translate("M.ConfirmExit.Caption"));
             Assert.True(ui.Join(30000), "the program did not end");
             Directory.Delete(Device.Dir, true);
         }
