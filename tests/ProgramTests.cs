@@ -21,10 +21,14 @@ namespace Tests
         }
 
         [Fact]
-        public void AFirstStartShowsTheMainScreenAndTheWelcomeNotification()
+        public void TheMainScreenOfAProductNotActivatedOffersActivation()
         {
-            Assert.True(program.StartScreen.Visible || program.StartScreen.IsDisposed);
-            Assert.NotNull(program.StartMessage);
+            // The fixture saw the main screen and the welcome notification of the first start.
+            MainForm main = program.MainScreen();
+            string left = null;
+            program.OnUi(() => left = main.Menu.MenuItems[0].Text);
+            Assert.Equal(ResourceLocalizer.Translate("F.Main.B.Activate"), left);
+            Assert.Equal(ScanStatus.Updating, program.Host.GetTaskRunner().GetStatus());
         }
 
         [Fact]

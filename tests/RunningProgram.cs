@@ -20,9 +20,7 @@ namespace Tests
     {
         private readonly Thread ui;
         public readonly IAntiVirusHost Host;
-        public readonly MainForm StartScreen;
-        public readonly MessageForm StartMessage;
-        public readonly DateTime Started = DateTime.Now;
+        public readonly DateTime Started;
         private Form hidden;
 
         public RunningProgram()
@@ -39,9 +37,10 @@ namespace Tests
             ui = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
             ui.Start();
             Assert.True(Device.WaitFor(() => Screen<MainForm>() != null, 60), "the main screen did not open");
-            StartScreen = Screen<MainForm>();
+            Started = DateTime.Now;
             Assert.True(Device.WaitFor(() => (hidden = Screen<HiddenForm>()) != null, 10));
-            StartMessage = WaitForMessage("N.Welcome.Msg");
+            // A first start: the welcome notification comes with the main screen.
+            WaitForMessage("N.Welcome.Msg");
             Host = AppState.Current.Core;
         }
 

@@ -23,6 +23,12 @@ namespace Tests
             this.program = program;
         }
 
+        /// <summary>The version line of a database file of the scan engine stand-in.</summary>
+        private static uint VersionOf(string database)
+        {
+            return uint.Parse(File.ReadAllLines(database).First(l => l.StartsWith("version ")).Substring(8));
+        }
+
         private static uint DatabaseVersion()
         {
             uint engine, major, minor, database;
@@ -43,8 +49,8 @@ namespace Tests
                 Assert.True(updater.WaitForExit(60000), "the updater did not end");
             }
             program.OnUi(() => client.Dispose());
-            // 0x403: the run failed; its wParam 1 tells a silent run.
-            Assert.Equal(new int[] { 0x403, 1 }, client.Received);
+            // The run failed; wParam 1 tells a silent run.
+            Assert.Equal(new int[] { updater::Shell.UpdateMessage.Failed, 1 }, client.Received);
         }
 
         /// <summary>The window that the updater reports to, as 001's UpdateWindow is.</summary>
@@ -93,7 +99,7 @@ namespace Tests
                     MemoryStream answer = new MemoryStream();
                     context.Transfer.Post(context.Service.Settings.UpdateServer, "PLATFORM=" + context.Platform, answer);
                     context.Response.Parse(System.Text.Encoding.ASCII.GetString(answer.ToArray()));
-                    Assert.Equal(2u, DatabaseVersion());
+                    Assert.Equal(VersionOf(Path.Combine(Device.OutDir, "fsavppc.dat")), DatabaseVersion());
                     new Updater.DatabaseUpdateTask(context).Execute();
                     Assert.Equal(File.ReadAllBytes(Path.Combine(Device.OutDir, "updateserver", "fsavppc.dat")), File.ReadAllBytes(updater::Shell.AppPaths.NewDatabasePath));
                     new Updater.DatabaseInstaller(context).RunDatabaseInstall();
@@ -105,7 +111,7 @@ namespace Tests
                     server.Kill();
                 }
             }
-            Assert.Equal(3u, DatabaseVersion());
+            Assert.Equal(VersionOf(Path.Combine(Device.OutDir, "updateserver", "fsavppc.dat")), DatabaseVersion());
         }
 
         /// <summary>The updater's form reduced to what a run behind the check reports to; it asks nothing.</summary>

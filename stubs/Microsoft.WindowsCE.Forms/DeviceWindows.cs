@@ -244,7 +244,7 @@ namespace Microsoft.WindowsCE.Forms
                 return true;
             }
             int owner = coredll_win_owner(hwnd);
-            if (owner == 0)
+            if (owner == 0 || owner == pid)
                 return false;
             Packet p = new Packet { Kind = PktPost, FromPid = pid, Hwnd = (long)hwnd, Msg = msg, WParam = (long)wParam, LParam = (long)lParam };
             return coredll_win_send(owner, ref p) == 0;

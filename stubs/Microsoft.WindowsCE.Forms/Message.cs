@@ -11,10 +11,10 @@ namespace Microsoft.WindowsCE.Forms
         private IntPtr lParam;
         private IntPtr result;
 
-        public IntPtr HWnd { get { return hWnd; } set { hWnd = value; } }
-        public int Msg { get { return msg; } set { msg = value; } }
-        public IntPtr WParam { get { return wParam; } set { wParam = value; } }
-        public IntPtr LParam { get { return lParam; } set { lParam = value; } }
+        public IntPtr HWnd { get { return hWnd; } }
+        public int Msg { get { return msg; } }
+        public IntPtr WParam { get { return wParam; } }
+        public IntPtr LParam { get { return lParam; } }
         public IntPtr Result { get { return result; } set { result = value; } }
 
         public static Message Create(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)

@@ -98,6 +98,10 @@ int ConnMgrEstablishConnectionSync(void *info, void **connection, uint32_t timeo
     }
     if (status)
         *status = up ? STATUS_CONNECTED : STATUS_CONNECTIONFAILED;
+    if (!up && *connection) {
+        kernel_close(*connection, K_CONN);
+        *connection = NULL;
+    }
     return up && *connection ? S_OK : E_FAIL;
 }
 

@@ -42,7 +42,7 @@ struct event {
 struct process {
     struct object obj;
     pid_t pid;
-    int child, ended, exit_code;
+    int child, ended;
 };
 
 /* One lock guards the handle table and every object's state; waits sleep on one condition. */

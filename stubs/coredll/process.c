@@ -1,6 +1,6 @@
 /* Stand-in for the Windows Mobile process calls (coredll): ShellExecuteEx and CreateProcess start
  * a .exe with `mono` (its arguments passed on, the environment inherited) and give a process
- * handle that WaitForSingleObject waits on; OpenProcess, GetExitCodeProcess. As the device's
+ * handle that WaitForSingleObject waits on; OpenProcess. As the device's
  * system folder is searched by every program, the folder of this library (where the shared
  * stand-in assembly lies too) is put first on the started program's MONO_PATH and
  * LD_LIBRARY_PATH. ShellExecuteEx on a URL or any other document does not open it: the request
@@ -22,7 +22,6 @@
 #include <unistd.h>
 
 #define SEE_MASK_NOCLOSEPROCESS 0x40
-#define STILL_ACTIVE 259
 
 extern char **environ;
 
@@ -62,12 +61,10 @@ static void *reap(void *arg)
 {
     struct process *p = arg;
     int status = 0;
-    pid_t r;
-    while ((r = waitpid(p->pid, &status, 0)) < 0 && errno == EINTR)
+    while (waitpid(p->pid, &status, 0) < 0 && errno == EINTR)
         ;
     pthread_mutex_lock(&kernel_lock);
     p->ended = 1;
-    p->exit_code = r < 0 ? 0 : WIFEXITED(status) ? WEXITSTATUS(status) : 128 + WTERMSIG(status);
     kernel_wake();
     kernel_release(&p->obj);
     pthread_mutex_unlock(&kernel_lock);
@@ -278,19 +275,4 @@ void *OpenProcess(unsigned access_flags, int inherit, unsigned pid)
     if (!h)
         free(p);
     return h;
-}
-
-int GetExitCodeProcess(void *h, unsigned *code)
-{
-    pthread_mutex_lock(&kernel_lock);
-    struct process *p = (struct process *)kernel_get(h, K_PROCESS);
-    if (p && code) {
-        if (!p->ended && !p->child && kill(p->pid, 0) != 0 && errno == ESRCH)
-            p->ended = 1;
-        *code = p->ended ? (unsigned)p->exit_code : STILL_ACTIVE;
-    }
-    pthread_mutex_unlock(&kernel_lock);
-    if (!p)
-        errno = ERROR_INVALID_HANDLE;
-    return p != NULL;
 }

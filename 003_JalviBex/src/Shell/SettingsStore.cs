@@ -15,7 +15,12 @@ namespace Shell
 		/// <summary>
 		/// Registry root.
 		/// </summary>
-		internal const string RegistryRoot = @"Software\F-Secure\Anti-Virus";
+		private const string RegistryRoot = @"Software\F-Secure\Anti-Virus";
+
+		/// <summary>
+		/// The registry key that 001 and the updater share.
+		/// </summary>
+		internal static string RegistryPath { get { return RegistryRoot; } }
 
 		/// <summary>
 		/// Changed event handler.

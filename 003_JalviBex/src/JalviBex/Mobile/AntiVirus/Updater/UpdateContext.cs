@@ -233,7 +233,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		public bool IsRestartRequired()
 		{
 			uint reboot = 0;
-			return RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, SettingsStore.RegistryRoot, "Reboot", ref reboot) && reboot == 1;
+			return RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, SettingsStore.RegistryPath, "Reboot", ref reboot) && reboot == 1;
 		}
 
 		public UpdateListener Listener
@@ -358,6 +358,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			hasRestarted = false;
 
 			hideUserInterface = false; // UI not hidden yet
+			stopService = false;
 
 			try
 			{
