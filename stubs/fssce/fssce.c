@@ -24,8 +24,8 @@
 #include <time.h>
 #include <unistd.h>
 
-/* The device stand-in's PostMessage (stubs/coredll); weak, so the engine still runs without it. */
-extern int PostMessageW(void *hwnd, unsigned int msg, uintptr_t wParam, intptr_t lParam) __attribute__((weak));
+/* The device stand-in's PostMessage (stubs/coredll). */
+extern int PostMessageW(void *hwnd, unsigned int msg, uintptr_t wParam, intptr_t lParam);
 
 #define ENGINE_EPOCH 1
 #define ENGINE_MAJOR 0
@@ -126,17 +126,9 @@ static void find_engine_dir(void)
     }
 }
 
-/* rename, or copy and unlink across file systems; the parent folder of dst is made when missing. */
-static int move_file(const char *src, const char *dst)
+/* Copies src to dst (made anew); 0 when every byte was written. */
+static int copy_file(const char *src, const char *dst)
 {
-    char parent[PATH_MAX];
-    snprintf(parent, sizeof parent, "%s", dst);
-    *strrchr(parent, '/') = 0;
-    mkdir(parent, 0755);
-    if (rename(src, dst) == 0)
-        return 0;
-    if (errno != EXDEV)
-        return -1;
     FILE *in = fopen(src, "rb"), *out = in ? fopen(dst, "wb") : NULL;
     char buf[65536];
     size_t n;
@@ -148,9 +140,22 @@ static int move_file(const char *src, const char *dst)
         fclose(in);
     if (out && fclose(out) != 0)
         ok = 0;
-    if (!ok || unlink(src) != 0) {
-        if (out)
-            unlink(dst);
+    return ok ? 0 : -1;
+}
+
+/* rename, or copy and unlink across file systems; the parent folder of dst is made when missing. */
+static int move_file(const char *src, const char *dst)
+{
+    char parent[PATH_MAX];
+    snprintf(parent, sizeof parent, "%s", dst);
+    *strrchr(parent, '/') = 0;
+    mkdir(parent, 0755);
+    if (rename(src, dst) == 0)
+        return 0;
+    if (errno != EXDEV)
+        return -1;
+    if (copy_file(src, dst) != 0 || unlink(src) != 0) {
+        unlink(dst);
         return -1;
     }
     return 0;
@@ -419,11 +424,11 @@ static struct item *record(const char *path, const char *names, int *is_new)
 
 static void post(void *window, unsigned int msg, uintptr_t wparam, intptr_t lparam)
 {
-    if (window && PostMessageW)
+    if (window)
         PostMessageW(window, msg, wparam, lparam);
     else
-        fprintf(stderr, "fssce: message %u (%lu, %ld) not posted: %s\n", msg, (unsigned long)wparam,
-                (long)lparam, window ? "no PostMessageW in libcoredll" : "no window");
+        fprintf(stderr, "fssce: message %u (%lu, %ld) not posted: no window\n", msg, (unsigned long)wparam,
+                (long)lparam);
 }
 
 /* ---- real-time scanning: a thread watching the device folder with inotify ---- */
@@ -739,24 +744,14 @@ int fssce_16(const char *file, const char *key, const char *last_key)
     int result = 1;
     snprintf(active, sizeof active, "%s/" DB_NAME, engine_dir);
     snprintf(tmp, sizeof tmp, "%s.tmp", active);
-    FILE *in = running ? fopen(upath, "rb") : NULL, *out = in ? fopen(tmp, "wb") : NULL;
-    char buf[65536];
-    size_t n;
-    int ok = in && out;
-    while (ok && (n = fread(buf, 1, sizeof buf, in)) > 0)
-        ok = fwrite(buf, 1, n, out) == n;
-    if (in)
-        fclose(in);
-    if (out && fclose(out) != 0)
-        ok = 0;
-    if (ok && rename(tmp, active) == 0) {
+    if (running && copy_file(upath, tmp) == 0 && rename(tmp, active) == 0) {
         pthread_rwlock_wrlock(&db_lock);
         db_free(db);
         db = loaded;
         loaded = NULL;
         pthread_rwlock_unlock(&db_lock);
         result = 0;
-    } else if (out) {
+    } else if (running) {
         unlink(tmp);
     }
     pthread_mutex_unlock(&lock);
