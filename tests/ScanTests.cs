@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -55,6 +56,36 @@ namespace Tests
             {
                 Assert.Contains(path, Paths());
                 Assert.False(File.Exists(path), path + " was not put into quarantine");
+            }
+        }
+
+        [Fact]
+        public void CancelStopsARunningScan()
+        {
+            // 64 GB of holes: reading them to the end would take the engine minutes, so real-time scanning
+            // leaves the file alone meanwhile.
+            program.OnUi(() => program.Host.GetScanner().RealTimeScanningEnabled = false);
+            string big = Path.Combine(Device.Dir, "My Documents/big/zeros.bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(big));
+            using (FileStream file = File.Create(big))
+            {
+                file.SetLength(64L << 30);
+            }
+            try
+            {
+                program.OnUi(() => program.Host.Refresh());
+                ScanProgressForm scan = null;
+                Assert.True(Device.WaitFor(() => (scan = program.Screen<ScanProgressForm>()) != null, 30), "no scan started");
+                System.Threading.Thread.Sleep(2000);
+                DateTime asked = DateTime.Now;
+                program.Click(scan, ResourceLocalizer.Translate("SP.Menu.Cancel"));
+                Assert.True(Device.WaitFor(() => AppState.Current is SetupState && program.Screen<ScanProgressForm>() == null, 30), "the scan did not end");
+                Assert.True(DateTime.Now - asked < TimeSpan.FromSeconds(30), "the scan ran on after Cancel");
+            }
+            finally
+            {
+                File.Delete(big);
+                program.OnUi(() => program.Host.GetScanner().RealTimeScanningEnabled = true);
             }
         }
 
