@@ -62,15 +62,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private void MessageForm_Paint(object sender, PaintEventArgs e)
 		{
-			using (Pen pen = new Pen(Color.Black))
-			{
-				e.Graphics.DrawLine(pen, 0, 34, base.Width, 34);
-			}
-			e.Graphics.DrawImage(ImageResources.Logo, 0, 0);
-			using (Font font = new Font("Nina", 11f, FontStyle.Bold))
-			{
-				e.Graphics.DrawString(this.caption, font, Brushes.Black, 8f, 12f);
-			}
+			this.DrawHeader(e.Graphics, this.caption);
 			// AlertItem gives every notification one of these four icons.
 			e.Graphics.DrawIcon(this.icon == MessageBoxIcon.Question ? SystemIcons.Question : this.icon == MessageBoxIcon.Hand ? SystemIcons.Hand : this.icon == MessageBoxIcon.Exclamation ? SystemIcons.Exclamation : SystemIcons.Asterisk, 4, 40);
 		}

@@ -208,18 +208,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </remarks>
 		private void DrawScreen(object o, PaintEventArgs ea)
 		{
-			Brush blackBrush = new SolidBrush(Color.Black);
-
-			using (Pen blackPen = new Pen(Color.Black))
-			{
-				ea.Graphics.DrawLine(blackPen, 0, 34, Width, 34);
-			}
-
-			using (Font titleFont = new Font("Nina", 11, FontStyle.Bold))
-			{
-				ea.Graphics.DrawImage(ImageResources.Logo, 0, 0);
-				ea.Graphics.DrawString(ResourceLocalizer.Translate("F.ScanProgress.Scanning"), titleFont, blackBrush, 8, 12);
-			}
+			this.DrawHeader(ea.Graphics, ResourceLocalizer.Translate("F.ScanProgress.Scanning"));
 		}
 
 

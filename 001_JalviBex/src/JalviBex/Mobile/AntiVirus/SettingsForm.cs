@@ -41,15 +41,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private void SettingsForm_Paint(object sender, PaintEventArgs e)
 		{
-			using (Pen pen = new Pen(Color.Black))
-			{
-				e.Graphics.DrawLine(pen, 0, 34, base.Width, 34);
-			}
-			e.Graphics.DrawImage(ImageResources.Logo, 0, 0);
-			using (Font font = new Font("Nina", 11f, FontStyle.Bold))
-			{
-				e.Graphics.DrawString(ResourceLocalizer.Translate("F.Main.MI.Settings"), font, Brushes.Black, 8f, 12f);
-			}
+			this.DrawHeader(e.Graphics, ResourceLocalizer.Translate("F.Main.MI.Settings"));
 		}
 
 		/// <summary>
