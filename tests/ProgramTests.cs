@@ -94,9 +94,12 @@ namespace Tests
                 program.AnswerYes("");
                 bool expected = i == 0 ? !before : before;
                 Assert.True(Device.WaitFor(() => program.Host.GetScanner().RealTimeScanningEnabled == expected, 10), "the scanner was not switched");
-                Settings saved = new Settings(AppPaths.GetIniPath());
-                Assert.True(saved.TryLoad());
-                Assert.Equal(expected, saved.GetRealTimeScanEnabled());
+                // Read back as the next start reads it, once no save of the program is under way.
+                Assert.True(Device.WaitFor(() =>
+                {
+                    Settings saved = new Settings(AppPaths.GetIniPath());
+                    return saved.TryLoad() && saved.GetRealTimeScanEnabled() == expected;
+                }, 10), "the switch was not saved");
             }
         }
 
