@@ -66,15 +66,16 @@ namespace Tests
             AboutForm about = null;
             Assert.True(Device.WaitFor(() => (about = program.Screen<AboutForm>()) != null, 30), "About did not open");
 
-            // Enter on the selected link, as the device's keys give it.
+            // The device's keys through the program's own loop: Down to the placeholder row, Down to the link, Enter.
             string address = ResourceLocalizer.Translate("F.About.Hyperlink");
             Control link = about.Controls.Cast<Control>().First(c => c.Text == address);
-            program.OnUi(() =>
+            foreach (int[] key in new[] { new[] { 0x100, (int)Keys.Down }, new[] { 0x100, (int)Keys.Down }, new[] { 0x102, '\r' } })
             {
-                link.GetType().GetProperty("SelectedIndex").SetValue(link, 1);
-                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new KeyPressEventArgs('\r') });
-            });
-            Assert.Contains(address, File.ReadAllText(Path.Combine(Device.Dir, "shell.log")));
+                Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create(link.Handle, key[0], (IntPtr)key[1], IntPtr.Zero);
+                Microsoft.WindowsCE.Forms.MessageWindow.PostMessage(ref m);
+            }
+            string log = Path.Combine(Device.Dir, "shell.log");
+            Assert.True(Device.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains(address), 10), "the link did not open its address");
         }
 
         [Fact]

@@ -578,6 +578,8 @@ namespace Microsoft.WindowsCE.Forms
                     f.WindowState = FormWindowState.Normal;
                 f.BringToFront();
                 f.Activate();
+                // The device gives the keyboard to the window it raises; Mono without a window manager does not.
+                (f.ActiveControl ?? f).Focus();
             });
         }
     }

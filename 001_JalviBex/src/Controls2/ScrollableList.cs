@@ -203,6 +203,14 @@ namespace Controls2
             base.OnKeyDown(e);
         }
 
+        /// <summary>
+        /// The device hands every key to the focused list; the desktop keeps the arrows for moving focus.
+        /// </summary>
+        protected override bool IsInputKey(Keys keyData)
+        {
+            return keyData == Keys.Up || keyData == Keys.Down || base.IsInputKey(keyData);
+        }
+
         protected override void OnResize(EventArgs e)
         {
             // ItemHeight must be positive by now. Zero throws DivideByZeroException.
