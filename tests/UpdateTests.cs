@@ -6,6 +6,7 @@ using System.Linq;
 using System.Resources;
 using System.Threading;
 using System.Windows.Forms;
+using Common;
 using JalviBex.Mobile.AntiVirus;
 using Xunit;
 using Localizer = updater::Interop.Localizer;
@@ -104,6 +105,8 @@ namespace Tests
                     Assert.Equal(File.ReadAllBytes(Path.Combine(Device.OutDir, "updateserver", "fsavppc.dat")), File.ReadAllBytes(updater::Shell.AppPaths.NewDatabasePath));
                     new Updater.DatabaseInstaller(context).RunDatabaseInstall();
                     Assert.Equal(1, context.HttpCancelCode);
+                    // The end of a silent run that installed new definitions, as the updater reports it.
+                    context.SendClientMessage(updater::Shell.UpdateMessage.Completed, 1, 1);
                 }
                 finally
                 {
@@ -112,6 +115,23 @@ namespace Tests
                 }
             }
             Assert.Equal(VersionOf(Path.Combine(Device.OutDir, "updateserver", "fsavppc.dat")), DatabaseVersion());
+
+            // The notice of the new definitions asks to scan the device, and Yes scans it: a file that real-time
+            // scanning leaves alone is put into quarantine.
+            program.OnUi(() => program.Host.GetScanner().RealTimeScanningEnabled = false);
+            string path = Device.WriteFile("My Documents/updated/z.txt", "TEST-SAMPLE-A:INFECTED");
+            try
+            {
+                MessageForm notice = program.WaitForMessage("N.DatabaseUpdated.Msg");
+                Assert.True(RunningProgram.Shows(notice, ResourceLocalizer.Translate("N.DatabaseUpdated.Question")), "the notice asks nothing");
+                program.Click(notice, ResourceLocalizer.Translate("SP.Menu.Yes"));
+                Assert.True(Device.WaitFor(() => !File.Exists(path), 120), "Yes did not scan the device");
+                Assert.True(Device.WaitFor(() => AppState.Current is SetupState && program.Screen<ScanProgressForm>() == null, 120), "the scan did not end");
+            }
+            finally
+            {
+                program.OnUi(() => program.Host.GetScanner().RealTimeScanningEnabled = true);
+            }
         }
 
         /// <summary>The updater's form reduced to what a run behind the check reports to; it asks nothing.</summary>

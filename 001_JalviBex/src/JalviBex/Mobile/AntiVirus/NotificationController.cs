@@ -74,6 +74,7 @@ namespace JalviBex.Mobile.AntiVirus
 			case NotificationKind.ServiceExpired:
 				this.host.Shutdown();
 				break;
+			case NotificationKind.DatabaseUpdated:
 			case NotificationKind.ScanDevicePrompt:
 			case NotificationKind.MemoryCardInserted:
 				this.host.Refresh();
