@@ -1,8 +1,10 @@
 extern alias updater;
 using System;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using Common;
+using Controls;
 using JalviBex.Mobile.AntiVirus;
 using Xunit;
 
@@ -89,6 +91,17 @@ namespace Tests
                 Assert.True(store.ValidateStore());
                 Assert.Equal(!realTime, store.RealtimeScan);
                 Assert.Equal(!automatic, store.AutomaticUpdate);
+
+                // The id of the file's key, stored as the device stores a string, with its terminating null,
+                // still opens the file.
+                string key = AntiVirusApplication.GetRegistryKey(), id = "";
+                Assert.True(RegistryHelper.ReadString(RegistryHelper.HkeyClassesRoot, key, "id", ref id));
+                UIntPtr handle = UIntPtr.Zero;
+                Crypto.Registry.OpenKey(RegistryHelper.HkeyClassesRoot, key, 0, Crypto.Registry.RegAccess.None, ref handle);
+                byte[] stored = Encoding.Unicode.GetBytes(id + "\0");
+                Crypto.Registry.SetValue(handle, "id", 0, Crypto.Registry.RegValueType.String, stored, (uint)stored.Length);
+                Crypto.Registry.CloseKey(handle);
+                Assert.True(new Settings(AppPaths.GetIniPath()).TryLoad(), "the settings file no longer opens");
             }
             finally
             {
@@ -99,6 +112,27 @@ namespace Tests
                     settings.Save();
                 });
             }
+        }
+
+        [Fact]
+        public void TheSettingsFileCipherReadsBackTextOfEveryLengthAndRefusesAnotherKey()
+        {
+            // Around the cipher's chunks of 1000 bytes: nothing, a last chunk that pads to a whole chunk, a whole chunk.
+            foreach (int length in new int[] { 0, 995, 1000 })
+            {
+                byte[] text = Encoding.ASCII.GetBytes(new string('k', length));
+                MemoryStream encrypted = new MemoryStream(), decrypted = new MemoryStream();
+                Assert.True(Cipher.FileCipher.EncryptStream(new MemoryStream(text), encrypted, "123456789012"));
+                // Whatever the length, the last block carries the padding.
+                Assert.Equal(length / 8 * 8 + 8, encrypted.Length);
+                encrypted.Position = 0;
+                Assert.True(Hosting.LegacyFileCipher.EncryptStream(encrypted, decrypted, "123456789012"));
+                Assert.Equal(text, decrypted.ToArray());
+            }
+            // A file read with another id's key fails instead of leaving garbage as a success.
+            string plain = Device.WriteFile("cipher/plain.txt", "realtime=1"), sealedFile = plain + ".enc";
+            Assert.True(Cipher.FileCipher.EncryptFile(plain, sealedFile, "123456789012"));
+            Assert.False(Hosting.LegacyFileCipher.EncryptFile(sealedFile, plain + ".dec", "210987654321"));
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Cipher
 
         // Store password in the hash object.
         byte[] pOfsBytes = Encoding.UTF8.GetBytes(password);
-        if (!CryptoApi.CryptHashData(hKDF, pOfsBytes, (uint)password.Length, 0))
+        if (!CryptoApi.CryptHashData(hKDF, pOfsBytes, (uint)pOfsBytes.Length, 0))
         {
           Marshal.GetLastWin32Error();
           return false;
@@ -60,10 +60,12 @@ namespace Cipher
         do
         {
           size = (uint) istr.Read(buffer, 0, BUFFER_SIZE);
-          if (size == 0)
+          // An empty input still gets one final call, which writes its padding block.
+          if (size == 0 && istr.Length > 0)
             break;
 
-          bLast = size<BUFFER_SIZE;
+          // A chunk that ends the input is the last one, even when it fills the buffer.
+          bLast = size<BUFFER_SIZE || istr.Position == istr.Length;
 
           // Encrypt data.
           if (!CryptoApi.CryptEncrypt(hKey, 0, bLast, 0, buffer, ref size, (uint) CIPHERBLOCK_SIZE))
@@ -106,7 +108,8 @@ namespace Cipher
         fstrIn = new FileStream(inFile, FileMode.Open, FileAccess.Read, FileShare.Read);
         fstrOut = new FileStream(outFile, FileMode.Create, FileAccess.Write, FileShare.None);
 
-        EncryptStream(fstrIn, fstrOut, password);
+        if (!EncryptStream(fstrIn, fstrOut, password))
+          return false;
       }
       catch (Exception)
       {

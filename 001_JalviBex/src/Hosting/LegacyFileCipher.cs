@@ -38,7 +38,7 @@ namespace Hosting
 
         // Store password in the hash object.
         byte[] pOfsBytes = Encoding.UTF8.GetBytes(password);
-        if (!CryptoApi.CryptHashData(hKDF, pOfsBytes, (uint)password.Length, 0))
+        if (!CryptoApi.CryptHashData(hKDF, pOfsBytes, (uint)pOfsBytes.Length, 0))
         {
           Marshal.GetLastWin32Error();
           return false;
@@ -61,7 +61,8 @@ namespace Hosting
           if (size == 0)
             break;
 
-          bLast = size<BUFFER_SIZE;
+          // A chunk that ends the input is the last one, even when it fills the buffer.
+          bLast = size<BUFFER_SIZE || fstrIn.Position == fstrIn.Length;
 
           // Decrypt data.
           if (!CryptoApi.CryptDecrypt(hKey, 0, bLast, 0, buffer, ref size))
@@ -104,7 +105,8 @@ namespace Hosting
         fstrIn = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
         fstrOut = new FileStream(asFile, FileMode.Create, FileAccess.Write, FileShare.None);
 
-        EncryptStream(fstrIn, fstrOut, password);
+        if (!EncryptStream(fstrIn, fstrOut, password))
+          return false;
       }
       catch (Exception)
       {

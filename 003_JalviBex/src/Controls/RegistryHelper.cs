@@ -114,9 +114,8 @@ namespace Controls
 				data = new byte[size];
 				result = Crypto.Registry.QueryValue(key,name,IntPtr.Zero,ref type,data,ref size);
 				if(result!=0) return false;
-				// Decodes the whole buffer, so a stored terminating null stays at the end of the
-				// string.
-				value = System.Text.Encoding.Unicode.GetString(data,0,data.Length);
+				// A stored terminating null is not part of the string.
+				value = System.Text.Encoding.Unicode.GetString(data,0,data.Length).TrimEnd('\0');
 				return true;
 			} 
 			finally 
@@ -186,7 +185,7 @@ namespace Controls
 		public static int CloseKeyHandle(UIntPtr key) {return Crypto.Registry.FlushKey(key);}
 
 		/// <summary>
-		/// HKEY_LOCAL_MACHINE and HKEY_CURRENT_USER both map to 0x80000000 here.
+		/// HKEY_LOCAL_MACHINE maps to 0x80000000 here and HKEY_CURRENT_USER to 0x80000001.
 		/// </summary>
 		public static UIntPtr HkeyLocalMachine = Crypto.Registry.RootKey;
 		public static UIntPtr HkeyCurrentUser = Crypto.Registry.UserRootKey;

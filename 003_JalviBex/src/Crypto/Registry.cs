@@ -31,11 +31,11 @@ namespace Crypto
 		public const int MaxValueLength = 0;
 
 		/// <summary>
-		/// Predefined root handles are values with the high bit set; RootKey and UserRootKey share
-		/// one value.
+		/// Predefined root handles are values with the high bit set; UserRootKey is the current
+		/// user's root.
 		/// </summary>
 		public static UIntPtr RootKey = new UIntPtr((0x80000000));
-		public static UIntPtr UserRootKey = new UIntPtr((0x80000000));
+		public static UIntPtr UserRootKey = new UIntPtr((0x80000001));
 		public static UIntPtr ClassesRootKey = new UIntPtr((0x80000002));
 		public static UIntPtr OpenKeyHandle = new UIntPtr((0x80000000 + 4));
 
