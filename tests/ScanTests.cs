@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Windows.Forms;
 using Common;
 using JalviBex.Mobile.AntiVirus;
 using Xunit;
@@ -134,6 +135,15 @@ namespace Tests
             Assert.DoesNotContain(id, history.GetIds().Cast<uint>());
             program.OnUi(() => done = history.DeactivateItem(id));
             Assert.False(done || File.Exists(path), "a deleted file came back");
+
+            // Details asked for once it is gone open with no infections to list, and can be drawn.
+            program.OnUi(() => program.Host.SetTimeout(id));
+            InfectedFileDetailsForm details = null;
+            Assert.True(Device.WaitFor(() => (details = program.Screen<InfectedFileDetailsForm>()) != null, 30), "no details opened");
+            Control infections = details.Controls.Cast<Control>().First(c => c.GetType().Name == "ItemList");
+            program.OnUi(() => infections.Refresh());
+            program.Click(details, ResourceLocalizer.Translate("SP.Menu.Done"));
+            program.MainScreen();
         }
     }
 }

@@ -77,9 +77,11 @@ namespace Crypto
             int colWidh = getTextsWidht(imageBuffer);
 
 
-            imageBuffer.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+            using (SolidBrush back = new SolidBrush(BackColor))
+                imageBuffer.FillRectangle(back, ClientRectangle);
             int itemTop = 0;
-            imageBuffer.DrawLine(new Pen(Color.Black), 1, itemTop-4, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width:2), itemTop-4);
+            using (Pen line = new Pen(Color.Black))
+                imageBuffer.DrawLine(line, 1, itemTop-4, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width:2), itemTop-4);
 
             // data spesific vars
             int endRow = ((ScrollbarControl.Value + VisibleItemCount) < (base.Items.Count - 1) ? (ScrollbarControl.Value + VisibleItemCount) : base.Items.Count - 1);
@@ -95,16 +97,20 @@ namespace Crypto
                     Color textColor;
                     if (i == SelectedIndex)
                     {
-                        imageBuffer.FillRectangle(new SolidBrush(SystemColors.Highlight), 0, itemTop,
-                            ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
+                        using (SolidBrush highlight = new SolidBrush(SystemColors.Highlight))
+                            imageBuffer.FillRectangle(highlight, 0, itemTop,
+                                ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
                         textColor = GetContrastColor(SystemColors.Highlight);
                     }
                     else
                     {
                         textColor = SystemColors.WindowText;
                     }
-                    imageBuffer.DrawString(data.Text, f, new SolidBrush(textColor), LeftPadding, itemTop);
-                    imageBuffer.DrawString(data.Label, f, new SolidBrush(textColor), colWidh, itemTop);
+                    using (SolidBrush text = new SolidBrush(textColor))
+                    {
+                        imageBuffer.DrawString(data.Text, f, text, LeftPadding, itemTop);
+                        imageBuffer.DrawString(data.Label, f, text, colWidh, itemTop);
+                    }
                     itemTop = itemTop + ItemHeight;
 
                 }
@@ -115,12 +121,16 @@ namespace Crypto
         }
 
         /// <summary>
-        /// Items must be non-empty and the last item a LabelPair with non-null Text. Every
-        /// character of that Text but one becomes "0", then "." is added. For example, "12.5" is
-        /// measured as "000." plus 10 px.
+        /// An empty list has no second column. Otherwise the last item must be a LabelPair with
+        /// non-null Text. Every character of that Text but one becomes "0", then "." is added. For
+        /// example, "12.5" is measured as "000." plus 10 px.
         /// </summary>
         private int getTextsWidht(Graphics g)
         {
+            if (base.Items.Count == 0)
+            {
+                return 0;
+            }
             LabelPair lastData = (LabelPair)base.Items[base.Items.Count - 1];
             String widest = lastData.Text;
 
