@@ -107,6 +107,11 @@ namespace Tests
                     Assert.Equal(1, context.HttpCancelCode);
                     // The end of a silent run that installed new definitions, as the updater reports it.
                     context.SendClientMessage(updater::Shell.UpdateMessage.Completed, 1, 1);
+
+                    // A software update hands its package to the device's installer.
+                    new Updater.SelfUpdateInstaller(context).RunSelfUpdate();
+                    Controls.RegistryHelper.DeleteKey(Controls.RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "SelfUpdate");
+                    Assert.Contains("wceload.exe \"" + updater::Shell.AppPaths.CabPath + "\"", File.ReadAllText(Path.Combine(Device.Dir, "shell.log")));
                 }
                 finally
                 {

@@ -3,8 +3,8 @@
  * handle that WaitForSingleObject waits on; OpenProcess. As the device's
  * system folder is searched by every program, the folder of this library (where the shared
  * stand-in assembly lies too) is put first on the started program's MONO_PATH and
- * LD_LIBRARY_PATH. ShellExecuteEx on a URL or any other document does not open it: the request
- * is recorded in DEVICE_DIR/shell.log and on standard error. */
+ * LD_LIBRARY_PATH. ShellExecuteEx on a URL or any other document does not open it, nor a program
+ * that is not there: the request is recorded in DEVICE_DIR/shell.log and on standard error. */
 #define _GNU_SOURCE
 #include "kernel.h"
 #include "device.h"
@@ -202,6 +202,8 @@ int ShellExecuteEx(struct shell_execute_info *info)
         struct process *p = access(path, R_OK) == 0 ? start(path, params) : NULL;
         free(path);
         if (!p) {
+            /* A program of the device that is not here (its package installer among them). */
+            device_record("shell.log", "ShellExecuteEx: not started: %s%s%s", f, params ? " " : "", params ? params : "");
             errno = ERROR_FILE_NOT_FOUND;
             ok = 0;
         } else {

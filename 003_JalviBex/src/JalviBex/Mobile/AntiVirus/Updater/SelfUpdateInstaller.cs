@@ -64,12 +64,13 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 						psi.WindowHandle = IntPtr.Zero;
 						psi.Process = IntPtr.Zero;
 						psi.Verb = IntPtr.Zero;
-						psi.File = (IntPtr)t;
-						psi.Parameters = IntPtr.Zero;
+						psi.File = (IntPtr)s;
+						psi.Parameters = (IntPtr)t;
 						psi.Show = 0;
-						psi.Directory = (IntPtr)s;
+						psi.Directory = IntPtr.Zero;
 						AsyncSupport.ShellApi.ExecuteShell(ref psi);
 						Crypto.Kernel.WaitForObject(psi.Process,System.UInt32.MaxValue);
+						Crypto.Kernel.CloseHandle(psi.Process);
 					}
 
 				}

@@ -111,7 +111,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			//is already up to date
 			bool up_to_date = false;
 
-			if((System.Convert.ToInt32(cgi[0])>=System.Convert.ToInt32(file[0])) && (System.Convert.ToInt32(cgi[1])>=System.Convert.ToInt32(file[1])) && (System.Convert.ToInt32(cgi[2])>=System.Convert.ToInt32(file[2]))) {
+			if(new System.Version(res.SoftwareVersion) >= new System.Version(res.SoftwareVersionRequired)) {
 				up_to_date = true;
 			}
 

@@ -521,8 +521,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 			finally
 			{
-				// The connection is released on every exit path, but only if Connect succeeded.
-				if (connected)
+				// The connection is released on every exit path, whenever Connect got a handle.
+				if (connectionHandle != IntPtr.Zero)
 				{
 					Disconnect();
 				}

@@ -481,7 +481,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 			using (Font font = new Font("Nina", 11f, FontStyle.Bold))
 			{
-				e.Graphics.DrawString(this.configurationCaption, font, new SolidBrush(Color.Black), 8f, 12f);
+				using (SolidBrush brush = new SolidBrush(Color.Black))
+					e.Graphics.DrawString(this.configurationCaption, font, brush, 8f, 12f);
 			}
 		}
 
