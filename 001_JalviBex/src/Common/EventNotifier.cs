@@ -124,8 +124,8 @@ namespace Common
 		{
 			// Calling Start again first closes any handles from an earlier start.
 			this.ReleaseHandles();
-			// Throws if no handler has been added, because m_Handler is then null.
-			if (this.m_Handler.GetInvocationList().Length > 0)
+			// Nothing is listened to while no handler has been added.
+			if (this.m_Handler != null && this.m_Handler.GetInvocationList().Length > 0)
 			{
 				// Manual-reset event; the same name appears in the notification path below so the
 				// system can signal this event.

@@ -17,8 +17,8 @@ namespace Common
   {
     public static void DrawLabel(System.Drawing.Graphics g, Rectangle r, String text, Color c)
     {
-      Font font = new Font("Tahoma", 8, FontStyle.Bold);
-      DrawLabelWithFont(g, r, text, c, font);
+      using (Font font = new Font("Tahoma", 8, FontStyle.Bold))
+        DrawLabelWithFont(g, r, text, c, font);
     }
 
 
@@ -39,9 +39,11 @@ namespace Common
       g.DrawLine(pen, pt3.X, pt3.Y, pt4.X, pt4.Y);
       g.DrawLine(pen, pt4.X, pt4.Y, pt5.X, pt5.Y);
       g.DrawLine(pen, pt5.X, pt5.Y, pt6.X, pt6.Y);
+      pen.Dispose();
 
       Brush brush = new SolidBrush(c);
       g.DrawString(text, font, brush, r.Left + 4 + 4, r.Top);
+      brush.Dispose();
     }
 
     static public void DrawCenteredMessage(string str, Font font, Form w, SeverityLevel level, int y)
@@ -61,7 +63,8 @@ namespace Common
       int nw = (int) g.MeasureString(str, font).Width;
       int nx = (w.Width-nw)/2;
 
-      g.DrawString(str, font, new SolidBrush(Color.Black), nx, y);    
+      using (SolidBrush brush = new SolidBrush(Color.Black))
+        g.DrawString(str, font, brush, nx, y);
     }
 
     private GraphicsHelper()

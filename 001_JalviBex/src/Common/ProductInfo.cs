@@ -116,6 +116,8 @@ namespace Common
           if (m_strDeviceDescription.Length > 15)
             m_strDeviceDescription = m_strDeviceDescription.Substring(0, 15);
         }
+        else
+          return false;
       }
       finally
       {

@@ -62,7 +62,8 @@ namespace Controls
 		{
 			Graphics g = Graphics.FromImage(Buffer);
 
-			g.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+			using (SolidBrush back = new SolidBrush(BackColor))
+				g.FillRectangle(back, ClientRectangle);
 
 			int itemTop = 0;
 
@@ -83,8 +84,9 @@ namespace Controls
 				Color textColor;
 				if (i == SelectedIndex)
 				{
-					g.FillRectangle(new SolidBrush(SystemColors.Highlight), 0, itemTop,
-						ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
+					using (SolidBrush highlight = new SolidBrush(SystemColors.Highlight))
+						g.FillRectangle(highlight, 0, itemTop,
+							ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
 					textColor = GetContrastColor(SystemColors.Highlight);
 
 				}
@@ -100,7 +102,8 @@ namespace Controls
 					g.DrawIcon(fileObj.Icon, 5, itemTop);
                 
                 string shortenFile = Path.GetFileName(fileObj.Name);
-                    g.DrawString(shortenFile, f1, new SolidBrush(textColor), 25, itemTop);
+                using (SolidBrush text = new SolidBrush(textColor))
+                    g.DrawString(shortenFile, f1, text, 25, itemTop);
 
 				itemTop = itemTop + ItemHeight;
 			}

@@ -216,6 +216,11 @@ namespace Controls2
             // ItemHeight must be positive by now. Zero throws DivideByZeroException.
             int rows = ClientSize.Height / ItemHeight;
             scrollbar.Bounds = new Rectangle(ClientSize.Width - scrollbarWidth, 0, scrollbarWidth, ClientSize.Height);
+            // The buffer of the old size is released before one of the new size replaces it.
+            if (imageBuffer != null)
+            {
+                imageBuffer.Dispose();
+            }
             // When every item fits, the scrollbar hides and the buffer takes the full client
             // width.
             if (items.Count > rows)

@@ -129,7 +129,8 @@ namespace Hosting
 		{
 			Graphics g = Graphics.FromImage(Buffer);
 
-			g.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+			using (SolidBrush back = new SolidBrush(BackColor))
+				g.FillRectangle(back, ClientRectangle);
 
 			int itemTop = 0;
 
@@ -156,15 +157,17 @@ namespace Hosting
 				Color textColor;
 				if (i == SelectedIndex && _state == OptionFlag.List)
 				{
-					g.FillRectangle(new SolidBrush(SystemColors.Highlight), 0, itemTop,
-						ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
+					using (SolidBrush highlight = new SolidBrush(SystemColors.Highlight))
+						g.FillRectangle(highlight, 0, itemTop,
+							ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
 					textColor = GetContrastColor(SystemColors.Highlight);
 				}
 				else if (_state == OptionFlag.Selection)
 				{
-					g.FillRectangle(
-						new SolidBrush(SystemColors.Highlight), 0, itemTop,
-						ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
+					using (SolidBrush highlight = new SolidBrush(SystemColors.Highlight))
+						g.FillRectangle(
+							highlight, 0, itemTop,
+							ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
 					textColor = GetContrastColor(SystemColors.Highlight);
 				}
 				else
@@ -175,21 +178,24 @@ namespace Hosting
 
 				// The separator is white in selection mode and grey otherwise.
 				c = _state == OptionFlag.Selection ? Color.White : Color.DarkGray;
-				g.DrawLine(new Pen(c), 1, itemTop + ItemHeight, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 2), itemTop + ItemHeight);
+				using (Pen line = new Pen(c))
+					g.DrawLine(line, 1, itemTop + ItemHeight, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 2), itemTop + ItemHeight);
 
 				// A file whose icon could not be loaded gets no icon.
 				if (fromFile.Icon != null)
 					g.DrawIcon(fromFile.Icon, 5, itemTop + 4);
+				SolidBrush text = new SolidBrush(textColor);
 				if (fromFile.Visible)
 				{
-					g.DrawString(fromFile.Path, f1, new SolidBrush(textColor), 25, itemTop + 3);
+					g.DrawString(fromFile.Path, f1, text, 25, itemTop + 3);
 				}
 				else
 				{
-					g.DrawString(fromFile.Path, f3, new SolidBrush(textColor), 25, itemTop + 3);
+					g.DrawString(fromFile.Path, f3, text, 25, itemTop + 3);
 				}
 
-				g.DrawString(fromFile.Name, f1, new SolidBrush(textColor), 25, itemTop + (ItemHeight / 2));
+				g.DrawString(fromFile.Name, f1, text, 25, itemTop + (ItemHeight / 2));
+				text.Dispose();
 
 				itemTop = itemTop + ItemHeight;
 			}

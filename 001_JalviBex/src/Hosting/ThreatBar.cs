@@ -71,7 +71,8 @@ namespace Hosting
 
             Graphics imageBuffer = Graphics.FromImage(Buffer);
 
-            imageBuffer.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+            using (SolidBrush back = new SolidBrush(BackColor))
+                imageBuffer.FillRectangle(back, ClientRectangle);
 
             int itemTop = 0;
             // data spesific vars
@@ -83,15 +84,17 @@ namespace Hosting
                 Color textColor;
                 if (i == SelectedIndex)
                 {
-                    imageBuffer.FillRectangle(new SolidBrush(SystemColors.Highlight), 0, itemTop,
-                        ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
+                    using (SolidBrush highlight = new SolidBrush(SystemColors.Highlight))
+                        imageBuffer.FillRectangle(highlight, 0, itemTop,
+                            ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 0), ItemHeight);
                     textColor = GetContrastColor(SystemColors.Highlight);
                 }
                 else
                 {
                     textColor = SystemColors.WindowText;
                 }
-                    imageBuffer.DrawLine(new Pen(Color.DarkGray), 1, itemTop + ItemHeight, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 2), itemTop + ItemHeight);
+                    using (Pen line = new Pen(Color.DarkGray))
+                        imageBuffer.DrawLine(line, 1, itemTop + ItemHeight, ClientSize.Width - (ScrollbarControl.Visible ? ScrollbarControl.Width : 2), itemTop + ItemHeight);
                     
                     MenuEntry data = (MenuEntry)Items[i];
 
@@ -121,9 +124,13 @@ namespace Hosting
                     Rectangle rect = new Rectangle(5, itemTop+3, icon.Width, icon.Height);
 
                     imageBuffer.DrawImage(icon, rect, 0, 0, icon.Width, icon.Height, GraphicsUnit.Pixel, par);
-                    imageBuffer.DrawString(data.Caption, f3, new SolidBrush(textColor), 25, itemTop+3);
-                    // The description starts at half the row height, below the caption.
-                    imageBuffer.DrawString(data.Description, f1, new SolidBrush(textColor), 25, itemTop + (ItemHeight / 2));
+                    par.Dispose();
+                    using (SolidBrush text = new SolidBrush(textColor))
+                    {
+                        imageBuffer.DrawString(data.Caption, f3, text, 25, itemTop+3);
+                        // The description starts at half the row height, below the caption.
+                        imageBuffer.DrawString(data.Description, f1, text, 25, itemTop + (ItemHeight / 2));
+                    }
                 
                     itemTop = itemTop + ItemHeight;
             }

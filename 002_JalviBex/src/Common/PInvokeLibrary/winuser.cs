@@ -23,9 +23,9 @@ namespace JalviBex.Common.PInvokeLibrary
         public const ushort QS_ALLINPUT = (QS_INPUT | QS_POSTMESSAGE | QS_TIMER | QS_PAINT | QS_SENDMESSAGE);
 
         // Message Constants
-        public ushort PM_NOREMOVE = 0x0000;
-        public ushort PM_REMOVE = 0x0001;
-        public ushort PM_NOYIELD = 0x0002;
+        public const ushort PM_NOREMOVE = 0x0000;
+        public const ushort PM_REMOVE = 0x0001;
+        public const ushort PM_NOYIELD = 0x0002;
         /// <summary>
         /// Message passed to SendMessage to change an edit control's input mode.
         /// </summary>

@@ -148,6 +148,7 @@ namespace JalviBex.Mobile.AntiVirus
 				{
 					ea.Graphics.DrawString(ResourceLocalizer.Translate("F.Main.MI.About"), titleFont, blackBrush, 8, 12);
 				}
+				blackBrush.Dispose();
 
 				using (Font textFont = new Font("Nina", 10, FontStyle.Regular))
 				{

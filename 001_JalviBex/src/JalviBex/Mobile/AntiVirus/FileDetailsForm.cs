@@ -79,6 +79,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				e.Graphics.DrawString(ResourceLocalizer.Translate("SP.NotScannedFileDetails.NotScannedFileDetails"), font, brush, 8f, 12f);
 			}
+			brush.Dispose();
 			// The icon is loaded again on every paint; a null icon skips drawing, and using on
 			// null is allowed.
 			Icon icon = IconLoader.LoadIconFromFile(this.filePath, true);

@@ -114,12 +114,13 @@ namespace JalviBex.Mobile.AntiVirus
 			// Title
 			using (Font titleFont = new Font("Nina", 11, FontStyle.Bold))
 			{
-				ea.Graphics.DrawString(
-					ResourceLocalizer.Translate("F.InfectedFileDetails.InfectedFileDetails"),
-					titleFont,
-					new SolidBrush(Color.Black),
-					8,
-					12);
+				using (SolidBrush titleBrush = new SolidBrush(Color.Black))
+					ea.Graphics.DrawString(
+						ResourceLocalizer.Translate("F.InfectedFileDetails.InfectedFileDetails"),
+						titleFont,
+						titleBrush,
+						8,
+						12);
 			}
 
 			// Icon

@@ -111,6 +111,7 @@ namespace JalviBex.Mobile.AntiVirus
 				ea.Graphics.DrawImage(ImageResources.Logo, 0, 0);
 				ea.Graphics.DrawString(ResourceLocalizer.Translate("F.InfectedFiles.InfectedFiles"), titleFont, blackBrush, 8, 12);
 			}
+			blackBrush.Dispose();
 		}
 
 
@@ -175,13 +176,16 @@ namespace JalviBex.Mobile.AntiVirus
 					{
 						// The list-changed handler is detached while several files are deleted, so
 						// one DataUpdate follows instead of one refresh per file. It is attached
-						// again afterwards.
+						// again afterwards, also when the delete fails.
 						this.antiVirusNotifier.GetHistory().ItemRemoved -= this.antiVirusListChangedHandler;
 						FileActions.ConfirmAndDeleteSelected(this.antiVirusNotifier, selectedItems);
-						this.antiVirusNotifier.GetHistory().ItemRemoved += this.antiVirusListChangedHandler;
 					}
 					catch
 					{
+					}
+					finally
+					{
+						this.antiVirusNotifier.GetHistory().ItemRemoved += this.antiVirusListChangedHandler;
 					}
 
 					// Draw the screen

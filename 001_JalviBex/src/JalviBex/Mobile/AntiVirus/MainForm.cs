@@ -127,6 +127,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				e.Graphics.DrawString("F-Secure Anti-Virus", font, brush, 8f, 12f);
 			}
+			brush.Dispose();
 		}
 
 		private void MainForm_Closing(object sender, CancelEventArgs e)

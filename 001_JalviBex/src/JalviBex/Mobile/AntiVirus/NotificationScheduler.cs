@@ -104,6 +104,8 @@ namespace JalviBex.Mobile.AntiVirus {
             }
 
             notifications.Clear();
+            scheduleTimer.Dispose();
+            expiryTimer.Dispose();
          }
 
          this.disposed = true;
@@ -113,7 +115,8 @@ namespace JalviBex.Mobile.AntiVirus {
 
       /// <summary>
       /// Delay in milliseconds from ticks: 10,000 ticks per millisecond, e.g. 25,000,000 ticks
-      /// gives 2500 ms. Past-due entries clamp to 1 ms since the interval must be positive.
+      /// gives 2500 ms. Past-due entries clamp to 1 ms since the interval must be positive, and
+      /// entries due in more than about 24 days to the largest interval a timer takes.
       /// </summary>
       private void Reschedule() {
          scheduleTimer.Enabled = false;
@@ -124,7 +127,7 @@ namespace JalviBex.Mobile.AntiVirus {
          IScanEntry next = GetNext();
          if (next != null) {
             long delta = next.GetScanDate().Ticks - DateTime.Now.Ticks;
-            scheduleTimer.Interval = Math.Max(1, (int)(delta / 10000));
+            scheduleTimer.Interval = (int)Math.Max(1, Math.Min(int.MaxValue, delta / 10000));
             scheduleTimer.Enabled = true;
          }
       }

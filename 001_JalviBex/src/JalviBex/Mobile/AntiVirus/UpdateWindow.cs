@@ -502,6 +502,8 @@ namespace JalviBex.Mobile.AntiVirus
 			if (Crypto.Kernel.WaitForObject(m_hndUpdaterProcess, 0) != WaitTimeout)
 			{
 				m_UiCheckTimer.Enabled = false;
+				Crypto.Kernel.CloseHandle(m_hndUpdaterProcess);
+				m_hndUpdaterProcess = IntPtr.Zero;
 
 				this._SelfUpdateFinished();
 				this._UpdateFinished();

@@ -59,7 +59,8 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
         private void OnSubscriptionFormPaint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
 			SolidBrush blackSolidBrush = new SolidBrush(Color.Black);
-            e.Graphics.DrawImage(BitmapProvider.Logo, 0, 0);
+            using (Bitmap logo = BitmapProvider.Logo)
+                e.Graphics.DrawImage(logo, 0, 0);
 			
             using (Pen blackPen = new Pen(Color.Black))
                 e.Graphics.DrawLine(blackPen, 0, 34, Width, 34);
@@ -79,6 +80,7 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
                 e.Graphics.DrawString(localSpacedSubscriptionNumber, subscriptionLabelFont, blackSolidBrush, subscriptionNumberLabelXPos, 
                     subscriptionLabel_YPosition);
             }
+            blackSolidBrush.Dispose();
 		}
 
         /// <summary>

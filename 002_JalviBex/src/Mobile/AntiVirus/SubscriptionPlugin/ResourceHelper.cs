@@ -49,21 +49,20 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
 
             if (assemblyFileExists)
             {
-                // The satellite resource base name carries the culture suffix, for example
-                // "...strings.de".
-                baseName += "." + currentUICultureInfo.Name;
                 try
                 {
                     resourceAssembly = Assembly.LoadFrom(assemblyPath);
+                    // The satellite resource base name carries the culture suffix, for example
+                    // "...strings.de".
+                    baseName += "." + currentUICultureInfo.Name;
                 }
                 catch
                 {
                     // default to the base resource assembly if there was something wrong with the 
                     // alternative assembly...
                     resourceAssembly = Assembly.GetExecutingAssembly();
-                    // On a load failure the ResourceManager is still created, but it uses the
-                    // culture-suffixed base name against the executing assembly, and the method
-                    // returns false.
+                    // On a load failure the ResourceManager is created with the base name against
+                    // the executing assembly, and the method returns false.
                     successManifest = false;
                 }
             }
