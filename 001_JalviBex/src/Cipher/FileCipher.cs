@@ -60,11 +60,9 @@ namespace Cipher
         do
         {
           size = (uint) istr.Read(buffer, 0, BUFFER_SIZE);
-          // An empty input still gets one final call, which writes its padding block.
-          if (size == 0 && istr.Length > 0)
-            break;
 
-          // A chunk that ends the input is the last one, even when it fills the buffer.
+          // A chunk that ends the input is the last one, even when it fills the buffer; an empty
+          // input is one last, empty chunk, whose final call writes the padding block.
           bLast = size<BUFFER_SIZE || istr.Position == istr.Length;
 
           // Encrypt data.

@@ -184,18 +184,19 @@ namespace Hosting
 				// A file whose icon could not be loaded gets no icon.
 				if (fromFile.Icon != null)
 					g.DrawIcon(fromFile.Icon, 5, itemTop + 4);
-				SolidBrush text = new SolidBrush(textColor);
-				if (fromFile.Visible)
+				using (SolidBrush text = new SolidBrush(textColor))
 				{
-					g.DrawString(fromFile.Path, f1, text, 25, itemTop + 3);
-				}
-				else
-				{
-					g.DrawString(fromFile.Path, f3, text, 25, itemTop + 3);
-				}
+					if (fromFile.Visible)
+					{
+						g.DrawString(fromFile.Path, f1, text, 25, itemTop + 3);
+					}
+					else
+					{
+						g.DrawString(fromFile.Path, f3, text, 25, itemTop + 3);
+					}
 
-				g.DrawString(fromFile.Name, f1, text, 25, itemTop + (ItemHeight / 2));
-				text.Dispose();
+					g.DrawString(fromFile.Name, f1, text, 25, itemTop + (ItemHeight / 2));
+				}
 
 				itemTop = itemTop + ItemHeight;
 			}
