@@ -97,8 +97,13 @@ namespace Tests
             Assert.True(Device.WaitFor(() => Paths().Contains(path), 30), "the new infection was not added");
             Assert.False(File.Exists(path));
             program.Click(program.WaitForMessage("N.NewInfection.Msg"), ResourceLocalizer.Translate("SP.Menu.Yes"));
-            Assert.True(Device.WaitFor(() => program.Screen<InfectedFilesForm>() != null || program.Screen<InfectedFileDetailsForm>() != null, 30),
-                "Yes did not open the infected files");
+            InfectedFilesForm list = null;
+            Assert.True(Device.WaitFor(() => (list = program.Screen<InfectedFilesForm>()) != null, 30), "Yes did not open the infected files");
+            // The quarantined file is no longer there, so its icon cannot be loaded: the row is drawn without one.
+            Control files = list.Controls.Cast<Control>().First(c => c.GetType().Name == "QuarantineList");
+            program.OnUi(() => files.Refresh());
+            program.Click(list, ResourceLocalizer.Translate("SP.Menu.Done"));
+            program.MainScreen();
         }
 
         [Fact]

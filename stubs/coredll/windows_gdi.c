@@ -1,8 +1,9 @@
 /* Stand-in for the device's GDI and shell icons (coredll), as far as drawing an icon into memory
- * goes: SHGetFileInfo hands out a plain file icon, DrawIconEx draws its image (indices of the stock
- * DEFAULT_PALETTE) or its mask into the DIB section selected into a DC. GetPaletteEntries gives
- * that palette as 256 entries (the device's 20 colours, then black), since Mono's Icon reads a
- * full 8-bit colour table. Handles are small numbers: the code keeps an icon handle in 32 bits. */
+ * goes: SHGetFileInfo hands out a plain file icon for a file that is there, DrawIconEx draws its
+ * image (indices of the stock DEFAULT_PALETTE) or its mask into the DIB section selected into a
+ * DC. GetPaletteEntries gives that palette as 256 entries (the device's 20 colours, then black),
+ * since Mono's Icon reads a full 8-bit colour table. Handles are small numbers: the code keeps an
+ * icon handle in 32 bits. */
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -13,6 +14,7 @@ enum { G_DC = 1, G_BITMAP, G_ICON };
 #define DI_IMAGE 2u
 #define SHGFI_ICON 0x100u
 #define SHGFI_SMALLICON 1u
+#define SHGFI_USEFILEATTRIBUTES 0x10u
 #define GDI_BASE 0x6D000u
 #define GDI_MAX 256u
 #define PALETTE ((void *)(uintptr_t)(GDI_BASE + GDI_MAX))
@@ -124,13 +126,19 @@ unsigned GetPaletteEntries(void *pal, unsigned start, unsigned count, uint32_t *
     return n;
 }
 
+unsigned GetFileAttributes(const char *name);   /* files.c */
+
+/* As on the device, a path that is not there fails, unless SHGFI_USEFILEATTRIBUTES says to
+ * pretend that it is. */
 unsigned SHGetFileInfo(const char *path, unsigned attributes, unsigned char *info, unsigned size, unsigned flags)
 {
     struct gdi *g = NULL;
     uint32_t icon;
-    (void)path; (void)attributes;
+    (void)attributes;
     if (info)
         memset(info, 0, size);
+    if (!(flags & SHGFI_USEFILEATTRIBUTES) && GetFileAttributes(path) == 0xFFFFFFFFu)
+        return 0;
     if (!(flags & SHGFI_ICON))
         return 1;
     icon = (uint32_t)(uintptr_t)gdi_new(G_ICON, &g);
