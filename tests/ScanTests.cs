@@ -47,6 +47,15 @@ namespace Tests
             return program.Host.GetHistory().GetIds().Cast<uint>().First(id => PathOf(id) == path);
         }
 
+        /// <summary>Draws the screen's list of the given type again, then Done: the main screen is back.</summary>
+        private void DrawListAndClose(Form screen, string listType)
+        {
+            Control list = screen.Controls.Cast<Control>().First(c => c.GetType().Name == listType);
+            program.OnUi(() => list.Refresh());
+            program.Click(screen, ResourceLocalizer.Translate("SP.Menu.Done"));
+            program.MainScreen();
+        }
+
         [Fact]
         public void ScanAllFindsTheInfectedFilesAndListsWhatItCouldNotScan()
         {
@@ -100,10 +109,7 @@ namespace Tests
             InfectedFilesForm list = null;
             Assert.True(Device.WaitFor(() => (list = program.Screen<InfectedFilesForm>()) != null, 30), "Yes did not open the infected files");
             // The quarantined file is no longer there, so its icon cannot be loaded: the row is drawn without one.
-            Control files = list.Controls.Cast<Control>().First(c => c.GetType().Name == "QuarantineList");
-            program.OnUi(() => files.Refresh());
-            program.Click(list, ResourceLocalizer.Translate("SP.Menu.Done"));
-            program.MainScreen();
+            DrawListAndClose(list, "QuarantineList");
         }
 
         [Fact]
@@ -145,10 +151,7 @@ namespace Tests
             program.OnUi(() => program.Host.SetTimeout(id));
             InfectedFileDetailsForm details = null;
             Assert.True(Device.WaitFor(() => (details = program.Screen<InfectedFileDetailsForm>()) != null, 30), "no details opened");
-            Control infections = details.Controls.Cast<Control>().First(c => c.GetType().Name == "ItemList");
-            program.OnUi(() => infections.Refresh());
-            program.Click(details, ResourceLocalizer.Translate("SP.Menu.Done"));
-            program.MainScreen();
+            DrawListAndClose(details, "ItemList");
         }
     }
 }
