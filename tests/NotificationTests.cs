@@ -96,11 +96,7 @@ namespace Tests
                 // still opens the file.
                 string key = AntiVirusApplication.GetRegistryKey(), id = "";
                 Assert.True(RegistryHelper.ReadString(RegistryHelper.HkeyClassesRoot, key, "id", ref id));
-                UIntPtr handle = UIntPtr.Zero;
-                Crypto.Registry.OpenKey(RegistryHelper.HkeyClassesRoot, key, 0, Crypto.Registry.RegAccess.None, ref handle);
-                byte[] stored = Encoding.Unicode.GetBytes(id + "\0");
-                Crypto.Registry.SetValue(handle, "id", 0, Crypto.Registry.RegValueType.String, stored, (uint)stored.Length);
-                Crypto.Registry.CloseKey(handle);
+                Assert.True(RegistryHelper.WriteString(RegistryHelper.HkeyClassesRoot, key, "id", id + "\0"));
                 Assert.True(new Settings(AppPaths.GetIniPath()).TryLoad(), "the settings file no longer opens");
             }
             finally
