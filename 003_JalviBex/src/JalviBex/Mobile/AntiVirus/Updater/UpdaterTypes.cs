@@ -81,18 +81,3 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		Installed = 5
 	}
 }
-
-namespace Interop
-{
-	public enum ResultCode
-	{
-		SessionManager = 0,
-		Warning = 1,
-		Failure = 2
-	}
-
-	public interface IMessageFilter
-	{
-		bool PreFilterMessage(ref Microsoft.WindowsCE.Forms.Message message);
-	}
-}
