@@ -95,8 +95,8 @@ namespace Tests
                 // The id of the file's key, stored as the device stores a string, with its terminating null,
                 // still opens the file.
                 string key = AntiVirusApplication.GetRegistryKey(), id = "";
-                Assert.True(RegistryHelper.ReadString(RegistryHelper.HkeyClassesRoot, key, "id", ref id));
-                Assert.True(RegistryHelper.WriteString(RegistryHelper.HkeyClassesRoot, key, "id", id + "\0"));
+                Assert.True(RegistryHelper.ReadString(RegistryHelper.HkeyLocalMachine, key, "id", ref id));
+                Assert.True(RegistryHelper.WriteString(RegistryHelper.HkeyLocalMachine, key, "id", id + "\0"));
                 Assert.True(new Settings(AppPaths.GetIniPath()).TryLoad(), "the settings file no longer opens");
             }
             finally

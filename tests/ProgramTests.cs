@@ -35,14 +35,14 @@ namespace Tests
         public void TheStartClearsAPendingRestartWhoseMarkerFileIsGone()
         {
             uint reboot = 0;
-            Assert.False(RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Reboot", ref reboot));
+            Assert.False(RegistryHelper.ReadDword(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "Reboot", ref reboot));
         }
 
         [Fact]
         public void WithoutItsFileTheLicenceDisclaimerCountsAsDeclined()
         {
             string key = AntiVirusApplication.GetRegistryKey(), text = Path.Combine(Device.InstallDir, "Disclaimer.txt");
-            RegistryHelper.WriteDword(RegistryHelper.HkeyClassesRoot, key, "Disclaimer", 1);
+            RegistryHelper.WriteDword(RegistryHelper.HkeyLocalMachine, key, "Disclaimer", 1);
             File.Move(text, text + ".away");
             try
             {
@@ -50,12 +50,12 @@ namespace Tests
                 program.OnUi(() => mayStart = AntiVirusApplication.CheckDisclaimerAndReboot());
                 Assert.False(mayStart);
                 uint disclaimer = 0;
-                Assert.True(RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, key, "Disclaimer", ref disclaimer) && disclaimer == 1);
+                Assert.True(RegistryHelper.ReadDword(RegistryHelper.HkeyLocalMachine, key, "Disclaimer", ref disclaimer) && disclaimer == 1);
             }
             finally
             {
                 File.Move(text + ".away", text);
-                RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, key, "Disclaimer");
+                RegistryHelper.DeleteValue(RegistryHelper.HkeyLocalMachine, key, "Disclaimer");
             }
         }
 

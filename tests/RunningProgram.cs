@@ -32,7 +32,7 @@ namespace Tests
             Device.WriteFile("My Documents/scan/clean.txt", "nothing here");
             Process.Start("mkfifo", "\"" + Path.Combine(Device.Dir, "My Documents/scan/pipe") + "\"").WaitForExit();
             // A pending restart whose marker file is gone: the start clears the flag.
-            RegistryHelper.WriteDword(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Reboot", 1);
+            RegistryHelper.WriteDword(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "Reboot", 1);
             MethodInfo main = typeof(AppLauncher).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             ui = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
             ui.Start();

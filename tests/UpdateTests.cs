@@ -110,7 +110,7 @@ namespace Tests
 
                     // A software update hands its package to the device's installer.
                     new Updater.SelfUpdateInstaller(context).RunSelfUpdate();
-                    Controls.RegistryHelper.DeleteKey(Controls.RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "SelfUpdate");
+                    Controls.RegistryHelper.DeleteValue(Controls.RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "SelfUpdate");
                     Assert.Contains("wceload.exe \"" + updater::Shell.AppPaths.CabPath + "\"", File.ReadAllText(Path.Combine(Device.Dir, "shell.log")));
                 }
                 finally

@@ -9,7 +9,7 @@ namespace Controls
 	/// </summary>
 	public class RegistryHelper
 	{
-		public static bool OpenKey(UIntPtr root,string subKey)
+		public static bool CreateKey(UIntPtr root,string subKey)
 		{
 			UIntPtr key = UIntPtr.Zero;
 			uint disposition = 0;
@@ -31,7 +31,7 @@ namespace Controls
 		/// <summary>
 		/// Calls RegDeleteKey, so a true result means the key existed and has now been removed.
 		/// </summary>
-		public static bool KeyExists(UIntPtr root,string subKey) {return Crypto.Registry.DeleteKey(root,subKey)==0;}
+		public static bool DeleteKey(UIntPtr root,string subKey) {return Crypto.Registry.DeleteKey(root,subKey)==0;}
 
 		public static bool WriteString(UIntPtr root,string subKey,string name,string value)
 		{
@@ -158,10 +158,7 @@ namespace Controls
 			}
 		}
 
-		/// <summary>
-		/// Removes the named value, not the key itself.
-		/// </summary>
-		public static bool DeleteKey(UIntPtr root,string subKey,string name)
+		public static bool DeleteValue(UIntPtr root,string subKey,string name)
 		{
 			UIntPtr key = UIntPtr.Zero;
 			try 
@@ -182,13 +179,13 @@ namespace Controls
 		/// <summary>
 		/// Flushes the key to storage; the key is not closed.
 		/// </summary>
-		public static int CloseKeyHandle(UIntPtr key) {return Crypto.Registry.FlushKey(key);}
+		public static int FlushKey(UIntPtr key) {return Crypto.Registry.FlushKey(key);}
 
 		/// <summary>
-		/// HKEY_LOCAL_MACHINE maps to 0x80000000 here and HKEY_CURRENT_USER to 0x80000001.
+		/// The predefined roots HKEY_CLASSES_ROOT, HKEY_CURRENT_USER and HKEY_LOCAL_MACHINE.
 		/// </summary>
-		public static UIntPtr HkeyLocalMachine = Crypto.Registry.RootKey;
-		public static UIntPtr HkeyCurrentUser = Crypto.Registry.UserRootKey;
 		public static UIntPtr HkeyClassesRoot = Crypto.Registry.ClassesRootKey;
+		public static UIntPtr HkeyCurrentUser = Crypto.Registry.UserRootKey;
+		public static UIntPtr HkeyLocalMachine = Crypto.Registry.LocalMachineKey;
 	}
 }

@@ -34,9 +34,9 @@ namespace Crypto
 		/// Predefined root handles are values with the high bit set; UserRootKey is the current
 		/// user's root.
 		/// </summary>
-		public static UIntPtr RootKey = new UIntPtr((0x80000000));
+		public static UIntPtr ClassesRootKey = new UIntPtr((0x80000000));
 		public static UIntPtr UserRootKey = new UIntPtr((0x80000001));
-		public static UIntPtr ClassesRootKey = new UIntPtr((0x80000002));
+		public static UIntPtr LocalMachineKey = new UIntPtr((0x80000002));
 		public static UIntPtr OpenKeyHandle = new UIntPtr((0x80000000 + 4));
 
 		// http://msdn.microsoft.com/library/en-us/wcedcpl/html/cerfregcreatekeyex.asp

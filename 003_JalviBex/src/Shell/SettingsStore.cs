@@ -481,7 +481,7 @@ namespace Shell
 			{
 				if(!reset)
 				{
-					if(!Controls.RegistryHelper.ReadString(Controls.RegistryHelper.HkeyClassesRoot,"Software\\F-Secure\\Anti-Virus","id",ref i))
+					if(!Controls.RegistryHelper.ReadString(Controls.RegistryHelper.HkeyLocalMachine,"Software\\F-Secure\\Anti-Virus","id",ref i))
 					{
 						reset = true;
 					}
@@ -489,7 +489,7 @@ namespace Shell
 				
 				if(reset)
 				{
-					if(!Controls.RegistryHelper.OpenKey(Controls.RegistryHelper.HkeyClassesRoot,"Software\\F-Secure\\Anti-Virus"))
+					if(!Controls.RegistryHelper.CreateKey(Controls.RegistryHelper.HkeyLocalMachine,"Software\\F-Secure\\Anti-Virus"))
 					{
 						//failed to open registry for write		
 						return "FALLBACK_KEY_ID";
@@ -497,13 +497,13 @@ namespace Shell
 					
 					i = NewKeyId();
 
-					if(!Controls.RegistryHelper.WriteString(Controls.RegistryHelper.HkeyClassesRoot,"Software\\F-Secure\\Anti-Virus","id",i))
+					if(!Controls.RegistryHelper.WriteString(Controls.RegistryHelper.HkeyLocalMachine,"Software\\F-Secure\\Anti-Virus","id",i))
 					{
 						//failed to write
 						return "FALLBACK_KEY_ID";
 					}
 
-					Controls.RegistryHelper.CloseKeyHandle(Controls.RegistryHelper.HkeyClassesRoot);
+					Controls.RegistryHelper.FlushKey(Controls.RegistryHelper.HkeyLocalMachine);
 				}
 								
 				return i;

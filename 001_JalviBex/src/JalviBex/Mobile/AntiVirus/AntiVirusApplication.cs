@@ -332,7 +332,7 @@ namespace JalviBex.Mobile.AntiVirus
             uint disclaimer = 0;
             System.Windows.Forms.Form form;
             // Only a stored value of 1 shows the disclaimer; a missing value skips it.
-            if (RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, GetRegistryKey(), "Disclaimer", ref disclaimer) && disclaimer == 1)
+            if (RegistryHelper.ReadDword(RegistryHelper.HkeyLocalMachine, GetRegistryKey(), "Disclaimer", ref disclaimer) && disclaimer == 1)
             {
                 form = new AboutForm(null);
                 try
@@ -351,11 +351,11 @@ namespace JalviBex.Mobile.AntiVirus
                 }
                 // Flushed right away so acceptance is kept across a power loss or the reboot
                 // below.
-                RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, GetRegistryKey(), "Disclaimer");
-                RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
+                RegistryHelper.DeleteValue(RegistryHelper.HkeyLocalMachine, GetRegistryKey(), "Disclaimer");
+                RegistryHelper.FlushKey(RegistryHelper.HkeyLocalMachine);
             }
             uint reboot = 0;
-            if (!RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, GetRegistryKey(), "Reboot", ref reboot))
+            if (!RegistryHelper.ReadDword(RegistryHelper.HkeyLocalMachine, GetRegistryKey(), "Reboot", ref reboot))
             {
                 return true;
             }
@@ -363,8 +363,8 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 if (ScreenManager.ConfirmDeviceRestart())
                 {
-                    RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, GetRegistryKey(), "Reboot");
-                    RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
+                    RegistryHelper.DeleteValue(RegistryHelper.HkeyLocalMachine, GetRegistryKey(), "Reboot");
+                    RegistryHelper.FlushKey(RegistryHelper.HkeyLocalMachine);
                     // Collecting and running finalizers first lets pending cleanup, such as the
                     // EventNotifier finalizer, run before the device restarts.
                     System.GC.Collect();

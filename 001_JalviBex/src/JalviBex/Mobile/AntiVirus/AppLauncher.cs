@@ -41,12 +41,12 @@ namespace JalviBex.Mobile.AntiVirus
 			uint rebootFlag = 0;
 			// The flag is cleared only when it could be read, equals 1, and the marker file below
 			// no longer exists.
-			if (Controls.RegistryHelper.ReadDword(Controls.RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Reboot", ref rebootFlag) && rebootFlag == 1)
+			if (Controls.RegistryHelper.ReadDword(Controls.RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "Reboot", ref rebootFlag) && rebootFlag == 1)
 			{
 				if (!File.Exists("\\Storage\\FilesToBeDeleted\\fsavreboot"))
 				{
-					Controls.RegistryHelper.DeleteKey(Controls.RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Reboot");
-					Controls.RegistryHelper.CloseKeyHandle(Controls.RegistryHelper.HkeyClassesRoot);
+					Controls.RegistryHelper.DeleteValue(Controls.RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "Reboot");
+					Controls.RegistryHelper.FlushKey(Controls.RegistryHelper.HkeyLocalMachine);
 				}
 			}
 

@@ -429,13 +429,13 @@ namespace JalviBex.Mobile.AntiVirus
             try
             {
                 // Existing key check
-                if (!isFirstStartup && !RegistryHelper.ReadString(RegistryHelper.HkeyClassesRoot, Settings.RegistryKeyPath, "id", ref id))
+                if (!isFirstStartup && !RegistryHelper.ReadString(RegistryHelper.HkeyLocalMachine, Settings.RegistryKeyPath, "id", ref id))
                 {
                     isFirstStartup = true;
                 }
                 if (isFirstStartup)
                 {
-                    if (!RegistryHelper.OpenKey(RegistryHelper.HkeyClassesRoot, Settings.RegistryKeyPath))
+                    if (!RegistryHelper.CreateKey(RegistryHelper.HkeyLocalMachine, Settings.RegistryKeyPath))
                     {
                         // Any registry failure falls back to a fixed key, so the file can still be
                         // read and written.
@@ -444,11 +444,11 @@ namespace JalviBex.Mobile.AntiVirus
                     // A new id is made from the current time; changing the format would make older
                     // files impossible to decrypt.
                     id = System.DateTime.Now.ToString("mmMMssddhhyy");
-                    if (!RegistryHelper.WriteString(RegistryHelper.HkeyClassesRoot, Settings.RegistryKeyPath, "id", id))
+                    if (!RegistryHelper.WriteString(RegistryHelper.HkeyLocalMachine, Settings.RegistryKeyPath, "id", id))
                     {
                         return "SETTINGS_KEY_PLACEHOLDER";
                     }
-                    RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
+                    RegistryHelper.FlushKey(RegistryHelper.HkeyLocalMachine);
                 }
                 return id;
             }

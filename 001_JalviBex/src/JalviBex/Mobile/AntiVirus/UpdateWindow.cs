@@ -234,31 +234,31 @@ namespace JalviBex.Mobile.AntiVirus
 			bool weNeedToUpdate = false;
 			uint v = 0;
 
-			if (RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "SelfUpdate", ref v))
+			if (RegistryHelper.ReadDword(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "SelfUpdate", ref v))
 			{
 				weNeedToUpdate = v == 1;
-				RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "SelfUpdate");
+				RegistryHelper.DeleteValue(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "SelfUpdate");
 			}
 
 			bool activationDone = false;
-			if (RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "ActivationDone", ref v))
+			if (RegistryHelper.ReadDword(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "ActivationDone", ref v))
 			{
 				activationDone = v == 1;
-				RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "ActivationDone");
+				RegistryHelper.DeleteValue(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "ActivationDone");
 			}
 
 			DateTime lastUpdateDate = DateTime.Now;
 			string strLastUpdateDate = "";
-			if (RegistryHelper.ReadString(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "LastUpdateDate", ref strLastUpdateDate))
+			if (RegistryHelper.ReadString(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "LastUpdateDate", ref strLastUpdateDate))
 			{
 				// The stored date is parsed as invariant culture and converted to local time. If
 				// it is missing, the current time is used.
 				lastUpdateDate = DateTime.Parse(strLastUpdateDate, CultureInfo.InvariantCulture).ToLocalTime();
 
-				RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "LastUpdateDate");
+				RegistryHelper.DeleteValue(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "LastUpdateDate");
 			}
 
-			RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
+			RegistryHelper.FlushKey(RegistryHelper.HkeyLocalMachine);
 
 			bool fProductActivated = m_uiEngine.GetScanService().GetCurrentKey() != "";
 			if (fProductActivated)
@@ -361,7 +361,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 				// Also save last title.
 				char[] chTitle = TextUtil.EncodeText(value);
-				RegistryHelper.WriteBinary(RegistryHelper.HkeyClassesRoot, AntiVirusApplication.GetRegistryKey(), "Title", Encoding.Unicode.GetBytes(chTitle));
+				RegistryHelper.WriteBinary(RegistryHelper.HkeyLocalMachine, AntiVirusApplication.GetRegistryKey(), "Title", Encoding.Unicode.GetBytes(chTitle));
 			}
 		}
 

@@ -28,8 +28,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			m_parent.Listener.SetStatusText(Interop.Localizer.GetString("F.Update.InstallingSoftwareUpdate"));
 
 			//tell the updater that we update software, so that the updater should not lose competition with us
-			Controls.RegistryHelper.WriteDword(Controls.RegistryHelper.HkeyClassesRoot,@"Software\F-Secure\Anti-Virus","SelfUpdate",1);
-			Controls.RegistryHelper.CloseKeyHandle(Controls.RegistryHelper.HkeyClassesRoot);
+			Controls.RegistryHelper.WriteDword(Controls.RegistryHelper.HkeyLocalMachine,@"Software\F-Secure\Anti-Virus","SelfUpdate",1);
+			Controls.RegistryHelper.FlushKey(Controls.RegistryHelper.HkeyLocalMachine);
 
 
 			string app;

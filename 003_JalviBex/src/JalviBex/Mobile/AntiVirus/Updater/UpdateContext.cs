@@ -233,7 +233,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		public bool IsRestartRequired()
 		{
 			uint reboot = 0;
-			return RegistryHelper.ReadDword(RegistryHelper.HkeyClassesRoot, SettingsStore.RegistryPath, "Reboot", ref reboot) && reboot == 1;
+			return RegistryHelper.ReadDword(RegistryHelper.HkeyLocalMachine, SettingsStore.RegistryPath, "Reboot", ref reboot) && reboot == 1;
 		}
 
 		public UpdateListener Listener
@@ -561,17 +561,17 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					{
 						if (hasRestarted)
 						{
-							RegistryHelper.WriteDword(RegistryHelper.HkeyClassesRoot, "Software\\F-Secure\\Anti-Virus", "ActivationDone", 1);
-							RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
+							RegistryHelper.WriteDword(RegistryHelper.HkeyLocalMachine, "Software\\F-Secure\\Anti-Virus", "ActivationDone", 1);
+							RegistryHelper.FlushKey(RegistryHelper.HkeyLocalMachine);
 						}
 
 						// resets timestamp
-						RegistryHelper.WriteString(RegistryHelper.HkeyClassesRoot,
+						RegistryHelper.WriteString(RegistryHelper.HkeyLocalMachine,
 							"Software\\F-Secure\\Anti-Virus",
 							"LastUpdateDate",
 							DateTime.Now.ToUniversalTime().ToString(System.Globalization.CultureInfo.InvariantCulture));
 
-						RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
+						RegistryHelper.FlushKey(RegistryHelper.HkeyLocalMachine);
 					}
 					else if (hasRestarted)
 					{

@@ -365,8 +365,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					{
 						// The reboot marker is deleted before the restart so it is not acted on
 						// again after boot.
-						RegistryHelper.DeleteKey(RegistryHelper.HkeyClassesRoot, "Software\\F-Secure\\Anti-Virus", "Reboot");
-						RegistryHelper.CloseKeyHandle(RegistryHelper.HkeyClassesRoot);
+						RegistryHelper.DeleteValue(RegistryHelper.HkeyLocalMachine, "Software\\F-Secure\\Anti-Virus", "Reboot");
+						RegistryHelper.FlushKey(RegistryHelper.HkeyLocalMachine);
 						KernelIo.KernelIoControl(KernelIo.IoctlCode, IntPtr.Zero, 0, IntPtr.Zero, 0, IntPtr.Zero);
 					}
 					break;
