@@ -104,7 +104,7 @@ namespace Tests
                     new Updater.DatabaseUpdateTask(context).Execute();
                     Assert.Equal(File.ReadAllBytes(Path.Combine(Device.OutDir, "updateserver", "fsavppc.dat")), File.ReadAllBytes(updater::Shell.AppPaths.NewDatabasePath));
                     new Updater.DatabaseInstaller(context).RunDatabaseInstall();
-                    Assert.Equal(1, context.HttpCancelCode);
+                    Assert.Equal(1, context.UpdateDoneCode);
                     // The end of a silent run that installed new definitions, as the updater reports it.
                     context.SendClientMessage(updater::Shell.UpdateMessage.Completed, 1, 1);
 

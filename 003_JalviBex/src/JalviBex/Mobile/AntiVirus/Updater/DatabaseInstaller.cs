@@ -27,15 +27,15 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			if(m_parent.StopService) return;
 
 			//start updater service
-			m_parent.PostClientMessage(0x0405);
+			m_parent.PostClientMessage(Shell.UpdateMessage.ApplyUpdate);
 
 			//wait (for nothing when no client was found to post to)
-			while(!m_parent.HttpCancelled && m_parent.ClientWindow != IntPtr.Zero)
+			while(!m_parent.UpdateDone && m_parent.ClientWindow != IntPtr.Zero)
 			{
 				Thread.Sleep(100);
 			}
 
-			if(m_parent.HttpCancelCode != 1)
+			if(m_parent.UpdateDoneCode != 1)
 			{
 				//if update is cancelled the file is already deleted
 				try

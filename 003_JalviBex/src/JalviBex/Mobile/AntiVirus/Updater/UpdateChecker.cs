@@ -16,10 +16,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		public void Refresh()
 		{
-			FileDecryptor();
+			RunUpdateCheck();
 		}
 
-		public void FileDecryptor()
+		public void RunUpdateCheck()
 		{
 			m_parent.Listener.SetStatusText(Interop.Localizer.GetString("F.Update.Initializing"));
 			//init path session
@@ -82,7 +82,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 
 			//check if newer version is available from AV1 service
-			if(res.LastSignatureId != "" && System.Convert.ToInt32(res.LastSignatureId) > m_parent.Service.ConnectionTimestamp)
+			if(res.LastSignatureId != "" && System.Convert.ToInt32(res.LastSignatureId) > m_parent.Service.InstalledDatabaseVersion)
 			{
 				m_parent.UpdateDatabase = true;
 			}
@@ -90,7 +90,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			//check if the software need to be updated
 			string[] cgi=res.SoftwareVersion.Split(".".ToCharArray());
 			string[] file=res.SoftwareVersionRequired.Split(".".ToCharArray());
-			string[] actual=m_parent.Service.ConnectionName.Split(".".ToCharArray());
+			string[] actual=m_parent.Service.InstalledSoftwareVersion.Split(".".ToCharArray());
 
 
 			//first, compare the versions from cgi output(need to be upgraded/downgraded?)
@@ -117,14 +117,14 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			if(System.Convert.ToInt32(cgi[0])>=System.Convert.ToInt32(actual[0])) {
 				if(System.Convert.ToInt32(cgi[0])>System.Convert.ToInt32(actual[0])) {
-					m_parent.IsProductOnline = true;
+					m_parent.NewSoftwareOffered = true;
 				}
 				else if(System.Convert.ToInt32(cgi[1])>=System.Convert.ToInt32(actual[1])) {
 					if(System.Convert.ToInt32(cgi[1])>System.Convert.ToInt32(actual[1])) {
-						m_parent.IsProductOnline = true;
+						m_parent.NewSoftwareOffered = true;
 					}
 					else if(System.Convert.ToInt32(cgi[2])>System.Convert.ToInt32(actual[2])) {
-						m_parent.IsProductOnline = true;
+						m_parent.NewSoftwareOffered = true;
 					}
 				}	
 			}

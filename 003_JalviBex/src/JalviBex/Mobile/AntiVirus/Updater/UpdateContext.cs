@@ -41,15 +41,15 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		private HttpTransfer transfer = null;
 		private UpdateResponse response = null;
 		private global::Crypto.DeviceInfo deviceInfo = null;
-		private String reportClient = null;
+		private String windowTitle = null;
 		private IntPtr connectionHandle = IntPtr.Zero;
 		private bool connected = false;
 		private bool stopService = false;
 
-		private bool isProductOnline = false;
+		private bool newSoftwareOffered = false;
 		private bool subscriptionExpired = false;
-		private bool httpCancelled = false;
-		private int httpCancelCode = 0;
+		private bool updateDone = false;
+		private int updateDoneCode = 0;
 		private bool updateSoftware = false;
 		private bool updateDatabase = false;
 		private bool stopRequested = false;
@@ -64,16 +64,16 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		// Properties
 
-		public String ReportClient
+		public String WindowTitle
 		{
-			get { return reportClient; }
+			get { return windowTitle; }
 			set
 			{
-				// The client name is passed to the window call first, so ReportClient is only
+				// The client name is passed to the window call first, so WindowTitle is only
 				// stored after that call returns.
 				global::Controls.NativeMethods.SetWindowText(Hwnd, value);
 
-				reportClient = value;
+				windowTitle = value;
 			}
 		}
 		public bool HideUserInterface
@@ -84,10 +84,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		{
 			set { hasRestarted = value; }
 		}
-		public bool IsProductOnline
+		public bool NewSoftwareOffered
 		{
-			get { return isProductOnline; }
-			set { isProductOnline = value; }
+			get { return newSoftwareOffered; }
+			set { newSoftwareOffered = value; }
 		}
 
 		public UpdateResponse Response
@@ -244,24 +244,24 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		{
 			get { return service; }
 		}
-		public bool HttpCancelled
+		public bool UpdateDone
 		{
-			get { return httpCancelled; }
+			get { return updateDone; }
 		}
-		public int HttpCancelCode
+		public int UpdateDoneCode
 		{
-			get { return httpCancelCode; }
+			get { return updateDoneCode; }
 		}
 
 
 
-		public UpdateContext(UpdateService updater, UpdateListener listener, string productDir, string registryDir)
+		public UpdateContext(UpdateService updater, UpdateListener listener, string clientWindowName, string windowTitle)
 		{
-			ReportClient = registryDir;
+			WindowTitle = windowTitle;
 			service = updater;
 			this.listener = listener;
 			transfer = new HttpTransfer(this);
-			ClientWindowName = productDir;
+			ClientWindowName = clientWindowName;
 			response = new UpdateResponse();
 		}
 
@@ -346,13 +346,13 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			connected = false;
 
 			subscriptionExpired = false;
-			httpCancelCode = 0;
-			httpCancelled = false;
+			updateDoneCode = 0;
+			updateDone = false;
 			updateSoftware = false;
 			updateDatabase = false;
 			failed = false;
 			cancelled = false;
-			IsProductOnline = false;
+			NewSoftwareOffered = false;
 
 			Transfer.Paused = false;
 			hasRestarted = false;
@@ -362,7 +362,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			try
 			{
-				if (service.SkipControlset == true)
+				if (service.Silent == true)
 				{
 					Listener.Notify(NotificationKind.None);
 				}
@@ -374,13 +374,13 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 				Listener.SetPhase(UpdatePhase.Checking);
 
-				new UpdateChecker(this).FileDecryptor();
+				new UpdateChecker(this).RunUpdateCheck();
 
 				// cancel means a newer software version needs the user's consent before it is
 				// downloaded.
 				bool cancel = false;
 
-				if (!UpdateSoftware && isProductOnline && !Service.SkipControlset)
+				if (!UpdateSoftware && newSoftwareOffered && !Service.Silent)
 				{
 					cancel = true;
 				}
@@ -394,7 +394,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 						throw new Exception(Localizer.GetString("M.Error.SubscriptionExpired"));
 					}
 
-					if (service.SkipControlset == true)
+					if (service.Silent == true)
 					{
 						Listener.Notify(NotificationKind.None, true);
 					}
@@ -438,7 +438,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 				if (updateDatabase)
 				{
-					if (service.SkipControlset == true)
+					if (service.Silent == true)
 					{
 						Listener.Notify(NotificationKind.None, true);
 						Listener.Notify(NotificationKind.Ignored);
@@ -456,7 +456,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 				if (updateSoftware)
 				{
-					if (service.SkipControlset == true && updateDatabase == false)
+					if (service.Silent == true && updateDatabase == false)
 					{
 						Listener.Notify(NotificationKind.None, true);
 						Listener.Notify(NotificationKind.Ignored);
@@ -467,7 +467,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					new SoftwareUpdateTask(this).Execute();
 				}
 
-				if (service.SkipControlset == true)
+				if (service.Silent == true)
 				{
 					if (updateDatabase == true || updateSoftware == true)
 					{
@@ -498,7 +498,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 				Listener.SetStatusText("");
 
-				if (service.SkipControlset == true)
+				if (service.Silent == true)
 				{
 					if (!updateDatabase && !updateSoftware)
 						Listener.Notify(NotificationKind.None, true);
@@ -515,7 +515,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 			catch (Exception e)
 			{
-				SendClientMessage(UpdateMessage.Failed, (uint)(service.SkipControlset ? 1 : 0), 0);
+				SendClientMessage(UpdateMessage.Failed, (uint)(service.Silent ? 1 : 0), 0);
 				Listener.SetStatusText(e.Message);
 				failed = true;
 			}
@@ -529,7 +529,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				if (this.cancelled || this.failed)
 				{
 					// work out which control set is visible
-					if (service.SkipControlset == true)
+					if (service.Silent == true)
 					{
 						if (updateDatabase || updateSoftware)
 						{
@@ -618,10 +618,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					break;
 
 				// used to report user cancel request from ssl client
-				case UpdateMessage.HttpCancel:
-					// Only records the cancel; the worker thread reads HttpCancelled itself.
-					httpCancelCode = (int)msg.WParam;
-					httpCancelled = true;
+				case UpdateMessage.UpdateDone:
+					// Only records the result; the worker thread reads UpdateDone itself.
+					updateDoneCode = (int)msg.WParam;
+					updateDone = true;
 					break;
 
 				default:

@@ -12,7 +12,7 @@ using Crypto;
  *
  * Uses the command line as follows:
  * 
- * <productDir> <registryDir> <connectionName> <connectTimestamp> <hideControlset> <skipControlset> <clientId>
+ * <clientWindowName> <windowTitle> <installedSoftwareVersion> <installedDatabaseVersion> <hideControlset> <silent> <clientId>
  *
  **/
 namespace JalviBex.Mobile.AntiVirus.Updater
@@ -27,11 +27,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		private bool userInterfaceShown = false;
 		private SettingsStore settings = null;
 		private bool hideControlset = false;
-		private bool skipControlset = false;
+		private bool silent = false;
 		private IUpdateForm form = null;
 
-		private int connectionTimestamp = 0;
-		private string connectionName = "";
+		private int installedDatabaseVersion = 0;
+		private string installedSoftwareVersion = "";
 
 		private UpdateContext context = null;
 
@@ -115,25 +115,25 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		public void Start(String[] args)
 		{
 			// extract command line arguments
-			string productDir = "";
-			string registryDir = "";
-			string connectionName = "";
-			int connectionTimestamp = 0;
+			string clientWindowName = "";
+			string windowTitle = "";
+			string installedSoftwareVersion = "";
+			int installedDatabaseVersion = 0;
 			bool hideControlset = true;
-			bool skipControlset = false;
+			bool silent = false;
 
 			// Exactly seven arguments are required; with any other count the method returns
 			// without setting anything up, leaving Context null.
 			if (args.Length == 7)
 			{
-				productDir = args[0];
-				registryDir = args[1];
-				connectionName = args[2];
+				clientWindowName = args[0];
+				windowTitle = args[1];
+				installedSoftwareVersion = args[2];
 				// A value that is not an integer throws here. For the flags, 0 means false and any
 				// other integer means true.
-				connectionTimestamp = Convert.ToInt32(args[3]);
+				installedDatabaseVersion = Convert.ToInt32(args[3]);
 				hideControlset = Convert.ToBoolean(Convert.ToInt32(args[4]));
-				skipControlset = Convert.ToBoolean(Convert.ToInt32(args[5]));
+				silent = Convert.ToBoolean(Convert.ToInt32(args[5]));
 				clientId = args[6];
 			}
 			else
@@ -144,19 +144,19 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			// load localized string resources
 			Localizer.ResourceManager = new System.Resources.ResourceManager("JalviBex.Mobile.AntiVirus.Updater.Resource.Common.strings", System.Reflection.Assembly.GetExecutingAssembly());
 
-			this.connectionTimestamp = connectionTimestamp;
-			this.connectionName = connectionName;
+			this.installedDatabaseVersion = installedDatabaseVersion;
+			this.installedSoftwareVersion = installedSoftwareVersion;
 
 			this.hideControlset = hideControlset;
-			this.skipControlset = skipControlset;
+			this.silent = silent;
 
 			form = new UpdateForm(this);
 
-			context = new UpdateContext(this, new UpdateListener(form), productDir, registryDir);
+			context = new UpdateContext(this, new UpdateListener(form), clientWindowName, windowTitle);
 
-			// When the control set is skipped, the form is not shown here; ShowUserInterface shows
+			// In a silent run the form is not shown here; ShowUserInterface shows
 			// it later.
-			if (!skipControlset)
+			if (!silent)
 			{
 				((System.Windows.Forms.Form)form).Show();
 				userInterfaceShown = true;
@@ -186,19 +186,19 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			set { hideControlset = value; }
 		}
 
-		public bool SkipControlset
+		public bool Silent
 		{
-			get { return skipControlset; }
+			get { return silent; }
 		}
 
-		public int ConnectionTimestamp
+		public int InstalledDatabaseVersion
 		{
-			get { return connectionTimestamp; }
+			get { return installedDatabaseVersion; }
 		}
 
-		public string ConnectionName
+		public string InstalledSoftwareVersion
 		{
-			get { return connectionName; }
+			get { return installedSoftwareVersion; }
 		}
 	}
 }
