@@ -104,8 +104,7 @@ namespace Controls
 				if(result!=0) return false;
 				byte[] data = null;
 				uint size = 0;
-				Crypto.Registry.RegValueType type = new Crypto.Registry.RegValueType();
-				type = Crypto.Registry.RegValueType.None;
+				Crypto.Registry.RegValueType type = Crypto.Registry.RegValueType.None;
 				// First query passes a null buffer to learn the size in bytes; the second query
 				// reads the data into a buffer of that size.
 				result = Crypto.Registry.QueryValue(key,name,IntPtr.Zero,ref type,null,ref size);
@@ -136,12 +135,11 @@ namespace Controls
 				if(result!=0) return false;
 				byte[] data = null;
 				uint size = 0;
-				Crypto.Registry.RegValueType type = new Crypto.Registry.RegValueType();
-				type = Crypto.Registry.RegValueType.None;
+				Crypto.Registry.RegValueType type = Crypto.Registry.RegValueType.None;
 				result = Crypto.Registry.QueryValue(key,name,IntPtr.Zero,ref type,null,ref size);
 				// The size from the first query is not used; the buffer is always 4 bytes, so a
 				// larger stored value makes the second query fail and the method return false.
-				data = new byte[(int)Marshal.SizeOf(typeof(uint))];
+				data = new byte[Marshal.SizeOf(typeof(uint))];
 				size = (uint)data.Length;
 				type = Crypto.Registry.RegValueType.None;
 				result = Crypto.Registry.QueryValue(key,name,IntPtr.Zero,ref type,data,ref size);

@@ -12,7 +12,7 @@ namespace Drawing
 	public class XmlConfig
 	{
 		private string content = "";
-		public string Settings
+		public string Content
 		{
 			get {return content;}
 			set {content = value;}
@@ -38,10 +38,9 @@ namespace Drawing
 			reader.XmlResolver = null;
 			while(reader.Read())
 			{
-				XmlNodeType nodeType = reader.NodeType;
 				// The reader depth must equal the path step, so only elements along the exact path
 				// match; for "a/b", a must be the root and b its child.
-				if(nodeType == XmlNodeType.Element && reader.LocalName == parts[depth] && reader.Depth == depth)
+				if(reader.NodeType == XmlNodeType.Element && reader.LocalName == parts[depth] && reader.Depth == depth)
 				{
 					if((depth = depth + 1) == count)
 					{

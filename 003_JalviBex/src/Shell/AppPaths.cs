@@ -19,16 +19,16 @@ namespace Shell
 
 		static AppPaths()
 		{
-			StringBuilder m = new StringBuilder(260);
+			StringBuilder path = new StringBuilder(AsyncSupport.WindowLimits.MaxPath);
 
-			AsyncSupport.ShellApi.GetSpecialFolderPath(IntPtr.Zero, m, 36, false);//CSIDL_WINDOWS
-			windowsFolder = m.ToString();
-			AsyncSupport.ShellApi.GetSpecialFolderPath(IntPtr.Zero, m, 38, false);//CSIDL_PROGRAM_FILES
-			programFilesFolder = m.ToString();
+			AsyncSupport.ShellApi.GetSpecialFolderPath(IntPtr.Zero, path, AsyncSupport.ShellApi.FolderWindows, false);
+			windowsFolder = path.ToString();
+			AsyncSupport.ShellApi.GetSpecialFolderPath(IntPtr.Zero, path, AsyncSupport.ShellApi.FolderProgramFiles, false);
+			programFilesFolder = path.ToString();
 			
 			
-			Crypto.Kernel.GetTempPath(MAX_PATH, m);
-			tempFolder = m.ToString();
+			Crypto.Kernel.GetTempPath(MAX_PATH, path);
+			tempFolder = path.ToString();
 
 			if(tempFolder.EndsWith("\\"))
 				tempFolder = tempFolder.Substring(0, tempFolder.Length-1);

@@ -18,7 +18,7 @@ namespace Shell
 		private const string RegistryRoot = @"Software\F-Secure\Anti-Virus";
 
 		/// <summary>
-		/// The registry key that 001 and the updater share.
+		/// The registry key that the program and the updater share.
 		/// </summary>
 		internal static string RegistryPath { get { return RegistryRoot; } }
 
@@ -128,7 +128,7 @@ namespace Shell
 		/// <summary>
 		/// Write data to filesystem.
 		/// </summary>
-		public void Flush2()
+		public void Flush()
 		{
 			Save();
 			

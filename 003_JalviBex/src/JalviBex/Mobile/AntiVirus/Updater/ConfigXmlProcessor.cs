@@ -15,20 +15,20 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		private static extern IntPtr LocalFree(IntPtr hMem);
 
 		// Sends an XML document to the device management framework. 
-		public static string ProcessConfigXml(string s)
+		public static string ProcessConfigXml(string configXml)
 		{
-			return ProcessConfigXml(s, UpdateFlags.Primary);
+			return ProcessConfigXml(configXml, UpdateFlags.Primary);
 		}
 
 		// Sends an XML document to the device management framework. 
-		public static string ProcessConfigXml(string s, UpdateFlags d)
+		public static string ProcessConfigXml(string configXml, UpdateFlags flags)
 		{
 			IntPtr ppsz = IntPtr.Zero;
 			string result;
-			long flag;
+			long error;
 			try
 			{
-				flag = DMProcessConfigXML(s, (uint)d, out ppsz);
+				error = DMProcessConfigXML(configXml, (uint)flags, out ppsz);
 				result = Marshal.PtrToStringUni(ppsz);
 			}
 			finally
@@ -36,9 +36,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				if (ppsz != IntPtr.Zero)
 					LocalFree(ppsz);
 			}
-			if (flag != 0)
+			if (error != 0)
 			{
-				throw new ArgumentException(string.Format("DMProcessConfigXML returned error code {0}", flag), s);
+				throw new ArgumentException(string.Format("DMProcessConfigXML returned error code {0}", error), configXml);
 			}
 			return result;
 		}

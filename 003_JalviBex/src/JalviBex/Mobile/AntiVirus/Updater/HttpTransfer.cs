@@ -93,8 +93,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 							System.Threading.Thread.Sleep(100);
 						}
 
-						UpdateContext.UpdateCancelledException exc = new UpdateContext.UpdateCancelledException();
-						throw exc;
+						throw new UpdateContext.UpdateCancelledException();
 					}
 					System.Threading.Thread.Sleep(100);
 				}
@@ -139,8 +138,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 						System.Threading.Thread.Sleep(100);
 					}
 
-					UpdateContext.UpdateCancelledException exc = new UpdateContext.UpdateCancelledException();
-					throw exc;
+					throw new UpdateContext.UpdateCancelledException();
 				}
 				System.Threading.Thread.Sleep(100);
 			}

@@ -53,9 +53,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			unsafe
 			{
-				fixed (char* t = (par + "\0").ToCharArray())
+				fixed (char* parameters = (par + "\0").ToCharArray())
 				{
-					fixed (char* s = (app + "\0").ToCharArray())
+					fixed (char* file = (app + "\0").ToCharArray())
 					{	
 						psi = new AsyncSupport.ShellApi.ShellExecuteInfo();
 
@@ -64,12 +64,12 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 						psi.WindowHandle = IntPtr.Zero;
 						psi.Process = IntPtr.Zero;
 						psi.Verb = IntPtr.Zero;
-						psi.File = (IntPtr)s;
-						psi.Parameters = (IntPtr)t;
+						psi.File = (IntPtr)file;
+						psi.Parameters = (IntPtr)parameters;
 						psi.Show = 0;
 						psi.Directory = IntPtr.Zero;
 						AsyncSupport.ShellApi.ExecuteShell(ref psi);
-						Crypto.Kernel.WaitForObject(psi.Process,System.UInt32.MaxValue);
+						Crypto.Kernel.WaitForObject(psi.Process,Crypto.Kernel.Infinite);
 						Crypto.Kernel.CloseHandle(psi.Process);
 					}
 

@@ -25,7 +25,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			//init path session
 			string dataFolder = Shell.AppPaths.EnsureDataFolder;
 
-			Shell.SettingsStore v = m_parent.Service.Settings;
+			Shell.SettingsStore settings = m_parent.Service.Settings;
 
 			//check if canceled
 			if(m_parent.StopRequested)
@@ -49,7 +49,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			System.IO.MemoryStream memory = new System.IO.MemoryStream();
 
-			m_parent.Transfer.Post(v.UpdateServer,requestParameters,memory);
+			m_parent.Transfer.Post(settings.UpdateServer,requestParameters,memory);
 
 			byte[] raw = memory.GetBuffer();
 
@@ -73,7 +73,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			m_parent.Service.Settings.UpdateCriticalWarningNotification = System.Convert.ToUInt32(res.UpdateCriticalWarningNotification);
 
 			//remember
-			m_parent.Service.Settings.Flush2();
+			m_parent.Service.Settings.Flush();
 
 			//check if subscription have already expired
 			if(System.DateTime.Now.Date > m_parent.Service.Settings.SubscriptionExpiry)
@@ -89,21 +89,21 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			//check if the software need to be updated
 			string[] cgi=res.SoftwareVersion.Split(".".ToCharArray());
-			string[] file=res.SoftwareVersionRequired.Split(".".ToCharArray());
+			string[] required=res.SoftwareVersionRequired.Split(".".ToCharArray());
 			string[] actual=m_parent.Service.InstalledSoftwareVersion.Split(".".ToCharArray());
 
 
 			//first, compare the versions from cgi output(need to be upgraded/downgraded?)
-			if(m_parent.UpdateDatabase && (System.Convert.ToInt32(file[0])>=System.Convert.ToInt32(actual[0])))
+			if(m_parent.UpdateDatabase && (System.Convert.ToInt32(required[0])>=System.Convert.ToInt32(actual[0])))
 			{	
-				if(System.Convert.ToInt32(file[0])>System.Convert.ToInt32(actual[0])) {
+				if(System.Convert.ToInt32(required[0])>System.Convert.ToInt32(actual[0])) {
 					m_parent.UpdateSoftware = true;
 				}
-				else if(System.Convert.ToInt32(file[1])>=System.Convert.ToInt32(actual[1])) {
-					if(System.Convert.ToInt32(file[1])>System.Convert.ToInt32(actual[1])) {
+				else if(System.Convert.ToInt32(required[1])>=System.Convert.ToInt32(actual[1])) {
+					if(System.Convert.ToInt32(required[1])>System.Convert.ToInt32(actual[1])) {
 						m_parent.UpdateSoftware = true;
 					}
-					else if(System.Convert.ToInt32(file[2])>System.Convert.ToInt32(actual[2])) {
+					else if(System.Convert.ToInt32(required[2])>System.Convert.ToInt32(actual[2])) {
 						m_parent.UpdateSoftware = true;
 					}
 				}

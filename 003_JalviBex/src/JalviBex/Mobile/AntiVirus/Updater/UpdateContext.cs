@@ -107,7 +107,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				clientWindowName = value;
 				// Finds the client window by name and opens its process; when no window is found,
 				// ClientWindow stays zero and NotifyClient sends nothing.
-				clientWindow = global::Controls.NativeMethods.FindWindow((string)null, value);
+				clientWindow = global::Controls.NativeMethods.FindWindow(null, value);
 				UInt32 processId = 0;
 				global::Controls.NativeMethods.GetWindowThreadProcessId(clientWindow, ref processId);
 				clientProcess = Kernel.OpenProcess(0, false, processId);
@@ -289,9 +289,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			connectionInfo = new ConnectionManager.ConnectionInfo();
 			// The struct size must be set before the call for the native API to accept the struct.
 			connectionInfo.Size = (uint)Marshal.SizeOf(connectionInfo);
-			connectionInfo.Params = 1;
-			connectionInfo.Flags = 1;
-			connectionInfo.Priority = 32768;
+			connectionInfo.Params = ConnectionManager.ParamGuidDestNet;
+			connectionInfo.Flags = ConnectionManager.FlagProxyHttp;
+			connectionInfo.Priority = ConnectionManager.PriorityUserInteractive;
 			connectionInfo.Exclusive = 0;
 			connectionInfo.Disabled = 0;
 			connectionInfo.DestinationNetwork = guidDestId;
@@ -318,7 +318,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			// Only a connected status counts; any other status, even with a zero return, is
 			// treated as a failure.
-			if (pdwStatus == 0x00000010 /* CONNMGR_STATUS_CONNECTED */)
+			if (pdwStatus == ConnectionManager.StatusConnected)
 			{
 				connected = true;
 			}
@@ -332,7 +332,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		}
 		private void Disconnect()
 		{
-			int fRet = ConnectionManager.ReleaseConnection(connectionHandle, 0);
+			ConnectionManager.ReleaseConnection(connectionHandle, 0);
 		}
 
 		/// <summary>
@@ -505,7 +505,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				}
 
 			}
-			catch (UpdateCancelledException exc)
+			catch (UpdateCancelledException)
 			{
 				// The client is told before the outcome is set; NotifyClient sends nothing when
 				// the UI is hidden or there is no client window.
@@ -587,11 +587,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 					if (service.HideControlset)
 					{
-						SendClientMessage(UpdateMessage.Completed, (uint)1, (uint)bVersionsUpdated);
+						SendClientMessage(UpdateMessage.Completed, 1, (uint)bVersionsUpdated);
 					}
 					else
 					{
-						SendClientMessage(UpdateMessage.Completed, (uint)0, (uint)bVersionsUpdated);
+						SendClientMessage(UpdateMessage.Completed, 0, (uint)bVersionsUpdated);
 					}
 
 					if (IsRestartRequired())

@@ -28,11 +28,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		private UpdatePhase myPhase = UpdatePhase.Idle;
 
-		private int myProgressTotal;
+		private int myTotalSteps;
 
-		private int myProgressCurrent;
+		private int myTotalBytes;
 
-		private IntPtr parentWindow;
+		private IntPtr windowHandle;
 
 		private MainMenu mainMenu1;
 
@@ -69,7 +69,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		public void SetTotalSteps(int value)
 		{
-			this.myProgressTotal = value;
+			this.myTotalSteps = value;
 		}
 
 		/// <summary>
@@ -82,12 +82,12 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		{
 			if (this.myPhase == UpdatePhase.Downloading)
 			{
-				this.updateProgress.Value = value * 100 / this.myProgressCurrent;
+				this.updateProgress.Value = value * 100 / this.myTotalBytes;
 				return;
 			}
 			if (this.myPhase == UpdatePhase.Downloaded)
 			{
-				this.updateProgress.Value = value * 100 / this.myProgressTotal;
+				this.updateProgress.Value = value * 100 / this.myTotalSteps;
 			}
 		}
 
@@ -98,14 +98,14 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		public IntPtr GetWindowHandle()
 		{
 			base.Capture = true;
-			this.parentWindow = global::Controls.NativeMethods.GetCapture();
+			this.windowHandle = global::Controls.NativeMethods.GetCapture();
 			base.Capture = false;
-			return this.parentWindow;
+			return this.windowHandle;
 		}
 
 		public void SetTotalBytes(int value)
 		{
-			this.myProgressCurrent = value;
+			this.myTotalBytes = value;
 		}
 
 		/// <summary>
@@ -391,14 +391,14 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		/// </summary>
 		public bool ConfirmAction(string question, string title, bool notUsed)
 		{
-			bool flag = false;
+			bool hadWaitCursor = false;
 			if (Cursor.Current == Cursors.WaitCursor)
 			{
-				flag = true;
+				hadWaitCursor = true;
 				Cursor.Current = Cursors.Default;
 			}
 			DialogResult dialogResult = MessageBox.Show(question, this.applicationTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-			if (flag)
+			if (hadWaitCursor)
 			{
 				Cursor.Current = Cursors.WaitCursor;
 			}

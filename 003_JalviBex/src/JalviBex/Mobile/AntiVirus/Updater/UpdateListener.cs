@@ -48,9 +48,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			Dispatch(new PhaseEventArgs(type));
 		}
 
-		public void ReportProgress(int percent)
+		public void ReportProgress(int bytesRead)
 		{
-			Dispatch(new ProgressEventArgs(percent));
+			Dispatch(new ProgressEventArgs(bytesRead));
 		}
 
 		public void SetTotalSteps(int total)
@@ -252,9 +252,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		{
 		}
 
-		public ProgressEventArgs(int percent)
+		public ProgressEventArgs(int bytesRead)
 		{
-			value = percent;
+			value = bytesRead;
 		}
 
 		public int Value

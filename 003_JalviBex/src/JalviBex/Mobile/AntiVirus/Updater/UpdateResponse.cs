@@ -50,7 +50,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			try
 			{
 				XmlConfig cxp = new XmlConfig();
-				cxp.Settings = reply;
+				cxp.Content = reply;
 
 				// Elements read here stay in their fields even when a later one fails, so the
 				// object is left partly filled.

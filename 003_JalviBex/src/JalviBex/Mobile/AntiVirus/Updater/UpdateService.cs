@@ -90,7 +90,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
             try
             {
                 String s = "file:" + AppPaths.HelpPagePath;
-                Kernel.CreateProcess("peghelp.exe", s, IntPtr.Zero, IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, (Kernel.ProcessInformation)null);
+                Kernel.CreateProcess("peghelp.exe", s, IntPtr.Zero, IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, null);
             }
             catch { }
 		}

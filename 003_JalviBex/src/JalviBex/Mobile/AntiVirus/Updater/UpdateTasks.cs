@@ -99,7 +99,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 			keys.CurrentKey = newKey;
 			keys.LastKey = key;
-			keys.Flush2();
+			keys.Flush();
 		}
 	}
 
