@@ -24,7 +24,7 @@ namespace JalviBex.Common
 		/// Gets the localized text
 		/// </summary>
 		/// <returns> Localized text</returns>
-		public static string GetString(string s) { return resourceManager.GetString(s); } 
+		public static string GetString(string name) { return resourceManager.GetString(name); } 
 
 		/// <summary>
 		/// Replaces the text of the children of a Control with their localized

@@ -113,7 +113,7 @@ namespace JalviBex.Common.PInvokeLibrary
         /// match on class name alone.
         /// </summary>
         [DllImport("coredll", EntryPoint = "FindWindowW")]
-        public static extern IntPtr FindWindow2(string className, IntPtr wndName);
+        public static extern IntPtr FindWindow(string className, IntPtr wndName);
         [DllImport("coredll", EntryPoint = "PostMessage")]
         public static extern bool PostMessage(IntPtr hWnd, System.UInt32 Msg, IntPtr wParam, IntPtr lParam);
         [DllImport("coredll")]

@@ -19,11 +19,11 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
         {
             get
             {
-                String absoluteGIFPath = "JalviBex.Mobile.AntiVirus.SubscriptionPlugin.SmartPhone.Common.Resource.FS-Logo-SmartPhone.gif";
+                String resourceName = "JalviBex.Mobile.AntiVirus.SubscriptionPlugin.SmartPhone.Common.Resource.FS-Logo-SmartPhone.gif";
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 // Returns null if the resource name is not found, and the Close call below then
                 // throws.
-                Stream bitmapStream = assembly.GetManifestResourceStream(absoluteGIFPath);
+                Stream bitmapStream = assembly.GetManifestResourceStream(resourceName);
                 Bitmap returnBitmap = null;
                 try
                 {

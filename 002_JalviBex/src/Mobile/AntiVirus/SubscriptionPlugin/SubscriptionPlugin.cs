@@ -93,7 +93,7 @@ namespace JalviBex.Mobile.AntiVirus.SubscriptionPlugin
             // Only the ActivationMenu command is filtered. It is passed to the plugin when a
             // subscription form exists, or when the activation form exists and does not have focus
             // on an editable control.
-            if (((IntPtr)message.WParam).ToInt32() == (int)CommandMenuIdentifier.ActivationMenu)
+            if (message.WParam.ToInt32() == (int)CommandMenuIdentifier.ActivationMenu)
             {
                if ( (mActivationForm != null && !mActivationForm.HasFocusOnEditableControl()) ||
                                mSubscriptionForm != null )
