@@ -66,7 +66,7 @@ namespace Tests
             bool realTime = settings.GetRealTimeScanEnabled(), automatic = settings.GetAutomaticUpdate();
             try
             {
-                program.OnUi(() => program.Host.ReloadSettings());
+                program.OnUi(() => program.Host.ShowSettings());
                 SettingsForm screen = null;
                 Assert.True(Device.WaitFor(() => (screen = program.Screen<SettingsForm>()) != null, 30));
                 program.OnUi(() =>

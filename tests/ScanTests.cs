@@ -59,7 +59,7 @@ namespace Tests
         [Fact]
         public void ScanAllFindsTheInfectedFilesAndListsWhatItCouldNotScan()
         {
-            program.OnUi(() => program.Host.Refresh());
+            program.OnUi(() => program.Host.StartScan());
             // The one file it could not read opens its details straight away.
             Assert.True(Device.WaitFor(() => program.Screen<FileDetailsForm>() != null, 120), "the scan did not end with the file not scanned");
             foreach (string path in Infected)
@@ -83,7 +83,7 @@ namespace Tests
             }
             try
             {
-                program.OnUi(() => program.Host.Refresh());
+                program.OnUi(() => program.Host.StartScan());
                 ScanProgressForm scan = null;
                 Assert.True(Device.WaitFor(() => (scan = program.Screen<ScanProgressForm>()) != null, 30), "no scan started");
                 System.Threading.Thread.Sleep(2000);
@@ -148,7 +148,7 @@ namespace Tests
             Assert.False(done || File.Exists(path), "a deleted file came back");
 
             // Details asked for once it is gone open with no infections to list, and can be drawn.
-            program.OnUi(() => program.Host.SetTimeout(id));
+            program.OnUi(() => program.Host.ShowInfectedFileDetails(id));
             InfectedFileDetailsForm details = null;
             Assert.True(Device.WaitFor(() => (details = program.Screen<InfectedFileDetailsForm>()) != null, 30), "no details opened");
             DrawListAndClose(details, "ItemList");

@@ -220,13 +220,13 @@ namespace JalviBex.Mobile.AntiVirus
 			array[2] = this.path;
 			array[3] = this.fileName;
 			array[4] = this.completedHandler;
-			this.context.GetUpdateService().CanOpenScreen(ScreenKind.Message2, array);
+			this.context.GetAppContext().OpenScreen(ScreenKind.Message2, array);
 		}
 
 		public void Quarantine()
 		{
 			this.IsMonitoring(false);
-			this.context.GetUpdateService().ShowScreen(ScreenKind.Message2);
+			this.context.GetAppContext().CloseScreens(ScreenKind.Message2);
 		}
 
 		/// <summary>

@@ -5,35 +5,35 @@ namespace JalviBex.Mobile.AntiVirus
     public interface IAntiVirusHost
     {
         void AddStatusListener(EventHandler handler);
-        void OptionFlagAlt(EventHandler handler);
+        void RemoveStatusListener(EventHandler handler);
 
         Settings GetScanService();
         INotificationQueue GetScheduler();
-        IAppContext GetUpdateService();
+        IAppContext GetAppContext();
         IScanner GetScanner();
         ThreatList GetHistory();
         IScanStatusSource GetTaskRunner();
         IDefinitionsUpdater GetDefinitionsUpdater();
-        void Initialize();
-        bool IsProtected();
-        void Start();
-        void Pause();
-        bool IsRunning();
-        void Refresh();
-        void Flush();
-        void SetTimeout(uint timeout);
-        void ApplyExclusions(System.Collections.ArrayList exclusions);
-        void OpenDatabase(string path);
+        void Quit();
+        bool ConfirmExit();
+        void ShowUi();
+        void OnScreenFocused();
+        bool CanStartScan();
+        void StartScan();
+        void ShowInfectedFiles();
+        void ShowInfectedFileDetails(uint id);
+        void ShowNotScannedFiles(System.Collections.ArrayList files);
+        void ShowFileDetails(string path);
         void Shutdown();
         void SaveState();
-        void ReloadSettings();
-        void ClearCache();
+        void ShowSettings();
+        void ShowAbout();
         bool IsLicensed();
-        bool HandleThreat(NotificationKind kind);
+        bool CanShowNotification(NotificationKind kind);
         bool CheckConnection();
         bool SetAutoScan(bool enabled);
         bool IsBusy();
-        bool SetNotifications(bool enabled);
+        bool StartUpdate(bool silent);
         /// <summary>
         /// The message is passed by ref, so the host can change it and the caller sees the change.
         /// </summary>
@@ -153,15 +153,15 @@ namespace JalviBex.Mobile.AntiVirus
 
     public interface IAppContext
     {
-        void Exit();
-        bool IsRealTimeScanningEnabled();
-        bool IsAutomaticUpdatesEnabled();
-        bool HasActiveDatabase();
+        void ShowTopScreen();
+        bool ConfirmExit();
+        bool ConfirmProductActivation();
+        bool ConfirmUpdate();
         System.Windows.Forms.DialogResult ShowMessage(string text, string caption, System.Windows.Forms.MessageBoxButtons buttons, System.Windows.Forms.MessageBoxIcon icon, System.Windows.Forms.MessageBoxDefaultButton defaultButton);
-        bool CanOpenScreen(ScreenKind type, object parameter);
+        bool OpenScreen(ScreenKind type, object parameter);
         bool OpenScreen(ScreenKind type, object parameter, EventHandler e);
-        void CloseScreen(ScreenKind type);
-        void ShowScreen(ScreenKind type);
+        void CloseScreensAbove(ScreenKind type);
+        void CloseScreens(ScreenKind type);
     }
 
     public interface IScanStatusSource

@@ -21,7 +21,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// Removes a handler added with AddStatusListener.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public void OptionFlagAlt(System.EventHandler value)
+        public void RemoveStatusListener(System.EventHandler value)
         {
             m_StatusChanged -= value;
         }
@@ -60,7 +60,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// <summary>
         /// Gets the application context.
         /// </summary>
-        public IAppContext GetUpdateService()
+        public IAppContext GetAppContext()
         {
             return m_UpdateEngine;
         }
@@ -183,7 +183,7 @@ namespace JalviBex.Mobile.AntiVirus
 
                 if (!startMinimized)
                 {
-                    this.Start();
+                    this.ShowUi();
                 }
 
                 // All-Done
@@ -217,55 +217,55 @@ namespace JalviBex.Mobile.AntiVirus
             }
         }
 
-        public bool IsProtected()
+        public bool ConfirmExit()
         {
-            return this.m_UpdateEngine.IsRealTimeScanningEnabled();
+            return this.m_UpdateEngine.ConfirmExit();
         }
 
-        public void Initialize()
+        public void Quit()
         {
             AppState.Current.Restart();
         }
 
-        public void Start()
+        public void ShowUi()
         {
             AppState.Current.Suspend();
         }
 
-        public void Pause()
+        public void OnScreenFocused()
         {
             AppState.Current.Resume();
         }
 
-        public bool IsRunning()
+        public bool CanStartScan()
         {
             return AppState.Current.IsConfigured();
         }
 
-        public void Refresh()
+        public void StartScan()
         {
             AppState.Current.TryCleanup();
         }
 
-        public void Flush()
+        public void ShowInfectedFiles()
         {
             this.m_NotifierControl.Dismiss(new NotificationKind[] { NotificationKind.NewInfection });
-            this.m_UpdateEngine.CanOpenScreen(ScreenKind.Report, null);
+            this.m_UpdateEngine.OpenScreen(ScreenKind.Report, null);
         }
 
-        public void SetTimeout(uint value)
+        public void ShowInfectedFileDetails(uint value)
         {
-            this.m_UpdateEngine.CanOpenScreen(ScreenKind.ItemDetails, value);
+            this.m_UpdateEngine.OpenScreen(ScreenKind.ItemDetails, value);
         }
 
-        public void ApplyExclusions(System.Collections.ArrayList items)
+        public void ShowNotScannedFiles(System.Collections.ArrayList items)
         {
-            this.m_UpdateEngine.CanOpenScreen(ScreenKind.InfectedFiles, items);
+            this.m_UpdateEngine.OpenScreen(ScreenKind.InfectedFiles, items);
         }
 
-        public void OpenDatabase(string path)
+        public void ShowFileDetails(string path)
         {
-            this.m_UpdateEngine.CanOpenScreen(ScreenKind.FileDetails, path);
+            this.m_UpdateEngine.OpenScreen(ScreenKind.FileDetails, path);
         }
 
         public void Shutdown()
@@ -278,14 +278,14 @@ namespace JalviBex.Mobile.AntiVirus
             AppState.Current.TryDisableProtection();
         }
 
-        public void ReloadSettings()
+        public void ShowSettings()
         {
-            this.m_UpdateEngine.CanOpenScreen(ScreenKind.Settings, null);
+            this.m_UpdateEngine.OpenScreen(ScreenKind.Settings, null);
         }
 
-        public void ClearCache()
+        public void ShowAbout()
         {
-            this.m_UpdateEngine.CanOpenScreen(ScreenKind.Updates, null);
+            this.m_UpdateEngine.OpenScreen(ScreenKind.Updates, null);
         }
 
         public bool IsLicensed()
@@ -293,7 +293,7 @@ namespace JalviBex.Mobile.AntiVirus
             return AppState.Current.IsPersistent();
         }
 
-        public bool HandleThreat(NotificationKind kind)
+        public bool CanShowNotification(NotificationKind kind)
         {
             return AppState.Current.CheckThreat(kind);
         }
@@ -313,7 +313,7 @@ namespace JalviBex.Mobile.AntiVirus
             return AppState.Current.IsRegistered();
         }
 
-        public bool SetNotifications(bool value)
+        public bool StartUpdate(bool value)
         {
             return AppState.Current.TryDeregister(value);
         }

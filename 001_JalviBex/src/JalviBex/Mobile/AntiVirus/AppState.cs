@@ -50,7 +50,7 @@ namespace JalviBex.Mobile.AntiVirus {
       }
 
       public virtual void Suspend() {
-         core.GetUpdateService().Exit();
+         core.GetAppContext().ShowTopScreen();
       }
 
       public virtual void Resume() {

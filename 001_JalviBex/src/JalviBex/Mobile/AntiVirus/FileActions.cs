@@ -22,7 +22,7 @@ namespace JalviBex.Mobile.AntiVirus
       string caption = ResourceLocalizer.Translate("M.ConfirmDelete.Caption");
 
       string txt = String.Format(ResourceLocalizer.Translate("M.ConfirmDelete.DeleteInfectedFileX"), filename);
-      DialogResult r = host.GetUpdateService().ShowMessage(txt, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+      DialogResult r = host.GetAppContext().ShowMessage(txt, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 
       if (r != DialogResult.Yes)
         return false;
@@ -31,7 +31,7 @@ namespace JalviBex.Mobile.AntiVirus
       {
         caption = ResourceLocalizer.Translate("M.DeleteFailed.Caption");
         txt = String.Format(ResourceLocalizer.Translate("M.DeleteFailed.UnableToDeleteFile"), filename);
-        host.GetUpdateService().ShowMessage(txt, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);            
+        host.GetAppContext().ShowMessage(txt, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);            
         return false;      
       }
 
@@ -46,7 +46,7 @@ namespace JalviBex.Mobile.AntiVirus
     {
       string caption = ResourceLocalizer.Translate("M.ConfirmDelete.Caption");
       string txt = ResourceLocalizer.Translate("M.ConfirmDelete.DeleteSelectedInfectedFiles");
-      DialogResult r = host.GetUpdateService().ShowMessage(txt, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+      DialogResult r = host.GetAppContext().ShowMessage(txt, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 
       if (r != DialogResult.Yes)
         return list;
@@ -72,7 +72,7 @@ namespace JalviBex.Mobile.AntiVirus
         else
           txt = ResourceLocalizer.Translate("M.DeleteFailed.UnableToDeleteSomeOfTheSelectedFiles");
 
-        host.GetUpdateService().ShowMessage(txt, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);            
+        host.GetAppContext().ShowMessage(txt, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);            
       }
 
       return failedDelete;      
@@ -83,7 +83,7 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     static public void ConfirmRelease(IAntiVirusHost host, uint id)
     {
-      DialogResult r = host.GetUpdateService().ShowMessage(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFile"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
+      DialogResult r = host.GetAppContext().ShowMessage(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFile"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
         MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
 
       if (r == DialogResult.Yes) host.GetHistory().DeactivateItem(id);
@@ -95,7 +95,7 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     static public void ConfirmReleaseSelected(IAntiVirusHost host, ArrayList list)
     {
-      DialogResult r = host.GetUpdateService().ShowMessage(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFiles"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
+      DialogResult r = host.GetAppContext().ShowMessage(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFiles"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
         MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
     
       if (r == DialogResult.Yes)

@@ -251,7 +251,7 @@ namespace JalviBex.Mobile.AntiVirus
 			uint key;
 			if (this.selectedItem(out key))
 			{
-				this.antiVirusNotifier.SetTimeout(key);
+				this.antiVirusNotifier.ShowInfectedFileDetails(key);
 			}
 		}
 

@@ -141,7 +141,7 @@ namespace JalviBex.Mobile.AntiVirus
 			// any change to those keys must match here and in PrimaryMenuItem_Click.
 			if (this.scanMenuItem.Text == ResourceLocalizer.Translate("F.Main.MI.ScanAll"))
 			{
-				this.host.Refresh();
+				this.host.StartScan();
 				return;
 			}
 			// Row 1 is the definitions entry that UpdateDefinitionsEntry always writes.
@@ -156,30 +156,30 @@ namespace JalviBex.Mobile.AntiVirus
 				this.host.SetAutoScan(true);
 				return;
 			}
-			this.host.Refresh();
+			this.host.StartScan();
 		}
 
 		private void AboutMenuItem_Click(object sender, EventArgs e)
 		{
-			this.host.ClearCache();
+			this.host.ShowAbout();
 		}
 
 		private void ExitMenuItem_Click(object sender, EventArgs e)
 		{
-			if (this.host.IsProtected())
+			if (this.host.ConfirmExit())
 			{
-				this.host.Initialize();
+				this.host.Quit();
 			}
 		}
 
 		private void SettingsMenuItem_Click(object sender, EventArgs e)
 		{
-			this.host.ReloadSettings();
+			this.host.ShowSettings();
 		}
 
 		private void InfectedFilesMenuItem_Click(object sender, EventArgs e)
 		{
-			this.host.Flush();
+			this.host.ShowInfectedFiles();
 		}
 
 		private void SubscribeMenuItem_Click(object sender, EventArgs e)
@@ -250,7 +250,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 			case MenuEntry.MenuKind.RealTimeScanning:
 			{
-				DialogResult result = this.host.GetUpdateService().ShowMessage(entry.Detail, null, entry.Buttons, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+				DialogResult result = this.host.GetAppContext().ShowMessage(entry.Detail, null, entry.Buttons, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 				if (result == DialogResult.Yes)
 				{
 					// With real-time scanning off but its setting on, Yes goes to the
@@ -264,7 +264,7 @@ namespace JalviBex.Mobile.AntiVirus
 						}
 						else
 						{
-							this.host.SetNotifications(false);
+							this.host.StartUpdate(false);
 						}
 					}
 					else
@@ -283,7 +283,7 @@ namespace JalviBex.Mobile.AntiVirus
 					this.host.SetAutoScan(true);
 					return;
 				}
-				this.host.SetNotifications(false);
+				this.host.StartUpdate(false);
 				return;
 			}
 			case MenuEntry.MenuKind.Subscription:
@@ -304,7 +304,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			case MenuEntry.MenuKind.Infections:
 			{
-				this.host.Flush();
+				this.host.ShowInfectedFiles();
 				break;
 			}
 			default:
@@ -501,7 +501,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private void DetachHandlers()
 		{
 			this.host.GetScanService().RemoveChanged(this.settingsChangedHandler);
-			this.host.OptionFlagAlt(this.statusHandler);
+			this.host.RemoveStatusListener(this.statusHandler);
 			this.host.GetHistory().ItemAdded -= this.historyChangedHandler;
 			this.host.GetHistory().ItemRemoved -= this.historyChangedHandler;
 			this.host.GetTaskRunner().RemoveStatusListener(this.subscriptionChangedHandler);

@@ -29,7 +29,7 @@ namespace JalviBex.Mobile.AntiVirus
 			default:
 				if (msg == 32769)
 				{
-					this.host.Start();
+					this.host.ShowUi();
 					return true;
 				}
 				break;

@@ -80,7 +80,7 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			if (this.files.Count > 0)
 			{
-				this.antiVirusNotifier.OpenDatabase((string)this.files[FilesList.SelectedIndex]);
+				this.antiVirusNotifier.ShowFileDetails((string)this.files[FilesList.SelectedIndex]);
 			}
 		}
 

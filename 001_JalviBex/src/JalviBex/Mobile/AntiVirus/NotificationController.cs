@@ -60,15 +60,15 @@ namespace JalviBex.Mobile.AntiVirus
 				}
 				else
 				{
-					this.host.SetNotifications(false);
+					this.host.StartUpdate(false);
 				}
 				break;
 			case NotificationKind.NewInfection:
-				this.host.Flush();
+				this.host.ShowInfectedFiles();
 				break;
 			case NotificationKind.DatabaseOutdated:
 			case NotificationKind.UpdateFailed:
-				this.host.SetNotifications(false);
+				this.host.StartUpdate(false);
 				break;
 			case NotificationKind.ServiceExpiring:
 			case NotificationKind.ServiceExpired:
@@ -77,7 +77,7 @@ namespace JalviBex.Mobile.AntiVirus
 			case NotificationKind.DatabaseUpdated:
 			case NotificationKind.ScanDevicePrompt:
 			case NotificationKind.MemoryCardInserted:
-				this.host.Refresh();
+				this.host.StartScan();
 				break;
 			}
 		}

@@ -88,7 +88,7 @@ namespace JalviBex.Mobile.AntiVirus {
       }
 
       protected virtual bool IsAllowed(NotificationKind kind) {
-         return this.core.HandleThreat(kind);
+         return this.core.CanShowNotification(kind);
       }
 
       protected abstract IScanEntry CreateNotification(DateTime time, NotificationKind kind, string[] args);

@@ -493,7 +493,7 @@ namespace JalviBex.Mobile.AntiVirus
             Core.GetScheduler().Show(unavailableStatuses);                
 
             Core.GetScanner().ManualScanFinished += new EventHandler(OnUpdateFinished);
-            if (Core.GetUpdateService().OpenScreen(ScreenKind.ScanProgress, null, new EventHandler(OnUpdateFinished)) == false)
+            if (Core.GetAppContext().OpenScreen(ScreenKind.ScanProgress, null, new EventHandler(OnUpdateFinished)) == false)
             {
                 return false;
             }

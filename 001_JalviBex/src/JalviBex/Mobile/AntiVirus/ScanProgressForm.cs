@@ -180,11 +180,11 @@ namespace JalviBex.Mobile.AntiVirus
 
 			if (this.filesInfected > 0)
 			{
-				this.antiVirusNotifier.Flush();
+				this.antiVirusNotifier.ShowInfectedFiles();
 			}
 			if (this.filesNotScanned.Count > 0)
 			{
-				this.antiVirusNotifier.ApplyExclusions(this.filesNotScanned);
+				this.antiVirusNotifier.ShowNotScannedFiles(this.filesNotScanned);
 			}
 		}
 

@@ -74,11 +74,11 @@ namespace JalviBex.Mobile.AntiVirus
 		/// Implements the process for bringing the last displayed dialog in to foreground or
 		/// opening the main window if there are no forms.
 		/// </summary>
-		public void Exit()
+		public void ShowTopScreen()
 		{
 			if (_uiForms.Count < 1)
 			{
-				this.CanOpenScreen(ScreenKind.Main, null);
+				this.OpenScreen(ScreenKind.Main, null);
 				return;
 			}
 
@@ -95,7 +95,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// Asks the user to confirm quitting the application when needed.
 		/// </summary>
 		/// <returns>Boolean value for specifiying if application can quit.</returns>
-		public bool IsRealTimeScanningEnabled()
+		public bool ConfirmExit()
 		{
 			string strMessage;
 
@@ -125,14 +125,14 @@ namespace JalviBex.Mobile.AntiVirus
 		/// The default method for confirmation dialog.
 		/// </summary>
 		/// <returns>Whether the user confirmed.</returns>
-		public virtual bool IsAutomaticUpdatesEnabled()
+		public virtual bool ConfirmProductActivation()
 		{
 			DialogResult res = this.ShowMessage(ResourceLocalizer.Translate("M.ConfirmUpdate"), ResourceLocalizer.Translate("M.ConfirmProductActivation.Caption"),
 				MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 			return (res == DialogResult.Yes);
 		}
 
-		public bool HasActiveDatabase()
+		public bool ConfirmUpdate()
 		{
 			DialogResult res = this.ShowMessage(ResourceLocalizer.Translate("M.ConfirmUpdate"), ResourceLocalizer.Translate("M.ConfirmUpdate.Caption"),
 				MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
@@ -150,7 +150,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// <returns>MessageBox result as a DialogResult.</returns>
 		public virtual DialogResult ShowMessage(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
 		{
-			this.Exit();
+			this.ShowTopScreen();
 			return MessageBox.Show(text, caption, buttons, icon, defaultButton);
 		}
 
@@ -175,7 +175,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// <param name="type">Specifying the form type that is to be current.</param>
 		/// <param name="parameter">Specifying the possible parameter passed for the dialog to be constructed.</param>
 		/// <returns>Whether the creation and/or bringing into foreground the specified form type was succesful.</returns>
-		public bool CanOpenScreen(ScreenKind type, object parameter)
+		public bool OpenScreen(ScreenKind type, object parameter)
 		{
 			return OpenScreen(type, parameter, null);
 		}
@@ -233,7 +233,7 @@ namespace JalviBex.Mobile.AntiVirus
 				}
 				else if (type == ScreenKind.ScanProgress)
 				{
-					this.CloseScreen(ScreenKind.Main);
+					this.CloseScreensAbove(ScreenKind.Main);
 				}
 
 				frm = (Form)_GetFormPointer(type);
@@ -266,7 +266,7 @@ namespace JalviBex.Mobile.AntiVirus
 					_uiForms.Add(frm);
 				}
 
-				this.Exit();
+				this.ShowTopScreen();
 				return true;
 			}
 			catch
@@ -286,7 +286,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// higher in the stack order.
 		/// </summary>
 		/// <param name="type">Specifying the form type that is to be current.</param>
-		public void CloseScreen(ScreenKind type)
+		public void CloseScreensAbove(ScreenKind type)
 		{
 			int _index;
 			int _formTypeOrder;
@@ -311,7 +311,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// The method for closing all forms from the stack whether the form types are
 		/// higher or lower in the stack order.
 		/// </summary>
-		public void ReturnToMain()
+		public void CloseAllScreens()
 		{
 			for (int i = (_uiForms.Count - 1); i >= 0; i--)
 			{
@@ -324,7 +324,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// The method for closing all forms of the given type.
 		/// </summary>
 		/// <param name="type">Specifying the form type that is to be closed.</param>
-		public void ShowScreen(ScreenKind type)
+		public void CloseScreens(ScreenKind type)
 		{
 
 			ScanFormBase frm;
@@ -396,7 +396,7 @@ namespace JalviBex.Mobile.AntiVirus
 			
 			if (m_UIWindowDeleteInProgress && _uiForms.Count > 0)
 			{
-				this.Exit();
+				this.ShowTopScreen();
 			}
 			
 			m_UIWindowDeleteInProgress = false;
@@ -440,7 +440,7 @@ namespace JalviBex.Mobile.AntiVirus
 				}
 			}
 
-			_uiEngine.Pause();
+			_uiEngine.OnScreenFocused();
 		}
 
 		/// <summary>

@@ -45,12 +45,12 @@ namespace JalviBex.Mobile.AntiVirus {
                              };
          this.Core.GetScheduler().Show(idle);
 
-         this.Core.GetUpdateService().CloseScreen(ScreenKind.Main);
+         this.Core.GetAppContext().CloseScreensAbove(ScreenKind.Main);
 
          worker = new SubscriptionPluginProxy();
          // For a deferred run, fails the Enter when neither preparation nor the update-service
          // condition calls for activation; Transition then restores the previous state.
-         if (later && !SubscriptionPluginProxy.IsPreparingActivationNeeded() && !this.Core.GetUpdateService().IsAutomaticUpdatesEnabled()) {
+         if (later && !SubscriptionPluginProxy.IsPreparingActivationNeeded() && !this.Core.GetAppContext().ConfirmProductActivation()) {
             return false;
          }
 
@@ -104,7 +104,7 @@ namespace JalviBex.Mobile.AntiVirus {
 
             case Phase.AwaitingUpdater:
                if (!this.Core.GetDefinitionsUpdater().BringUpdaterUiToFront()) {
-                  this.Core.GetUpdateService().Exit();
+                  this.Core.GetAppContext().ShowTopScreen();
                }
                break;
          }

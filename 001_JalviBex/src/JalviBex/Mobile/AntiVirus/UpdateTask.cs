@@ -32,9 +32,9 @@ namespace JalviBex.Mobile.AntiVirus
 			// A user-started update first closes the main screen's children and asks for
 			// confirmation; declining returns false.
 			if (!this._updateForOverduedDatabaseOnStartup)
-				Core.GetUpdateService().CloseScreen(ScreenKind.Main);
+				Core.GetAppContext().CloseScreensAbove(ScreenKind.Main);
 				
-			if (!this._updateForOverduedDatabaseOnStartup && !Core.GetUpdateService().HasActiveDatabase())
+			if (!this._updateForOverduedDatabaseOnStartup && !Core.GetAppContext().ConfirmUpdate())
 				return false;
 
 			this.ready = true;
@@ -61,7 +61,7 @@ namespace JalviBex.Mobile.AntiVirus
 		public override void Suspend()
 		{
 			if (!Core.GetDefinitionsUpdater().BringUpdaterUiToFront())
-				Core.GetUpdateService().Exit();
+				Core.GetAppContext().ShowTopScreen();
 		}
 
 		public override void Resume()

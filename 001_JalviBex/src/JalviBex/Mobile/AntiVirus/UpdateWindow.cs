@@ -197,7 +197,7 @@ namespace JalviBex.Mobile.AntiVirus
 					// Initialize runs only when both parameters match these exact values.
 					if ((m.WParam.ToInt32() == 849189408) &&
 							(m.LParam.ToInt32() == -1834277855))
-						m_uiEngine.Initialize();
+						m_uiEngine.Quit();
 					break;
 
 				case UpdateMessages.MsgApplyUpdate:
@@ -217,7 +217,7 @@ namespace JalviBex.Mobile.AntiVirus
 				break;
 
 				case UpdateMessages.MsgRestartRequest:
-					m_uiEngine.Start();
+					m_uiEngine.ShowUi();
 					break;
 			}
 
@@ -599,7 +599,7 @@ namespace JalviBex.Mobile.AntiVirus
 					(transientState != ScanStatus.Updating) &&
 					((int)transientState != 0))
 			{
-				if ((DateTime.Now.Date != m_uiEngine.GetScanService().GetLastUpdate().Date) && !m_uiEngine.SetNotifications(true))
+				if ((DateTime.Now.Date != m_uiEngine.GetScanService().GetLastUpdate().Date) && !m_uiEngine.StartUpdate(true))
 				{
 					m_updateSchedulingTimer.Interval = 60000;
 					m_updateSchedulingTimer.Enabled = true;
