@@ -18,25 +18,25 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private NotificationCallback changeHandler;
 
-		private bool isMonitoring;
+		private bool isShown;
 
 		/// <summary>
 		/// Stored in UTC; the getter converts back to local time, so callers always pass and
 		/// receive local times.
 		/// </summary>
-		private DateTime scanDate;
+		private DateTime time;
 
-		private NotificationKind threat = NotificationKind.Information;
+		private NotificationKind kind = NotificationKind.Information;
 
-		private bool isQuarantined;
+		private bool isCritical;
 
-		private uint size;
+		private uint lifetime;
 
 		private IAntiVirusHost context;
 
-		private string path;
+		private string text;
 
-		private string fileName;
+		private string caption;
 
 		private MessageBoxIcon icon;
 
@@ -66,30 +66,29 @@ namespace JalviBex.Mobile.AntiVirus
 			this.changeHandler -= handler;
 		}
 
-		public DateTime GetScanDate()
+		public DateTime GetTime()
 		{
-			return this.scanDate.ToLocalTime();
+			return this.time.ToLocalTime();
 		}
 
-		public void SetScanDate(DateTime value)
+		public void SetTime(DateTime value)
 		{
-			this.scanDate = value.ToUniversalTime();
+			this.time = value.ToUniversalTime();
 		}
 
-		public NotificationKind GetThreat()
+		public NotificationKind GetKind()
 		{
-			return this.threat;
+			return this.kind;
 		}
 
 		/// <summary>
 		/// Sets the buttons from the kind. The Question and Asterisk icons are set only when not
-		/// quarantined, so the quarantine Exclamation icon stays.
+		/// critical, so the critical Exclamation icon stays.
 		/// </summary>
-		public void SetThreat(NotificationKind value)
+		public void SetKind(NotificationKind value)
 		{
-			this.threat = value;
-			NotificationKind kind = value;
-			switch (kind)
+			this.kind = value;
+			switch (value)
 			{
 			case NotificationKind.Welcome:
 				this.buttons = MessageBoxButtons.YesNo;
@@ -104,7 +103,7 @@ namespace JalviBex.Mobile.AntiVirus
 			case NotificationKind.ScanDevicePrompt:
 			case NotificationKind.DatabaseCorrupted:
 				this.buttons = MessageBoxButtons.YesNo;
-				if (!this.GetIsQuarantined())
+				if (!this.GetIsCritical())
 				{
 					this.icon = MessageBoxIcon.Question;
 				}
@@ -115,7 +114,7 @@ namespace JalviBex.Mobile.AntiVirus
 				return;
 			default:
 				this.buttons = MessageBoxButtons.OK;
-				if (!this.GetIsQuarantined())
+				if (!this.GetIsCritical())
 				{
 					this.icon = MessageBoxIcon.Asterisk;
 				}
@@ -123,18 +122,18 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 		}
 
-		public bool GetIsQuarantined()
+		public bool GetIsCritical()
 		{
-			return this.isQuarantined;
+			return this.isCritical;
 		}
 
 		/// <summary>
-		/// Resets the icon whatever the kind; call SetThreat afterwards to restore a Question or
+		/// Resets the icon whatever the kind; call SetKind afterwards to restore a Question or
 		/// Hand icon.
 		/// </summary>
-		public void SetIsQuarantined(bool value)
+		public void SetIsCritical(bool value)
 		{
-			this.isQuarantined = value;
+			this.isCritical = value;
 			if (value)
 			{
 				this.icon = MessageBoxIcon.Exclamation;
@@ -157,75 +156,75 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 		}
 
-		public uint GetSize()
+		public uint GetLifetime()
 		{
-			return this.size;
+			return this.lifetime;
 		}
 
-		public void SetSize(uint value)
+		public void SetLifetime(uint value)
 		{
-			this.size = value;
+			this.lifetime = value;
 		}
 
-		public string GetFileName()
+		public string GetCaption()
 		{
-			return this.fileName;
+			return this.caption;
 		}
 
-		public void SetFileName(string value)
+		public void SetCaption(string value)
 		{
-			this.fileName = value;
+			this.caption = value;
 		}
 
-		public bool GetIsInfected()
+		public bool GetIsShown()
 		{
-			return this.isMonitoring;
+			return this.isShown;
 		}
 
-		public void IsMonitoring(bool value)
+		public void SetIsShown(bool value)
 		{
-			this.isMonitoring = value;
+			this.isShown = value;
 		}
 
-		public void SetPath(string value)
+		public void SetText(string value)
 		{
-			this.path = value;
+			this.text = value;
 		}
 
-		public string GetPath()
+		public string GetText()
 		{
-			return this.path;
+			return this.text;
 		}
 
 		/// <summary>
-		/// SetIsQuarantined here gives the icon its first value before any SetThreat.
+		/// SetIsCritical here gives the icon its first value before any SetKind.
 		/// </summary>
-		public AlertItem(DateTime scanDate, bool isQuarantined)
+		public AlertItem(DateTime time, bool isCritical)
 		{
-			this.scanDate = scanDate.ToUniversalTime();
-			this.SetIsQuarantined(isQuarantined);
+			this.time = time.ToUniversalTime();
+			this.SetIsCritical(isCritical);
 		}
 
 		/// <summary>
 		/// Replaces any completed handlers added through AddCompleted with OnDialogResult, then
-		/// passes icon, buttons, path, name and that callback to the message screen in this order.
+		/// passes icon, buttons, text, caption and that callback to the message screen in this order.
 		/// </summary>
-		public void Delete()
+		public void Show()
 		{
-			this.IsMonitoring(true);
+			this.SetIsShown(true);
 			this.completedHandler = new ResultCallback(this.OnDialogResult);
 			object[] array = new object[5];
 			array[0] = this.icon;
 			array[1] = this.buttons;
-			array[2] = this.path;
-			array[3] = this.fileName;
+			array[2] = this.text;
+			array[3] = this.caption;
 			array[4] = this.completedHandler;
 			this.context.GetAppContext().OpenScreen(ScreenKind.Message2, array);
 		}
 
-		public void Quarantine()
+		public void Hide()
 		{
-			this.IsMonitoring(false);
+			this.SetIsShown(false);
 			this.context.GetAppContext().CloseScreens(ScreenKind.Message2);
 		}
 
@@ -237,7 +236,7 @@ namespace JalviBex.Mobile.AntiVirus
 			if (obj is AlertItem)
 			{
 				AlertItem other = (AlertItem)obj;
-				return this.scanDate.CompareTo(other.scanDate);
+				return this.time.CompareTo(other.time);
 			}
 			return 0;
 		}

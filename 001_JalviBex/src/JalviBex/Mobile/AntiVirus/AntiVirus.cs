@@ -53,25 +53,25 @@ namespace JalviBex.Mobile.AntiVirus
         void AddChangeHandler(NotificationCallback handler);
         void RemoveChangeHandler(NotificationCallback handler);
 
-        DateTime GetScanDate();
-        void SetScanDate(DateTime value);
-        bool GetIsQuarantined();
-        void SetIsQuarantined(bool value);
-        NotificationKind GetThreat();
-        void SetThreat(NotificationKind value);
+        DateTime GetTime();
+        void SetTime(DateTime value);
+        bool GetIsCritical();
+        void SetIsCritical(bool value);
+        NotificationKind GetKind();
+        void SetKind(NotificationKind value);
         /// <summary>
-        /// The size is unsigned 32-bit: never negative, at most 4,294,967,295 bytes.
+        /// The lifetime is in seconds; uint.MaxValue means the entry never expires.
         /// </summary>
-        uint GetSize();
-        void SetSize(uint value);
-        string GetFileName();
-        void SetFileName(string value);
-        string GetPath();
-        void SetPath(string value);
-        bool GetIsInfected();
-        void IsMonitoring(bool value);
-        void Delete();
-        void Quarantine();
+        uint GetLifetime();
+        void SetLifetime(uint value);
+        string GetCaption();
+        void SetCaption(string value);
+        string GetText();
+        void SetText(string value);
+        bool GetIsShown();
+        void SetIsShown(bool value);
+        void Show();
+        void Hide();
     }
 
     /// <summary>
@@ -146,7 +146,7 @@ namespace JalviBex.Mobile.AntiVirus
     {
         void Enqueue(DateTime time, NotificationKind kind, string[] args);
         void Dismiss(NotificationKind[] kinds);
-        void Show(NotificationKind[] kinds);
+        void Postpone(NotificationKind[] kinds);
         void Clear();
         bool Contains(NotificationKind kind);
     }

@@ -27,7 +27,7 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			AlertItem item = new AlertItem(time, args != null && args.Length > 1 && args[1] == "1");
 			item.Context = host;
-			item.SetThreat(kind);
+			item.SetKind(kind);
 			if (!ApplyNotification(item, args))
 			{
 				return null;
@@ -48,7 +48,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				return;
 			}
-			switch (((IScanEntry)sender).GetThreat())
+			switch (((IScanEntry)sender).GetKind())
 			{
 			case NotificationKind.Welcome:
 				this.host.SetAutoScan(true);
@@ -87,7 +87,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		protected override bool ApplyNotification(IScanEntry notification, string[] args)
 		{
-			string key = "N." + notification.GetThreat().ToString();
+			string key = "N." + notification.GetKind().ToString();
 			string text = ResourceLocalizer.Translate(key + ".Msg");
 			if (text == null)
 			{
@@ -102,9 +102,9 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				text += "\n\n" + question;
 			}
-			notification.SetPath(text);
-			notification.SetFileName(ResourceLocalizer.Translate("ApplicationTitle"));
-			notification.SetSize(question != null ? uint.MaxValue : 60);
+			notification.SetText(text);
+			notification.SetCaption(ResourceLocalizer.Translate("ApplicationTitle"));
+			notification.SetLifetime(question != null ? uint.MaxValue : 60);
 			return true;
 		}
 	}

@@ -58,7 +58,7 @@ namespace JalviBex.Mobile.AntiVirus {
          foreach (NotificationKind kind in kinds) {
             notification = Find(kind);
             if (notification != null) {
-               notification.Quarantine();
+               notification.Hide();
                notifications.Remove(notification);
             }
          }
@@ -66,14 +66,14 @@ namespace JalviBex.Mobile.AntiVirus {
       }
 
       /// <summary>
-      /// Quarantines found kinds but keeps them in the list.
+      /// Hides found kinds but keeps them in the list.
       /// </summary>
-      public void Show(NotificationKind[] kinds) {
+      public void Postpone(NotificationKind[] kinds) {
          IScanEntry notification;
          foreach (NotificationKind kind in kinds) {
             notification = Find(kind);
             if (notification != null) {
-               notification.Quarantine();
+               notification.Hide();
             }
          }
          Reschedule();
@@ -100,7 +100,7 @@ namespace JalviBex.Mobile.AntiVirus {
 
          if (disposing) {
             foreach (IScanEntry notification in notifications) {
-               notification.Quarantine();
+               notification.Hide();
             }
 
             notifications.Clear();
@@ -126,7 +126,7 @@ namespace JalviBex.Mobile.AntiVirus {
 
          IScanEntry next = GetNext();
          if (next != null) {
-            long delta = next.GetScanDate().Ticks - DateTime.Now.Ticks;
+            long delta = next.GetTime().Ticks - DateTime.Now.Ticks;
             scheduleTimer.Interval = (int)Math.Max(1, Math.Min(int.MaxValue, delta / 10000));
             scheduleTimer.Enabled = true;
          }
@@ -141,10 +141,10 @@ namespace JalviBex.Mobile.AntiVirus {
 
          // A refused notification is retried every 60 seconds while it stays the earliest pending
          // one.
-         if (IsAllowed(next.GetThreat())) {
-            next.Delete();
-            // uint.MaxValue as size means the entry never expires.
-            if (next.GetSize() != uint.MaxValue) {
+         if (IsAllowed(next.GetKind())) {
+            next.Show();
+            // uint.MaxValue as lifetime means the entry never expires.
+            if (next.GetLifetime() != uint.MaxValue) {
                StartExpiryTimer();
             }
             Reschedule();
@@ -170,10 +170,10 @@ namespace JalviBex.Mobile.AntiVirus {
          TimeSpan delta;
          for (int i = notifications.Count - 1; 0 <= i; i--) {
             target = (IScanEntry)notifications[i];
-            if (target.GetIsInfected() && (target.GetSize() != uint.MaxValue)) {
-               delta = TimeSpan.FromSeconds(target.GetSize());
-               if (DateTime.Now > (target.GetScanDate() + delta)) {
-                  target.Quarantine();
+            if (target.GetIsShown() && (target.GetLifetime() != uint.MaxValue)) {
+               delta = TimeSpan.FromSeconds(target.GetLifetime());
+               if (DateTime.Now > (target.GetTime() + delta)) {
+                  target.Hide();
                   notifications.Remove(target);
                } else {
                   pending = true;
@@ -185,7 +185,7 @@ namespace JalviBex.Mobile.AntiVirus {
 
       private IScanEntry Find(NotificationKind kind) {
          foreach (IScanEntry notification in notifications) {
-            if (notification.GetThreat() == kind) {
+            if (notification.GetKind() == kind) {
                return notification;
             }
          }
@@ -200,7 +200,7 @@ namespace JalviBex.Mobile.AntiVirus {
       private IScanEntry GetNext() {
          notifications.Sort();
          foreach (IScanEntry notification in notifications) {
-            if (!notification.GetIsInfected()) {
+            if (!notification.GetIsShown()) {
                return notification;
             }
          }

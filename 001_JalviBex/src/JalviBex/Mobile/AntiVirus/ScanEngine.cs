@@ -490,7 +490,7 @@ namespace JalviBex.Mobile.AntiVirus
             unavailableStatuses[4] = NotificationKind.DatabaseOutdated;
             unavailableStatuses[5] = NotificationKind.AutoUpdatesEnabled;
             unavailableStatuses[6] = NotificationKind.DatabaseCorrupted;
-            Core.GetScheduler().Show(unavailableStatuses);                
+            Core.GetScheduler().Postpone(unavailableStatuses);                
 
             Core.GetScanner().ManualScanFinished += new EventHandler(OnUpdateFinished);
             if (Core.GetAppContext().OpenScreen(ScreenKind.ScanProgress, null, new EventHandler(OnUpdateFinished)) == false)
@@ -565,7 +565,7 @@ namespace JalviBex.Mobile.AntiVirus
             unavailableStatuses[6] = NotificationKind.MemoryCardInserted;
             unavailableStatuses[7] = NotificationKind.ScanDevicePrompt;
             unavailableStatuses[8] = NotificationKind.DatabaseCorrupted;
-            Core.GetScheduler().Show(unavailableStatuses);
+            Core.GetScheduler().Postpone(unavailableStatuses);
 
             statusOngoing = true;
             subscriptionReceiving = new SubscriptionPluginProxy();

@@ -43,7 +43,7 @@ namespace JalviBex.Mobile.AntiVirus {
                                 NotificationKind.MemoryCardInserted, 
                                 NotificationKind.ScanDevicePrompt 
                              };
-         this.Core.GetScheduler().Show(idle);
+         this.Core.GetScheduler().Postpone(idle);
 
          this.Core.GetAppContext().CloseScreensAbove(ScreenKind.Main);
 

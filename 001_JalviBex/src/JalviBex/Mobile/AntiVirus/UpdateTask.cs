@@ -27,7 +27,7 @@ namespace JalviBex.Mobile.AntiVirus
 			NotificationKind[] otherStragies = { default(NotificationKind), NotificationKind.DatabaseUpdated, NotificationKind.UpdateFailed, NotificationKind.DatabaseOutdated, NotificationKind.DatabaseCorrupted, NotificationKind.Notice };
 			
 			Core.GetScheduler().Dismiss(otherStragies);
-			Core.GetScheduler().Show(optionalStrategies);
+			Core.GetScheduler().Postpone(optionalStrategies);
 			
 			// A user-started update first closes the main screen's children and asks for
 			// confirmation; declining returns false.
