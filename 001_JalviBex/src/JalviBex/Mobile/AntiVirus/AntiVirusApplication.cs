@@ -224,27 +224,27 @@ namespace JalviBex.Mobile.AntiVirus
 
         public void Quit()
         {
-            AppState.Current.Restart();
+            AppState.Current.Quit();
         }
 
         public void ShowUi()
         {
-            AppState.Current.Suspend();
+            AppState.Current.ShowUi();
         }
 
         public void OnScreenFocused()
         {
-            AppState.Current.Resume();
+            AppState.Current.OnScreenFocused();
         }
 
         public bool CanStartScan()
         {
-            return AppState.Current.IsConfigured();
+            return AppState.Current.CanStartScan();
         }
 
         public void StartScan()
         {
-            AppState.Current.TryCleanup();
+            AppState.Current.TryStartScan();
         }
 
         public void ShowInfectedFiles()
@@ -295,7 +295,7 @@ namespace JalviBex.Mobile.AntiVirus
 
         public bool CanShowNotification(NotificationKind kind)
         {
-            return AppState.Current.CheckThreat(kind);
+            return AppState.Current.CanShowNotification(kind);
         }
 
         public bool CheckConnection()
@@ -315,7 +315,7 @@ namespace JalviBex.Mobile.AntiVirus
 
         public bool StartUpdate(bool value)
         {
-            return AppState.Current.TryDeregister(value);
+            return AppState.Current.TryStartUpdate(value);
         }
 
         public bool ProcessMessage(ref Microsoft.WindowsCE.Forms.Message msg)

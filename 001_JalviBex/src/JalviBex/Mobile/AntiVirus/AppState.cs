@@ -49,18 +49,18 @@ namespace JalviBex.Mobile.AntiVirus {
          this.core = core;
       }
 
-      public virtual void Suspend() {
+      public virtual void ShowUi() {
          core.GetAppContext().ShowTopScreen();
       }
 
-      public virtual void Resume() {
+      public virtual void OnScreenFocused() {
       }
 
       /// <summary>
       /// Returning false suppresses the notification kind; a corrupted-database notice is dismissed
       /// while the task runner reports an update in progress.
       /// </summary>
-      public virtual bool CheckThreat(NotificationKind id) {
+      public virtual bool CanShowNotification(NotificationKind id) {
          if (id != NotificationKind.DatabaseCorrupted) {
             return true;
          }
@@ -71,11 +71,11 @@ namespace JalviBex.Mobile.AntiVirus {
          return false;
       }
 
-      public virtual bool IsConfigured() {
+      public virtual bool CanStartScan() {
          return false;
       }
 
-      public virtual bool TryCleanup() {
+      public virtual bool TryStartScan() {
          return false;
       }
 
@@ -91,7 +91,7 @@ namespace JalviBex.Mobile.AntiVirus {
          return false;
       }
 
-      public virtual bool TryDeregister(bool x) {
+      public virtual bool TryStartUpdate(bool x) {
          return false;
       }
 
@@ -114,7 +114,7 @@ namespace JalviBex.Mobile.AntiVirus {
       /// Switches to DisabledFeature before quitting the message loop, so the old state's Leave
       /// runs first.
       /// </summary>
-      public void Restart() {
+      public void Quit() {
          Transition(new DisabledFeature(this.Core));
          global::Common.MessageLoop.Quit();
       }

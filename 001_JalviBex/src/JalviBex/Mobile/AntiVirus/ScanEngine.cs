@@ -513,7 +513,7 @@ namespace JalviBex.Mobile.AntiVirus
             }            
         }
 
-        public override bool CheckThreat(NotificationKind newStatus)
+        public override bool CanShowNotification(NotificationKind newStatus)
         {
             return
                  newStatus == NotificationKind.InternalError ||
@@ -585,7 +585,7 @@ namespace JalviBex.Mobile.AntiVirus
             return true;
         }
 
-        public override void Suspend()
+        public override void ShowUi()
         {
             if (subscriptionReceiving != null)
             {
@@ -593,7 +593,7 @@ namespace JalviBex.Mobile.AntiVirus
             }
         }
 
-        public override void Resume()
+        public override void OnScreenFocused()
         {
             if (subscriptionReceiving != null)
             {
@@ -610,7 +610,7 @@ namespace JalviBex.Mobile.AntiVirus
             }
         }
 
-        public override bool CheckThreat(NotificationKind newStatus)
+        public override bool CanShowNotification(NotificationKind newStatus)
         {
             return 
                 newStatus == NotificationKind.InternalError ||
@@ -629,7 +629,7 @@ namespace JalviBex.Mobile.AntiVirus
             if (statusOngoing)
             {
                 base.OnUpdateFinished(sender, e);
-                AppState.Current.Suspend();
+                AppState.Current.ShowUi();
             }
         }
 
@@ -659,7 +659,7 @@ namespace JalviBex.Mobile.AntiVirus
         {
         }
 
-        public override bool CheckThreat(NotificationKind newStatus)
+        public override bool CanShowNotification(NotificationKind newStatus)
         {
             return newStatus == NotificationKind.InternalError ||
                     newStatus == NotificationKind.Notice ||
@@ -690,11 +690,11 @@ namespace JalviBex.Mobile.AntiVirus
         {
         }
 
-        public override void Suspend()
+        public override void ShowUi()
         {
         }
 
-        public override bool CheckThreat(NotificationKind newStatus)
+        public override bool CanShowNotification(NotificationKind newStatus)
         {
             return false;
         }

@@ -23,15 +23,15 @@ namespace JalviBex.Mobile.AntiVirus {
       public override void Leave() {
       }
 
-      public override bool IsConfigured() {
+      public override bool CanStartScan() {
          return this.Core.GetScanner().IsInitialized();
       }
 
       /// <summary>
       /// Only moves on when the scanner is initialized; a failed Transition also yields false.
       /// </summary>
-      public override bool TryCleanup() {
-         return IsConfigured() && Transition(new FullProtectionFeature(this.Core));
+      public override bool TryStartScan() {
+         return CanStartScan() && Transition(new FullProtectionFeature(this.Core));
       }
 
       /// <summary>
@@ -50,7 +50,7 @@ namespace JalviBex.Mobile.AntiVirus {
          return this.Core.GetScanService().GetCurrentKey() != "";
       }
 
-      public override bool TryDeregister(bool x) {
+      public override bool TryStartUpdate(bool x) {
          return IsRegistered() && Transition(new UpdateTask(this.Core, x));
       }
 

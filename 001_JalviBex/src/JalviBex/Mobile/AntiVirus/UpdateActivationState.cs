@@ -90,11 +90,11 @@ namespace JalviBex.Mobile.AntiVirus {
       /// <summary>
       /// Suspend and Resume act the same: cancel the worker or bring the updater to the front.
       /// </summary>
-      public override void Suspend() {
-         this.Resume();
+      public override void ShowUi() {
+         this.OnScreenFocused();
       }
 
-      public override void Resume() {
+      public override void OnScreenFocused() {
          switch (phase) {
             case Phase.Activating:
                if (worker != null) {
@@ -117,7 +117,7 @@ namespace JalviBex.Mobile.AntiVirus {
       /// <summary>
       /// Only these three kinds may be shown during activation.
       /// </summary>
-      public override bool CheckThreat(NotificationKind id) {
+      public override bool CanShowNotification(NotificationKind id) {
          return ((id == NotificationKind.InternalError) || (id == NotificationKind.Notice) || (id == NotificationKind.MemoryCardRemoved));
       }
 
@@ -131,7 +131,7 @@ namespace JalviBex.Mobile.AntiVirus {
       protected override void OnUpdateFinished(object sender, EventArgs e) {
          if (started) {
             base.OnUpdateFinished(sender, e);
-            AppState.Current.Resume();
+            AppState.Current.OnScreenFocused();
          }
       }
 

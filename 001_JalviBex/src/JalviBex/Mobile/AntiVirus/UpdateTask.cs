@@ -58,18 +58,18 @@ namespace JalviBex.Mobile.AntiVirus
 		/// <summary>
 		/// If the updater UI can't be shown, the app's own top screen is shown instead.
 		/// </summary>
-		public override void Suspend()
+		public override void ShowUi()
 		{
 			if (!Core.GetDefinitionsUpdater().BringUpdaterUiToFront())
 				Core.GetAppContext().ShowTopScreen();
 		}
 
-		public override void Resume()
+		public override void OnScreenFocused()
 		{
 			Core.GetDefinitionsUpdater().BringUpdaterUiToFront();
 		}
 
-		public override bool CheckThreat(NotificationKind update)
+		public override bool CanShowNotification(NotificationKind update)
 		{
 			// For some of the reasons UI is activated
 			// allow updater UI to show up.
@@ -93,7 +93,7 @@ namespace JalviBex.Mobile.AntiVirus
 				base.OnUpdateFinished(sender, e);
 
 				if (!_updateForOverduedDatabaseOnStartup)
-					AppState.Current.Suspend();
+					AppState.Current.ShowUi();
 			}
 		}
 	}
