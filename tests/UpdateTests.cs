@@ -33,7 +33,7 @@ namespace Tests
         private static uint DatabaseVersion()
         {
             uint engine, major, minor, database;
-            NativeMethods.GetSystemInfo(out engine, out major, out minor, out database);
+            NativeMethods.GetVersion(out engine, out major, out minor, out database);
             return database;
         }
 

@@ -81,7 +81,7 @@ namespace JalviBex.Mobile.AntiVirus
 				System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Build);
 
 			uint engineEpoch, engineMajor, engineMinor, virusDatabaseBuildNumber;
-			NativeMethods.GetSystemInfo(out engineEpoch, out engineMajor, out engineMinor, out virusDatabaseBuildNumber);
+			NativeMethods.GetVersion(out engineEpoch, out engineMajor, out engineMinor, out virusDatabaseBuildNumber);
 			// Joined as epoch.major.minor; for example 1, 2 and 3 give "1.2.3".
 			string engineVersionString = engineEpoch + "." + engineMajor + "." + engineMinor;
 			this.avEngineString = string.Format(

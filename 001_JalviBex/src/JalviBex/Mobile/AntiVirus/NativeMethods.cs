@@ -44,37 +44,37 @@ namespace JalviBex.Mobile.AntiVirus {
       }
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#10")]
-      public static extern int SetOption(IntPtr handle, string option, string value);
+      public static extern int StartEngine(IntPtr window, string key, string lastKey);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#6")]
-      public static extern void Initialize();
+      public static extern void StopEngine();
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#20")]
-      public static extern void SetEnabled(bool enabled);
+      public static extern void SetRealTimeScanning(bool enabled);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#14")]
-      public static extern int GetFileInfo(string path, out uint first, out uint second);
+      public static extern int ScanFile(string path, out uint itemId, out uint timestamp);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#3")]
-      public static extern void SetProtection(bool enabled);
+      public static extern void SetScanStopped(bool stop);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#8")]
-      public static extern bool GetItemName(uint id, uint timestamp, System.Text.StringBuilder name, out bool ready);
+      public static extern bool GetItemPath(uint id, uint timestamp, System.Text.StringBuilder path, out bool quarantined);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#12")]
-      public static extern bool GetItemSize(uint id, uint timestamp, out uint size, out bool ready);
+      public static extern bool GetItemTextSize(uint id, uint timestamp, out uint size, out bool ready);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#17")]
       public static extern bool GetItemText(uint id, uint timestamp, System.Text.StringBuilder text);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#19")]
-      public static extern bool HasItemFlag(uint id, int flag);
+      public static extern bool ApplyItemAction(uint id, int action);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#16")]
-      public static extern int ResolveName(string first, string second, string third);
+      public static extern int LoadDatabase(string file, string key, string lastKey);
 
       [System.Runtime.InteropServices.DllImport("fssce.dll", EntryPoint = "#1")]
-      public static extern void GetSystemInfo(out uint first, out uint second, out uint third, out uint fourth);
+      public static extern void GetVersion(out uint engineEpoch, out uint engineMajor, out uint engineMinor, out uint databaseVersion);
 
       private NativeMethods() {
       }

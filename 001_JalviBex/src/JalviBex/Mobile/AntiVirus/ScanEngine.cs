@@ -27,9 +27,9 @@ namespace JalviBex.Mobile.AntiVirus
         private const int WmDetectionFound = 7277;
         private const int WmDetectionStatus = 7278;
         private const int WmDetectionCleaned = 7279;
-        private const int WmDatabaseAge = 7280;
-        private const int WmDatabaseCount = 7281;
-        private const int WmDetectionAdded = 7282;
+        private const int WmCardInserted = 7280;
+        private const int WmCardRemoved = 7281;
+        private const int WmDetectionRemoved = 7282;
 
         private IAntiVirusHost m_theApp;
         private bool antiVirusInitialized;
@@ -54,7 +54,7 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 if (IsInitialized())
                 {
-                    NativeMethods.SetEnabled(value);
+                    NativeMethods.SetRealTimeScanning(value);
                 }
             }
         }
@@ -70,11 +70,11 @@ namespace JalviBex.Mobile.AntiVirus
 
             m_theApp = theApp;
 
-            int fsaStatus = NativeMethods.SetOption(Hwnd, theApp.GetScanService().GetCurrentKey(), theApp.GetScanService().GetLastKey());
+            int fsaStatus = NativeMethods.StartEngine(Hwnd, theApp.GetScanService().GetCurrentKey(), theApp.GetScanService().GetLastKey());
             switch (fsaStatus)
             {
                 case StatusOk:
-                    NativeMethods.SetEnabled(theApp.GetScanService().GetRealTimeScanEnabled());
+                    NativeMethods.SetRealTimeScanning(theApp.GetScanService().GetRealTimeScanEnabled());
                     antiVirusInitialized = true;
                     break;
                 case StatusDatabaseFatal:
@@ -101,7 +101,7 @@ namespace JalviBex.Mobile.AntiVirus
                     try
                     {
                         // Try releasing the resources
-                        NativeMethods.Initialize();
+                        NativeMethods.StopEngine();
                     }
                     catch
                     {
@@ -110,7 +110,7 @@ namespace JalviBex.Mobile.AntiVirus
             }
         }
 
-        public bool UpdateDatabase(string dbFile, string databaseTag, string pluginTag)
+        public bool UpdateDatabase(string dbFile, string currentKey, string lastKey)
         {
             if (m_theApp == null)
                 return false;
@@ -134,11 +134,11 @@ namespace JalviBex.Mobile.AntiVirus
                     // Copy the file to the new location with overwrite
                     File.Copy(dbFile, newDbFile, true);
 
-                    status = NativeMethods.SetOption(Hwnd, databaseTag, pluginTag);
+                    status = NativeMethods.StartEngine(Hwnd, currentKey, lastKey);
                     switch (status)
                     {
                         case StatusOk:
-                            NativeMethods.SetEnabled(m_theApp.GetScanService().GetRealTimeScanEnabled());
+                            NativeMethods.SetRealTimeScanning(m_theApp.GetScanService().GetRealTimeScanEnabled());
                             antiVirusInitialized = true; // last update succeess
                             return true;
                         case StatusDatabaseFatal:
@@ -151,7 +151,7 @@ namespace JalviBex.Mobile.AntiVirus
                 else
                 {
                     // Update in use, use special function supplied by FSA-MDS 2.0
-                    status = NativeMethods.ResolveName(dbFile, databaseTag, pluginTag);
+                    status = NativeMethods.LoadDatabase(dbFile, currentKey, lastKey);
                     switch (status)
                     {
                         case StatusOk:
@@ -210,17 +210,17 @@ namespace JalviBex.Mobile.AntiVirus
                     m_theApp.GetScheduler().Enqueue(DateTime.Now, NotificationKind.DatabaseChecked, log_parameters);
                     break;
 
-                case WmDetectionAdded:
+                case WmDetectionRemoved:
 
                     wParam = (uint)(int)m.WParam;
                     m_theApp.GetHistory().Remove(wParam);
                     break;
 
-                case WmDatabaseAge:
+                case WmCardInserted:
 
                     m_theApp.GetScheduler().Enqueue(DateTime.Now, NotificationKind.MemoryCardInserted, null);
                     break;
-                case WmDatabaseCount:
+                case WmCardRemoved:
 
                     int current = m_theApp.GetHistory().Count;
                     m_theApp.GetHistory().Prune();
@@ -257,7 +257,7 @@ namespace JalviBex.Mobile.AntiVirus
 
                     _scanCanceled = false;
                     _canceledByUser = false;
-                    NativeMethods.SetProtection(false);
+                    NativeMethods.SetScanStopped(false);
 
                     ScanDir(path, isRecursive, fileChecked);
 
@@ -292,7 +292,7 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 _scanCanceled = true;
                 _canceledByUser = canceledByUser;
-                NativeMethods.SetProtection(true);
+                NativeMethods.SetScanStopped(true);
             }
         }
 
@@ -409,8 +409,8 @@ namespace JalviBex.Mobile.AntiVirus
             }
 
             // Scan
-            uint errorCode, notificationCode;
-            NativeMethods.AccessKind scanResult = (NativeMethods.AccessKind)NativeMethods.GetFileInfo(filename, out errorCode, out notificationCode);
+            uint itemId, timestamp;
+            NativeMethods.AccessKind scanResult = (NativeMethods.AccessKind)NativeMethods.ScanFile(filename, out itemId, out timestamp);
             if (_scanCanceled)
             {
                 return false;
@@ -419,14 +419,14 @@ namespace JalviBex.Mobile.AntiVirus
             switch (scanResult)
             {
                 case NativeMethods.AccessKind.None:
-                    if (errorCode == 0) // No threat found
+                    if (itemId == 0) // No threat found
                     {
                         eventArgs.State = ScanEventKind.Clean;
                     }
                     else
                     {
                         eventArgs.State = ScanEventKind.Infected;
-                        m_theApp.GetHistory().AddOrUpdate(errorCode, notificationCode);
+                        m_theApp.GetHistory().AddOrUpdate(itemId, timestamp);
                     }
                     break;
                 case NativeMethods.AccessKind.High: eventArgs.State = ScanEventKind.Skipped; break;

@@ -81,7 +81,7 @@ namespace JalviBex.Mobile.AntiVirus {
             entry = FindItem(id, ref index);
             // Removes only when the native engine confirms the item through flag 2; otherwise the
             // list is unchanged and false is returned.
-            if ((entry != null) && NativeMethods.HasItemFlag(id, 2)) {
+            if ((entry != null) && NativeMethods.ApplyItemAction(id, 2)) {
                items.Remove(entry);
                if (entry.HasFlag(ItemFlags.Flagged)) {
                   flaggedCount--;
@@ -128,7 +128,7 @@ namespace JalviBex.Mobile.AntiVirus {
             if (entry == null) {
                return false;
             }
-            fileExists = NativeMethods.HasItemFlag(id, 0);
+            fileExists = NativeMethods.ApplyItemAction(id, 0);
             if (fileExists) {
                entry.AddFlag(ItemFlags.Updated);
             }
@@ -151,7 +151,7 @@ namespace JalviBex.Mobile.AntiVirus {
             if (entry == null) {
                return false;
             }
-            cleaned = NativeMethods.HasItemFlag(id, 1);
+            cleaned = NativeMethods.ApplyItemAction(id, 1);
             if (cleaned) {
                entry.RemoveFlag(ItemFlags.Updated);
             }
@@ -214,13 +214,13 @@ namespace JalviBex.Mobile.AntiVirus {
 
                // 261 characters of buffer for the item name.
                longNameBuilder = new StringBuilder(261);
-               if (!NativeMethods.GetItemName(id, firstAction.Timestamp, longNameBuilder, out dataReady)) {
+               if (!NativeMethods.GetItemPath(id, firstAction.Timestamp, longNameBuilder, out dataReady)) {
                   return false;
                }
                eventDesc = longNameBuilder.ToString();
                eventType = dataReady ? UpdateResult.Failure : UpdateResult.Success;
 
-               if (!NativeMethods.GetItemSize(id, firstAction.Timestamp, out size, out hasResourceData)) {
+               if (!NativeMethods.GetItemTextSize(id, firstAction.Timestamp, out size, out hasResourceData)) {
                   return false;
                }
                detailsReady = hasResourceData;
@@ -305,7 +305,7 @@ namespace JalviBex.Mobile.AntiVirus {
             count = items.Count;
             for (int i = count - 1; i >= 0; i--) {
                entry = (ListItem)items[i];
-               if (!NativeMethods.GetItemName(entry.Id, entry.Timestamp, longNameBuilder, out longNameAvailable)) {
+               if (!NativeMethods.GetItemPath(entry.Id, entry.Timestamp, longNameBuilder, out longNameAvailable)) {
                   items.Remove(entry);
                   if (entry.HasFlag(ItemFlags.Flagged)) {
                      flaggedCount--;

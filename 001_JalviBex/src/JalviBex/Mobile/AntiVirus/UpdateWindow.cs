@@ -82,10 +82,10 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		public ScanMode GetVirusDefinitionsStatus(out int days)
 		{
-			uint unused, licenseTypeCode, purchasedLicenseType, idleProcessorTransientStateNumber;
-			NativeMethods.GetSystemInfo(out unused, out licenseTypeCode, out purchasedLicenseType, out idleProcessorTransientStateNumber);
+			uint engineEpoch, engineMajor, engineMinor, databaseVersion;
+			NativeMethods.GetVersion(out engineEpoch, out engineMajor, out engineMinor, out databaseVersion);
 
-			if (idleProcessorTransientStateNumber <= 1 || m_uiEngine.GetScanService().GetLastUpdate() == DateTime.MinValue)
+			if (databaseVersion <= 1 || m_uiEngine.GetScanService().GetLastUpdate() == DateTime.MinValue)
 			{
 				days = int.MaxValue;
 				return ScanMode.Off;
@@ -437,8 +437,8 @@ namespace JalviBex.Mobile.AntiVirus
 				}
 			}
 
-			uint unused, licenseTypeCode, purchasedLicenseType, uiProductVersion;
-			NativeMethods.GetSystemInfo(out unused, out licenseTypeCode, out purchasedLicenseType, out uiProductVersion);
+			uint engineEpoch, engineMajor, engineMinor, databaseVersion;
+			NativeMethods.GetVersion(out engineEpoch, out engineMajor, out engineMinor, out databaseVersion);
 
 			// Compile arguments.
 			string strArgument = this.Title;
@@ -448,7 +448,7 @@ namespace JalviBex.Mobile.AntiVirus
 			Version productVersion = Assembly.GetExecutingAssembly().GetName().Version;
 			strArgument += productVersion.Major + "." + productVersion.Minor + "." + productVersion.Build;
 			strArgument += " ";
-			strArgument += uiProductVersion;
+			strArgument += databaseVersion;
 			strArgument += " ";
 			if (fConnectOnly)
 				strArgument += "1";
