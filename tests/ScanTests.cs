@@ -120,7 +120,7 @@ namespace Tests
             program.WaitForMessage("N.MemoryCardInserted.Msg");
             uint id = WaitForItem(Device.WriteFile("Storage Card/y.txt", "TEST-SAMPLE-A:INFECTED"));
             bool released = false;
-            program.OnUi(() => released = program.Host.GetHistory().DeactivateItem(id));
+            program.OnUi(() => released = program.Host.GetHistory().ReleaseItem(id));
             Assert.True(released);
 
             Directory.Delete(card, true);
@@ -137,14 +137,14 @@ namespace Tests
 
             // Each action runs on the program's thread, as the list and details screens run them.
             bool done = false;
-            program.OnUi(() => done = history.DeactivateItem(id));
+            program.OnUi(() => done = history.ReleaseItem(id));
             Assert.True(done && File.Exists(path), "release did not put the file back");
-            program.OnUi(() => done = history.ActivateItem(id));
+            program.OnUi(() => done = history.QuarantineItem(id));
             Assert.True(done && !File.Exists(path), "quarantine did not take the file away");
-            program.OnUi(() => done = history.TryRemove(id, -1));
+            program.OnUi(() => done = history.DeleteItem(id, -1));
             Assert.True(done);
             Assert.DoesNotContain(id, history.GetIds().Cast<uint>());
-            program.OnUi(() => done = history.DeactivateItem(id));
+            program.OnUi(() => done = history.ReleaseItem(id));
             Assert.False(done || File.Exists(path), "a deleted file came back");
 
             // Details asked for once it is gone open with no infections to list, and can be drawn.

@@ -31,7 +31,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 
 		#region DialogProperties
-		public override ScreenKind GetScanStatus()
+		public override ScreenKind GetScreenKind()
 		{
 			return ScreenKind.Updates;
 		}

@@ -140,7 +140,7 @@ namespace JalviBex.Mobile.AntiVirus
 
                 // Create the detections object
                 this.m_DetectionsEngine = new ThreatList();
-                this.m_DetectionsEngine.ItemRemoved += new System.EventHandler(this.DetectionsEngine_onDetectionsModified);
+                this.m_DetectionsEngine.ListChanged += new System.EventHandler(this.DetectionsEngine_onDetectionsModified);
 
                 // Create the scanner instances
                 this.m_Scanner = new ScanManager(this);

@@ -27,7 +27,7 @@ namespace JalviBex.Mobile.AntiVirus
       if (r != DialogResult.Yes)
         return false;
 
-      if (!host.GetHistory().TryRemove(id, -1))
+      if (!host.GetHistory().DeleteItem(id, -1))
       {
         caption = ResourceLocalizer.Translate("M.DeleteFailed.Caption");
         txt = String.Format(ResourceLocalizer.Translate("M.DeleteFailed.UnableToDeleteFile"), filename);
@@ -55,7 +55,7 @@ namespace JalviBex.Mobile.AntiVirus
       ArrayList failedDelete = new ArrayList();
       for (int i=0; i<list.Count; ++i)
       {
-        if (!host.GetHistory().TryRemove((uint) list[i], -1))
+        if (!host.GetHistory().DeleteItem((uint) list[i], -1))
         {
           failedDelete.Add( (uint) list[i]);
         }
@@ -86,7 +86,7 @@ namespace JalviBex.Mobile.AntiVirus
       DialogResult r = host.GetAppContext().ShowMessage(ResourceLocalizer.Translate("M.ConfirmRelease.SelectedFile"), ResourceLocalizer.Translate("M.ConfirmRelease.Caption"), 
         MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
 
-      if (r == DialogResult.Yes) host.GetHistory().DeactivateItem(id);
+      if (r == DialogResult.Yes) host.GetHistory().ReleaseItem(id);
     }	
 
     /// <summary>
@@ -100,7 +100,7 @@ namespace JalviBex.Mobile.AntiVirus
     
       if (r == DialogResult.Yes)
         foreach (uint item in list)
-          host.GetHistory().DeactivateItem(item);
+          host.GetHistory().ReleaseItem(item);
     }
 
     /// <summary>

@@ -47,7 +47,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private Label accessedValueLabel;
 
-		public override ScreenKind GetScanStatus()
+		public override ScreenKind GetScreenKind()
 		{
 			return ScreenKind.FileDetails;
 		}

@@ -36,7 +36,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		#region DialogProperties
 
-		public override ScreenKind GetScanStatus()
+		public override ScreenKind GetScreenKind()
 		{
 			return ScreenKind.ItemDetails;
 		}
@@ -71,16 +71,16 @@ namespace JalviBex.Mobile.AntiVirus
 			infectedFilesListChangedHandler = new EventHandler(this.InfectedFilesListChanged);
 			// The same delegate instance is kept in a field, because Dispose must pass that exact
 			// instance to remove both subscriptions.
-			instance.GetHistory().ItemAdded += infectedFilesListChangedHandler;
-			instance.GetHistory().ItemRemoved += infectedFilesListChangedHandler;
+			instance.GetHistory().ItemChanged += infectedFilesListChangedHandler;
+			instance.GetHistory().ListChanged += infectedFilesListChangedHandler;
 		}
 		
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
-				antiVirusNotifier.GetHistory().ItemAdded -= infectedFilesListChangedHandler;
-				antiVirusNotifier.GetHistory().ItemRemoved -= infectedFilesListChangedHandler;
+				antiVirusNotifier.GetHistory().ItemChanged -= infectedFilesListChangedHandler;
+				antiVirusNotifier.GetHistory().ListChanged -= infectedFilesListChangedHandler;
 			}
 			
 			base.Dispose(disposing);
@@ -165,7 +165,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			else
 			{
-				this.antiVirusNotifier.GetHistory().ActivateItem(this.infectionKey);
+				this.antiVirusNotifier.GetHistory().QuarantineItem(this.infectionKey);
 			}
 		}
 

@@ -37,7 +37,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		#region DialogProperties
 
-		public override ScreenKind GetScanStatus()
+		public override ScreenKind GetScreenKind()
 		{
 			return ScreenKind.Report;
 		}
@@ -177,7 +177,7 @@ namespace JalviBex.Mobile.AntiVirus
 						// The list-changed handler is detached while several files are deleted, so
 						// one DataUpdate follows instead of one refresh per file. It is attached
 						// again afterwards, also when the delete fails.
-						this.antiVirusNotifier.GetHistory().ItemRemoved -= this.antiVirusListChangedHandler;
+						this.antiVirusNotifier.GetHistory().ListChanged -= this.antiVirusListChangedHandler;
 						FileActions.ConfirmAndDeleteSelected(this.antiVirusNotifier, selectedItems);
 					}
 					catch
@@ -185,7 +185,7 @@ namespace JalviBex.Mobile.AntiVirus
 					}
 					finally
 					{
-						this.antiVirusNotifier.GetHistory().ItemRemoved += this.antiVirusListChangedHandler;
+						this.antiVirusNotifier.GetHistory().ListChanged += this.antiVirusListChangedHandler;
 					}
 
 					// Draw the screen
@@ -225,9 +225,9 @@ namespace JalviBex.Mobile.AntiVirus
 
 				default:
 					// Release multiple files
-					this.antiVirusNotifier.GetHistory().ItemAdded -= this.antiVirusResetEventHandler;
+					this.antiVirusNotifier.GetHistory().ItemChanged -= this.antiVirusResetEventHandler;
 					FileActions.ConfirmReleaseSelected(this.antiVirusNotifier, selectedItems);
-					this.antiVirusNotifier.GetHistory().ItemAdded += this.antiVirusResetEventHandler;
+					this.antiVirusNotifier.GetHistory().ItemChanged += this.antiVirusResetEventHandler;
 					this.DataUpdate(o, e);
 					break;
 			}
@@ -375,8 +375,8 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			// Both handlers are stored in fields so EventHandlersRemove can remove the same
 			// instances.
-			this.antiVirusNotifier.GetHistory().ItemAdded += this.antiVirusResetEventHandler;
-			this.antiVirusNotifier.GetHistory().ItemRemoved += this.antiVirusListChangedHandler;
+			this.antiVirusNotifier.GetHistory().ItemChanged += this.antiVirusResetEventHandler;
+			this.antiVirusNotifier.GetHistory().ListChanged += this.antiVirusListChangedHandler;
 		}
 
 
@@ -385,8 +385,8 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </remarks>
 		private void EventHandlersRemove()
 		{
-			this.antiVirusNotifier.GetHistory().ItemAdded -= this.antiVirusResetEventHandler;
-			this.antiVirusNotifier.GetHistory().ItemRemoved -= this.antiVirusListChangedHandler;
+			this.antiVirusNotifier.GetHistory().ItemChanged -= this.antiVirusResetEventHandler;
+			this.antiVirusNotifier.GetHistory().ListChanged -= this.antiVirusListChangedHandler;
 		}
 
 
@@ -469,14 +469,14 @@ namespace JalviBex.Mobile.AntiVirus
 			ArrayList selectedItems = this.GetSelectedItems();
 			// The reset handler is detached while each key is quarantined and attached again
 			// before one final refresh.
-			this.antiVirusNotifier.GetHistory().ItemAdded -= this.antiVirusResetEventHandler;
+			this.antiVirusNotifier.GetHistory().ItemChanged -= this.antiVirusResetEventHandler;
 			// Each element of the ArrayList is unboxed as a uint key.
 			foreach (uint key in selectedItems)
 			{
 				// Quarantine each selected file
-				this.antiVirusNotifier.GetHistory().ActivateItem(key);
+				this.antiVirusNotifier.GetHistory().QuarantineItem(key);
 			}
-			this.antiVirusNotifier.GetHistory().ItemAdded += this.antiVirusResetEventHandler;
+			this.antiVirusNotifier.GetHistory().ItemChanged += this.antiVirusResetEventHandler;
 			this.DataUpdate();
 		}
 	}

@@ -59,7 +59,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private MenuItem settingsMenuItem;
 
-		public override ScreenKind GetScanStatus()
+		public override ScreenKind GetScreenKind()
 		{
 			return ScreenKind.Main;
 		}
@@ -492,8 +492,8 @@ namespace JalviBex.Mobile.AntiVirus
 			this.host.GetScanService().AddChanged(this.settingsChangedHandler);
 			this.host.AddStatusListener(this.statusHandler);
 			// Both history events feed the same handler; DetachHandlers removes it from both.
-			this.host.GetHistory().ItemAdded += this.historyChangedHandler;
-			this.host.GetHistory().ItemRemoved += this.historyChangedHandler;
+			this.host.GetHistory().ItemChanged += this.historyChangedHandler;
+			this.host.GetHistory().ListChanged += this.historyChangedHandler;
 			this.host.GetTaskRunner().AddStatusListener(this.subscriptionChangedHandler);
 			this.host.GetDefinitionsUpdater().VirusDefinitionsStatusChanged += this.definitionsChangedHandler;
 		}
@@ -502,8 +502,8 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			this.host.GetScanService().RemoveChanged(this.settingsChangedHandler);
 			this.host.RemoveStatusListener(this.statusHandler);
-			this.host.GetHistory().ItemAdded -= this.historyChangedHandler;
-			this.host.GetHistory().ItemRemoved -= this.historyChangedHandler;
+			this.host.GetHistory().ItemChanged -= this.historyChangedHandler;
+			this.host.GetHistory().ListChanged -= this.historyChangedHandler;
 			this.host.GetTaskRunner().RemoveStatusListener(this.subscriptionChangedHandler);
 			this.host.GetDefinitionsUpdater().VirusDefinitionsStatusChanged -= this.definitionsChangedHandler;
 		}

@@ -35,7 +35,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private Label textLabel;
 
-		public override ScreenKind GetScanStatus()
+		public override ScreenKind GetScreenKind()
 		{
 			return ScreenKind.Message2;
 		}

@@ -7,7 +7,7 @@ namespace JalviBex.Mobile.AntiVirus
   /// <summary>Base form for the application's screens.</summary>
   public abstract class ScanFormBase : System.Windows.Forms.Form
   {
-    public abstract ScreenKind GetScanStatus();
+    public abstract ScreenKind GetScreenKind();
 
     public IntPtr GetWindowHandle()
     {

@@ -297,7 +297,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				frm = (ScanFormBase)_uiForms[_index];
 				// A screen kind not listed in the order table gives null and throws on unboxing.
-				_formTypeOrder = (int)_uiStackSortOrderList[frm.GetScanStatus()];
+				_formTypeOrder = (int)_uiStackSortOrderList[frm.GetScreenKind()];
 
 				if (_formTypeOrder > (int)_uiStackSortOrderList[type])
 				{
@@ -331,7 +331,7 @@ namespace JalviBex.Mobile.AntiVirus
 			for (int i = (_uiForms.Count - 1); i >= 0; i--)
 			{
 				frm = (ScanFormBase)_uiForms[i];
-				if (frm.GetScanStatus() == type)
+				if (frm.GetScreenKind() == type)
 				{
 					_RemoveFrm(frm);
 				}
@@ -382,13 +382,13 @@ namespace JalviBex.Mobile.AntiVirus
 			_uiForms.Remove(sender);
 
 			// Disposing a screen also closes the screens ranked above it.
-			int _closedFormSortOrder = (int)_uiStackSortOrderList[((ScanFormBase)sender).GetScanStatus()];
+			int _closedFormSortOrder = (int)_uiStackSortOrderList[((ScanFormBase)sender).GetScreenKind()];
 			
 			for (int _index = (_uiForms.Count - 1); _index >= 0; _index--)
 			{
 				ScanFormBase form = (ScanFormBase)_uiForms[_index];
 
-				if ((int)_uiStackSortOrderList[form.GetScanStatus()] > _closedFormSortOrder)
+				if ((int)_uiStackSortOrderList[form.GetScreenKind()] > _closedFormSortOrder)
 				{
 					_RemoveFrm(form);
 				}
@@ -423,7 +423,7 @@ namespace JalviBex.Mobile.AntiVirus
 					_uiForms.Add(topLevelForm);
 				}
 
-				int _activePageOrderNumber = (int)_uiStackSortOrderList[topLevelForm.GetScanStatus()];
+				int _activePageOrderNumber = (int)_uiStackSortOrderList[topLevelForm.GetScreenKind()];
 
 				ScanFormBase frm;
 				// Starts below the top element: forms at the same or a higher rank than the
@@ -433,7 +433,7 @@ namespace JalviBex.Mobile.AntiVirus
 					frm = (ScanFormBase)_uiForms[_index];
 
 					frm.Text = "";
-					if ((int)_uiStackSortOrderList[frm.GetScanStatus()] >= _activePageOrderNumber)
+					if ((int)_uiStackSortOrderList[frm.GetScreenKind()] >= _activePageOrderNumber)
 					{
 						_RemoveFrm(frm);
 					}
@@ -476,7 +476,7 @@ namespace JalviBex.Mobile.AntiVirus
 			Form frm;
 			foreach (ScanFormBase frmu in _uiForms)
 			{								
-				if (frmu.GetScanStatus() == type)
+				if (frmu.GetScreenKind() == type)
 				{
 					frm = frmu;
 					return frm;
@@ -497,7 +497,7 @@ namespace JalviBex.Mobile.AntiVirus
 			foreach (ScanFormBase frmu in _uiForms)
 			{
 
-				if (frmu.GetScanStatus() == type)
+				if (frmu.GetScreenKind() == type)
 				{
 					frmu.Dispose();
 					return;

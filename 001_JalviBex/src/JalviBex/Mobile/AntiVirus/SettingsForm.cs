@@ -24,7 +24,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private CheckBox automaticUpdateCheckBox;
 
-		public override ScreenKind GetScanStatus()
+		public override ScreenKind GetScreenKind()
 		{
 			return ScreenKind.Settings;
 		}

@@ -9,10 +9,10 @@ namespace JalviBex.Mobile.AntiVirus {
    /// raised through MarshalWindow outside the lock so handlers never run while it is held.
    /// </summary>
    public class ThreatList {
-      private EventHandler itemAdded;
-      private EventHandler itemRemoved;
-      private EventHandler itemAddedHandler;
-      private EventHandler itemRemovedHandler;
+      private EventHandler itemChanged;
+      private EventHandler listChanged;
+      private EventHandler itemChangedHandler;
+      private EventHandler listChangedHandler;
       private readonly char[] delimiter = new char[] { '\u0001' };
       private ArrayList items = new ArrayList();
       /// <summary>
@@ -23,25 +23,25 @@ namespace JalviBex.Mobile.AntiVirus {
       private MarshalWindow marshalWindow = new MarshalWindow();
 
       public ThreatList() {
-         itemAddedHandler = new EventHandler(this.OnItemAdded);
-         itemRemovedHandler = new EventHandler(this.OnItemRemoved);
+         itemChangedHandler = new EventHandler(this.OnItemChanged);
+         listChangedHandler = new EventHandler(this.OnListChanged);
       }
 
-      public event EventHandler ItemAdded {
+      public event EventHandler ItemChanged {
          add {
-            itemAdded += value;
+            itemChanged += value;
          }
          remove {
-            itemAdded -= value;
+            itemChanged -= value;
          }
       }
 
-      public event EventHandler ItemRemoved {
+      public event EventHandler ListChanged {
          add {
-            itemRemoved += value;
+            listChanged += value;
          }
          remove {
-            itemRemoved -= value;
+            listChanged -= value;
          }
       }
 
@@ -50,7 +50,7 @@ namespace JalviBex.Mobile.AntiVirus {
             items.Clear();
             flaggedCount = 0;
          }
-         marshalWindow.Invoke(itemRemovedHandler);
+         marshalWindow.Invoke(listChangedHandler);
       }
 
       /// <summary>
@@ -69,17 +69,17 @@ namespace JalviBex.Mobile.AntiVirus {
                entry.SetTimestamp(serverId);
             }
          }
-         // Raises ItemRemoved for both add and update.
-         marshalWindow.Invoke(itemRemovedHandler);
+         // Raises ListChanged for both add and update.
+         marshalWindow.Invoke(listChangedHandler);
       }
 
-      public bool TryRemove(uint id, int logItemIndex) {
+      public bool DeleteItem(uint id, int logItemIndex) {
          bool removed = false;
          ListItem entry;
          lock (items.SyncRoot) {
             int index = logItemIndex;
             entry = FindItem(id, ref index);
-            // Removes only when the native engine confirms the item through flag 2; otherwise the
+            // Removes only when the native engine confirms action 2 (delete); otherwise the
             // list is unchanged and false is returned.
             if ((entry != null) && NativeMethods.ApplyItemAction(id, 2)) {
                items.Remove(entry);
@@ -90,7 +90,7 @@ namespace JalviBex.Mobile.AntiVirus {
             }
          }
          if (removed) {
-            marshalWindow.Invoke(itemRemovedHandler);
+            marshalWindow.Invoke(listChangedHandler);
          }
          return removed;
       }
@@ -110,17 +110,17 @@ namespace JalviBex.Mobile.AntiVirus {
             }
          }
          if (removed) {
-            marshalWindow.Invoke(itemRemovedHandler);
+            marshalWindow.Invoke(listChangedHandler);
          }
          return removed;
       }
 
       /// <summary>
-      /// Sets the Updated bit only when the native engine reports flag 0 for the id; the event
+      /// Sets the Updated bit only when the native engine does action 0 (quarantine); the event
       /// carries the id as sender.
       /// </summary>
-      public bool ActivateItem(uint id) {
-         bool fileExists;
+      public bool QuarantineItem(uint id) {
+         bool quarantined;
          ListItem entry;
          lock (items.SyncRoot) {
             int index = -1;
@@ -128,22 +128,22 @@ namespace JalviBex.Mobile.AntiVirus {
             if (entry == null) {
                return false;
             }
-            fileExists = NativeMethods.ApplyItemAction(id, 0);
-            if (fileExists) {
+            quarantined = NativeMethods.ApplyItemAction(id, 0);
+            if (quarantined) {
                entry.AddFlag(ItemFlags.Updated);
             }
          }
-         if (fileExists) {
-            marshalWindow.InvokeWithArgs(itemAddedHandler, id, EventArgs.Empty);
+         if (quarantined) {
+            marshalWindow.InvokeWithArgs(itemChangedHandler, id, EventArgs.Empty);
          }
-         return fileExists;
+         return quarantined;
       }
 
       /// <summary>
-      /// Clears the Updated bit only when the native engine reports flag 1 for the id.
+      /// Clears the Updated bit only when the native engine does action 1 (release).
       /// </summary>
-      public bool DeactivateItem(uint id) {
-         bool cleaned;
+      public bool ReleaseItem(uint id) {
+         bool released;
          ListItem entry;
          lock (items.SyncRoot) {
             int index = -1;
@@ -151,15 +151,15 @@ namespace JalviBex.Mobile.AntiVirus {
             if (entry == null) {
                return false;
             }
-            cleaned = NativeMethods.ApplyItemAction(id, 1);
-            if (cleaned) {
+            released = NativeMethods.ApplyItemAction(id, 1);
+            if (released) {
                entry.RemoveFlag(ItemFlags.Updated);
             }
          }
-         if (cleaned) {
-            marshalWindow.InvokeWithArgs(itemAddedHandler, id, EventArgs.Empty);
+         if (released) {
+            marshalWindow.InvokeWithArgs(itemChangedHandler, id, EventArgs.Empty);
          }
-         return cleaned;
+         return released;
       }
 
       /// <summary>
@@ -315,7 +315,7 @@ namespace JalviBex.Mobile.AntiVirus {
             }
          }
          if (targetChanged) {
-            marshalWindow.Invoke(itemRemovedHandler);
+            marshalWindow.Invoke(listChangedHandler);
          }
       }
 
@@ -353,7 +353,7 @@ namespace JalviBex.Mobile.AntiVirus {
             }
          }
          if (targetChanged) {
-            marshalWindow.Invoke(itemAddedHandler);
+            marshalWindow.Invoke(itemChangedHandler);
          }
       }
 
@@ -371,7 +371,7 @@ namespace JalviBex.Mobile.AntiVirus {
             }
          }
          if (updated) {
-            marshalWindow.Invoke(itemAddedHandler);
+            marshalWindow.Invoke(itemChangedHandler);
          }
       }
 
@@ -403,15 +403,15 @@ namespace JalviBex.Mobile.AntiVirus {
          return count;
       }
 
-      protected void OnItemAdded(object sender, EventArgs e) {
-         if (itemAdded != null) {
-            itemAdded(sender, e);
+      protected void OnItemChanged(object sender, EventArgs e) {
+         if (itemChanged != null) {
+            itemChanged(sender, e);
          }
       }
 
-      protected void OnItemRemoved(object sender, EventArgs e) {
-         if (itemRemoved != null) {
-            itemRemoved(sender, e);
+      protected void OnListChanged(object sender, EventArgs e) {
+         if (listChanged != null) {
+            listChanged(sender, e);
          }
       }
 
