@@ -122,13 +122,13 @@ namespace Tests
                 // Whatever the length, the last block carries the padding.
                 Assert.Equal(length / 8 * 8 + 8, encrypted.Length);
                 encrypted.Position = 0;
-                Assert.True(Hosting.LegacyFileCipher.EncryptStream(encrypted, decrypted, "123456789012"));
+                Assert.True(Hosting.LegacyFileCipher.DecryptStream(encrypted, decrypted, "123456789012"));
                 Assert.Equal(text, decrypted.ToArray());
             }
             // A file read with another id's key fails instead of leaving garbage as a success.
             string plain = Device.WriteFile("cipher/plain.txt", "realtime=1"), sealedFile = plain + ".enc";
             Assert.True(Cipher.FileCipher.EncryptFile(plain, sealedFile, "123456789012"));
-            Assert.False(Hosting.LegacyFileCipher.EncryptFile(sealedFile, plain + ".dec", "210987654321"));
+            Assert.False(Hosting.LegacyFileCipher.DecryptFile(sealedFile, plain + ".dec", "210987654321"));
         }
     }
 }

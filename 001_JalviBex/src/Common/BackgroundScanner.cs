@@ -74,7 +74,7 @@ namespace Common
       m_Thread = new Thread(tsStart); // Create thread object
       m_bShouldStop = false;
 
-      Kernel.SetEventState(m_hevEventStopped, 2 ); // Enable event
+      Kernel.SetEventState(m_hevEventStopped, Kernel.EventReset);
       m_Thread.Start(); //Start the thread
     }
 
@@ -83,11 +83,11 @@ namespace Common
     {
       m_bShouldStop = true;
       if (m_hevEventStop != IntPtr.Zero)
-        Kernel.SetEventState(m_hevEventStop, 3 ); //Disable m_hevEventStop event
+        Kernel.SetEventState(m_hevEventStop, Kernel.EventSet);
 
 
       uint dwReturn = Kernel.WaitForObject(m_hevEventStopped, 3000 );
-      if (dwReturn == 258) // wait timed out
+      if (dwReturn == Kernel.WaitTimeout)
         return false;
 
       return true;
@@ -102,61 +102,57 @@ namespace Common
           m_Event.Invoke(m_Handler);
           break;
         }
-        uint dwReturn = Kernel.WaitForObject(m_hevEventStop, m_dwTimeWaitms );
+        Kernel.WaitForObject(m_hevEventStop, m_dwTimeWaitms );
       }
 	    
       // Indicate that the thread was stopped
-      Kernel.SetEventState(m_hevEventStopped, 3 ); //Disable m_hevEventStopped event
+      Kernel.SetEventState(m_hevEventStopped, Kernel.EventSet);
     }
 
 
     public static bool IsSystemReady() 
     {
-      Guid g = ConnectionManager.ProxyGuid;
-      ConnectionManager.ConnectionInfo msg;
+      ConnectionManager.ConnectionInfo connectionInfo;
 
-      msg = new ConnectionManager.ConnectionInfo();
-      msg.Size = (uint) Marshal.SizeOf(msg);
-      msg.Params = 1;
-      msg.Flags = 1;
-      msg.Priority = 8;
-      msg.Exclusive = 0;
-      msg.Disabled = 0;
-      msg.DestinationNetwork = g; // Destination network
-      msg.WindowHandle = IntPtr.Zero;
-      msg.Message = 0;
-      msg.LParam = IntPtr.Zero;
-      msg.MaxCost = 0;
-      msg.MinReceiveBandwidth = 0;
-      msg.MaxConnectionLatency = 0;
-      IntPtr hQueue = IntPtr.Zero;
-      int error = ConnectionManager.EstablishConnection(ref msg, ref hQueue);
+      connectionInfo = new ConnectionManager.ConnectionInfo();
+      connectionInfo.Size = (uint) Marshal.SizeOf(connectionInfo);
+      connectionInfo.Params = ConnectionManager.ParamGuidDestNet;
+      connectionInfo.Flags = ConnectionManager.FlagProxyHttp;
+      connectionInfo.Priority = 8;
+      connectionInfo.Exclusive = 0;
+      connectionInfo.Disabled = 0;
+      connectionInfo.DestinationNetwork = ConnectionManager.ProxyGuid;
+      connectionInfo.WindowHandle = IntPtr.Zero;
+      connectionInfo.Message = 0;
+      connectionInfo.LParam = IntPtr.Zero;
+      connectionInfo.MaxCost = 0;
+      connectionInfo.MinReceiveBandwidth = 0;
+      connectionInfo.MaxConnectionLatency = 0;
+      IntPtr connection = IntPtr.Zero;
+      int error = ConnectionManager.EstablishConnection(ref connectionInfo, ref connection);
       if (error != 0)
       {
         return false;
       }
 
-      bool bRetVal = false;
+      bool connected = false;
       int i = 0;
-      uint dwTimeout = 0;
+      uint status = 0;
 
       for(; i<5; ++i)
       {
-        error = ConnectionManager.GetConnectionStatus(hQueue, ref dwTimeout);
-        if (error == 0 && dwTimeout == 16 )
+        error = ConnectionManager.GetConnectionStatus(connection, ref status);
+        if (error == 0 && status == ConnectionManager.StatusConnected )
         {
-          bRetVal = true;
+          connected = true;
           break;
         }
         System.Threading.Thread.Sleep(1000);
       }
 
-      error = ConnectionManager.ReleaseConnection( hQueue, 0 );
+      error = ConnectionManager.ReleaseConnection( connection, 0 );
 	 
-      if (!bRetVal)
-        return false;
-
-      return true;
+      return connected;
     }
 
     private MarshalWindow m_Event = new MarshalWindow();

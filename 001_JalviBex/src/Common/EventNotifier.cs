@@ -60,11 +60,11 @@ namespace Common
 
 		public void Dispose()
 		{
-			this.Dispose2(true);
+			this.Dispose(true);
 			GC.SuppressFinalize(this);
 		}
 
-		protected virtual void Dispose2(bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			// Check to see if Dispose has already been called. 
 			if (m_instance != null)
@@ -112,9 +112,9 @@ namespace Common
 		~EventNotifier()
 		{
 			// Do not re-create Dispose clean-up code here.
-			// Calling Dispose2(false) is optimal in terms of
+			// Calling Dispose(false) is optimal in terms of
 			// readability and maintainability.
-			Dispose2(false);
+			Dispose(false);
 		}
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace Common
 			{
 				// Wakes the waiting thread; with m_Shutdown already set, the thread leaves its
 				// loop instead of calling the handler.
-				Kernel.SetEventState(m_refreshEvent,3);  // shutting down..
+				Kernel.SetEventState(m_refreshEvent,Kernel.EventSet);  // shutting down..
 			}
 			// Closing the handles can also make a pending wait fail, which ends the listener
 			// thread.
@@ -177,7 +177,7 @@ namespace Common
 			while(!m_Shutdown && m_refreshEvent!=IntPtr.Zero)
 			{
 				// Wait indefinitely for the event.
-				if(Kernel.WaitForObject(m_refreshEvent, uint.MaxValue)!=0)
+				if(Kernel.WaitForObject(m_refreshEvent, Kernel.Infinite)!=0)
 				{
 					// exit...this thread...we've been detached.
 					return;
@@ -190,7 +190,7 @@ namespace Common
 						// finished on the window's thread.
 						s_nmw.Invoke(m_Handler); //run it in the hidden window's thread
 					}
-					Kernel.SetEventState(m_refreshEvent, 2); // signal "I've performed operation"
+					Kernel.SetEventState(m_refreshEvent, Kernel.EventReset); // signal "I've performed operation"
 				}
 			}
 		}

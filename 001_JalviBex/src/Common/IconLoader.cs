@@ -24,9 +24,9 @@ namespace Common
     public static System.Drawing.Icon LoadIconFromFile(string filename, bool large)
     {
       byte[] image = new byte[692];
-      uint type = 256;
+      uint type = JalviBex.Common.PInvokeLibrary.Shellapi.SHGFI_ICON;
       if (!large)
-        type |= 1;
+        type |= JalviBex.Common.PInvokeLibrary.Shellapi.SHGFI_SMALLICON;
 
       if (JalviBex.Common.PInvokeLibrary.Shellapi.SHGetFileInfo(filename, 0, image, (uint)image.Length, type) == 0)
         return null;
@@ -103,12 +103,12 @@ namespace Common
       int iImageOffset = Marshal.SizeOf(typeof(GdiNative.DibHeader)) ;
 
       //Leave space for iBytesInRes and iImageOffset
-      wri.Write((Int32) 0);
-      wri.Write((Int32) (an_absolute_position+8));
+      wri.Write(0);
+      wri.Write(an_absolute_position+8);
 
 
       int [] colors = new int[256];
-      IntPtr palette = GdiNative.GetStockObject(15);
+      IntPtr palette = GdiNative.GetStockObject(GdiNative.DefaultPalette);
       uint colors_in_winpal = GdiNative.GetPaletteEntries(palette, 0, 256, colors);
 
       iImageOffset += (int) colors_in_winpal*4;

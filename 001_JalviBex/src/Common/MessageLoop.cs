@@ -16,13 +16,13 @@ namespace Common
   {
     /// <summary>Add a delegate to be notified when this module is about to exit.</summary>
     [MethodImpl(MethodImplOptions.Synchronized)]
-    static public void RegisterIdle(EventHandler handler)
+    static public void RegisterClosing(EventHandler handler)
     {
       m_Closing += handler;
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    static public void UnregisterIdle(EventHandler handler)
+    static public void UnregisterClosing(EventHandler handler)
     {
       m_Closing -= handler;
     }

@@ -18,7 +18,7 @@ namespace Controls
 	{
 		private const int LeftPadding = 5;
 		private const int DefaultItemHeight = 25;
-        private Font f1;
+        private Font font;
         private ArrayList files = new ArrayList();
 
 		Hashtable iconDictionary = new Hashtable();
@@ -26,13 +26,13 @@ namespace Controls
         public FileList(ArrayList p_files)
 		{
             files = p_files;
-			f1 = new Font("Nina", 11, FontStyle.Regular);
+			font = new Font("Nina", 11, FontStyle.Regular);
             ItemHeight = 20;
 		}
 
 		protected override void Dispose(bool disposing)
 		{
-			f1.Dispose();
+			font.Dispose();
 			base.Dispose(disposing);
 		}
  
@@ -99,11 +99,11 @@ namespace Controls
 				// The icon is drawn at the row top and the name at x 25, both in one line of text.
 				// A file whose icon could not be loaded gets no icon.
 				if (fileObj.Icon != null)
-					g.DrawIcon(fileObj.Icon, 5, itemTop);
+					g.DrawIcon(fileObj.Icon, LeftPadding, itemTop);
                 
                 string shortenFile = Path.GetFileName(fileObj.Name);
                 using (SolidBrush text = new SolidBrush(textColor))
-                    g.DrawString(shortenFile, f1, text, 25, itemTop);
+                    g.DrawString(shortenFile, font, text, 25, itemTop);
 
 				itemTop = itemTop + ItemHeight;
 			}

@@ -41,7 +41,7 @@ namespace Controls
         {
             Color textColor = Color.BlueViolet;
 
-            Font f1 = new Font("Nina", 10, FontStyle.Underline);
+            Font font = new Font("Nina", 10, FontStyle.Underline);
             int itemTop = 0;
             Graphics imageBuffer = Graphics.FromImage(Buffer);
             for (int i = 0; i <= 1; i++)
@@ -59,10 +59,10 @@ namespace Controls
             }
 
 
-            imageBuffer.DrawString(Items[1].ToString(), f1, new SolidBrush(textColor), LeftPadding, itemTop);
+            imageBuffer.DrawString(Items[1].ToString(), font, new SolidBrush(textColor), LeftPadding, itemTop);
 
 
-            f1.Dispose();
+            font.Dispose();
             e.Graphics.DrawImage(Buffer, 0, 0);
 
             imageBuffer.Dispose();

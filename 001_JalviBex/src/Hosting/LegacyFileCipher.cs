@@ -13,7 +13,7 @@ namespace Hosting
     const int BUFFER_SIZE = 1000;
     const int CIPHERBLOCK_SIZE = 1008;
 
-    public static bool EncryptStream(Stream fstrIn, Stream fstrOut, string password)
+    public static bool DecryptStream(Stream fstrIn, Stream fstrOut, string password)
     {
       // Declare local variables
       uint hProv = 0;
@@ -95,7 +95,7 @@ namespace Hosting
       return true;
     }
 
-    public static bool EncryptFile(string file, string asFile, string password)
+    public static bool DecryptFile(string file, string asFile, string password)
     {
       FileStream fstrIn = null;
       FileStream fstrOut = null;
@@ -105,7 +105,7 @@ namespace Hosting
         fstrIn = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
         fstrOut = new FileStream(asFile, FileMode.Create, FileAccess.Write, FileShare.None);
 
-        if (!EncryptStream(fstrIn, fstrOut, password))
+        if (!DecryptStream(fstrIn, fstrOut, password))
           return false;
       }
       catch (Exception)

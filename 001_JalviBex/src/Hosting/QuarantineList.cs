@@ -16,8 +16,8 @@ namespace Hosting
 	/// </summary>
 	internal class QuarantineList : ScrollableList
 	{
-		private Font f1;
-		private Font f3;
+		private Font regularFont;
+		private Font boldFont;
 		private IAntiVirusHost _antiVirus;
 		/// <summary>
 		/// List mode highlights only the selected row. Selection mode highlights every row.
@@ -36,8 +36,8 @@ namespace Hosting
 		{
 			_antiVirus = p_antiVirus;
 			_state = OptionFlag.List;
-			f1 = new Font("Nina", 10, FontStyle.Regular);
-			f3 = new Font("Nina", 10, FontStyle.Bold);
+			regularFont = new Font("Nina", 10, FontStyle.Regular);
+			boldFont = new Font("Nina", 10, FontStyle.Bold);
 
 
 			// Measured on a bitmap: CreateGraphics would create the handle, and its first resize
@@ -47,7 +47,7 @@ namespace Hosting
 			{
 				// Two lines of the bold font with 10% spacing. A text height of 14 gives 15, so
 				// rows are 30.
-				int h = (int)(g.MeasureString("A", f3).Height * 1.1);
+				int h = (int)(g.MeasureString("A", boldFont).Height * 1.1);
 				ItemHeight = h * 2;
 			}
 		}
@@ -55,8 +55,8 @@ namespace Hosting
 
 		protected override void Dispose(bool disposing)
 		{
-			f1.Dispose();
-			f3.Dispose();
+			regularFont.Dispose();
+			boldFont.Dispose();
 
 			base.Dispose(disposing);
 		}
@@ -188,14 +188,14 @@ namespace Hosting
 				{
 					if (fromFile.Visible)
 					{
-						g.DrawString(fromFile.Path, f1, text, 25, itemTop + 3);
+						g.DrawString(fromFile.Path, regularFont, text, 25, itemTop + 3);
 					}
 					else
 					{
-						g.DrawString(fromFile.Path, f3, text, 25, itemTop + 3);
+						g.DrawString(fromFile.Path, boldFont, text, 25, itemTop + 3);
 					}
 
-					g.DrawString(fromFile.Name, f1, text, 25, itemTop + (ItemHeight / 2));
+					g.DrawString(fromFile.Name, regularFont, text, 25, itemTop + (ItemHeight / 2));
 				}
 
 				itemTop = itemTop + ItemHeight;

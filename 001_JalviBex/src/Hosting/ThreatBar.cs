@@ -16,18 +16,18 @@ namespace Hosting
     {
         private const int LeftPadding = 5;
         private const int DefaultItemHeight = 25;
-        private const int BorderWidth = 4;
+        private const int RowCount = 4;
 
-        private Font f1;
-        private Font f3;
+        private Font regularFont;
+        private Font boldFont;
 
         private IAntiVirusHost _antiVirus;
 
         public ThreatBar(IAntiVirusHost p_antiVirus)
         {
             _antiVirus = p_antiVirus;
-            f1 = new Font("Nina", 10, FontStyle.Regular);
-            f3 = new Font("Nina", 10, FontStyle.Bold);
+            regularFont = new Font("Nina", 10, FontStyle.Regular);
+            boldFont = new Font("Nina", 10, FontStyle.Bold);
 
 
             // These four null slots must be replaced with MenuEntry objects before the first
@@ -42,13 +42,11 @@ namespace Hosting
         {
             set
             {
-                int h = 1;
-
-                // The height less one pixel is split over BorderWidth (4) rows. For example, a
+                // The height less one pixel is split over RowCount (4) rows. For example, a
                 // height of 121 gives rows of 30. The setter hides the base one, so this runs only
                 // through a ThreatBar reference. The row height is set before the bounds, whose
                 // resize divides by it.
-                this.ItemHeight = (value.Height - h) / BorderWidth;
+                this.ItemHeight = (value.Height - 1) / RowCount;
                 base.Bounds = value;
             }
             get
@@ -60,8 +58,8 @@ namespace Hosting
 
         protected override void Dispose(bool disposing)
         {
-            f1.Dispose();
-            f3.Dispose();
+            regularFont.Dispose();
+            boldFont.Dispose();
 
             base.Dispose(disposing);
         }
@@ -76,7 +74,7 @@ namespace Hosting
 
             int itemTop = 0;
             // data spesific vars
-            int endRow = 4;
+            int endRow = RowCount;
 
             // Always stops at index 4, whatever Items.Count is.
             for (int i = ScrollbarControl.Value; i < endRow; i++)
@@ -121,15 +119,15 @@ namespace Hosting
                     Color c1 = icon.GetPixel(0, 0);
                     par.SetColorKey(c1, c1);
 
-                    Rectangle rect = new Rectangle(5, itemTop+3, icon.Width, icon.Height);
+                    Rectangle rect = new Rectangle(LeftPadding, itemTop+3, icon.Width, icon.Height);
 
                     imageBuffer.DrawImage(icon, rect, 0, 0, icon.Width, icon.Height, GraphicsUnit.Pixel, par);
                     par.Dispose();
                     using (SolidBrush text = new SolidBrush(textColor))
                     {
-                        imageBuffer.DrawString(data.Caption, f3, text, 25, itemTop+3);
+                        imageBuffer.DrawString(data.Caption, boldFont, text, 25, itemTop+3);
                         // The description starts at half the row height, below the caption.
-                        imageBuffer.DrawString(data.Description, f1, text, 25, itemTop + (ItemHeight / 2));
+                        imageBuffer.DrawString(data.Description, regularFont, text, 25, itemTop + (ItemHeight / 2));
                     }
                 
                     itemTop = itemTop + ItemHeight;

@@ -593,7 +593,7 @@ namespace Shell
 				//decrypt from buid number
 				MemoryStream dec = new MemoryStream();
 				
-				Hosting.LegacyFileCipher.EncryptStream(s,dec,cryptKey);
+				Hosting.LegacyFileCipher.DecryptStream(s,dec,cryptKey);
 
 				if(dec.Length<3)
 				{

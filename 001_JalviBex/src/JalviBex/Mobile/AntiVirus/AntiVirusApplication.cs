@@ -117,7 +117,7 @@ namespace JalviBex.Mobile.AntiVirus
 
                 // Cleanup is registered with the message loop early so that it runs even if later
                 // steps fail.
-                MessageLoop.RegisterIdle(new System.EventHandler(this.Engine_Shutdown));
+                MessageLoop.RegisterClosing(new System.EventHandler(this.Engine_Shutdown));
 
                 // Our C# implementation uses ResourceManager.
                 ResourceLocalizer.SetResources(new System.Resources.ResourceManager("JalviBex.Mobile.AntiVirus.Resource.Common.strings", base.GetType().Assembly));

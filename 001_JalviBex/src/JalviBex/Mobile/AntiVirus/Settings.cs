@@ -497,7 +497,7 @@ namespace JalviBex.Mobile.AntiVirus
                 readStream.ReadByte(); //digital version number. Not relevant for this storage format
 
                 Stream decryptionContainer=new MemoryStream();
-                LegacyFileCipher.EncryptStream(readStream, decryptionContainer, m_Key);
+                LegacyFileCipher.DecryptStream(readStream, decryptionContainer, m_Key);
 
                 // Fewer than 3 decrypted bytes counts as a damaged file.
                 if(decryptionContainer.Length<3)

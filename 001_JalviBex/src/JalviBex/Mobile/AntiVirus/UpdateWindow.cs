@@ -29,9 +29,9 @@ namespace JalviBex.Mobile.AntiVirus
 		/// Hidden message window that starts the updater process and talks to it by window
 		/// messages. It also tracks definition age and schedules the daily check.
 		/// </summary>
-		public UpdateWindow(IAntiVirusHost n)
+		public UpdateWindow(IAntiVirusHost host)
 		{
-			m_uiEngine = n;
+			m_uiEngine = host;
 
 			// A random title makes this window findable by the updater. The setter also stores the
 			// title in the registry under "Title".
@@ -92,7 +92,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 
 			TimeSpan timeSpan = DateTime.Now - m_uiEngine.GetScanService().GetLastUpdate();
-			days = (int)timeSpan.Days;
+			days = timeSpan.Days;
 
 			if (timeSpan.Days >= m_uiEngine.GetScanService().GetUpdateCriticalWarning())
 				return ScanMode.Scheduled;
@@ -160,7 +160,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 				// Reloads settings first so that saving the new last-update time does not
 				// overwrite values the updater wrote.
-				case UpdateMessages.MsgStatusRefresh:
+				case UpdateMessages.MsgUpdateCompleted:
 				{
 					m_uiEngine.GetScanService().TryLoad();
 					m_uiEngine.GetScanService().SetLastUpdate(DateTime.Now);
@@ -168,9 +168,9 @@ namespace JalviBex.Mobile.AntiVirus
 
 					int days;
 					ScanMode newVDStatus = this.GetVirusDefinitionsStatus(out days);
-					if (newVDStatus != m_uiEngineSelfProtectionStatus)
+					if (newVDStatus != m_virusDefinitionsStatus)
 					{
-						m_uiEngineSelfProtectionStatus = newVDStatus;
+						m_virusDefinitionsStatus = newVDStatus;
 						this._OnVirusDefinitionsStatusChanged();
 					}
 				}
@@ -184,7 +184,7 @@ namespace JalviBex.Mobile.AntiVirus
 				}
 				break;
 
-				case UpdateMessages.MsgScheduleRetry:
+				case UpdateMessages.MsgUpdateFailed:
 				{
 					// WParam 1 asks for a retry in 30 minutes (1800 seconds). This replaces the
 					// daily schedule.
@@ -309,7 +309,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 
 			if (weNeedToUpdate)
-				this._SelfUpdateFinished();
+				this._DeleteUpdaterCopy();
 		}
 
 
@@ -335,14 +335,14 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 
 			int days;
-			ScanMode uNewSelfProtectionStatus = this.GetVirusDefinitionsStatus(out days);
-			if (uNewSelfProtectionStatus != m_uiEngineSelfProtectionStatus)
+			ScanMode newStatus = this.GetVirusDefinitionsStatus(out days);
+			if (newStatus != m_virusDefinitionsStatus)
 			{
-				m_uiEngineSelfProtectionStatus = uNewSelfProtectionStatus;
+				m_virusDefinitionsStatus = newStatus;
 				this._OnVirusDefinitionsStatusChanged();
 			}
 
-			this._CheckSelfProtectionStatus(days);
+			this._CheckVirusDefinitionsAge(days);
 			// Zero means the next daily slot at noon.
 			this._StartUpdatesChecking(0);
 		}
@@ -370,7 +370,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// Removes the copied updater and its resources. Failures are ignored because the folder
 		/// may be missing or still in use.
 		/// </summary>
-		private void _SelfUpdateFinished()
+		private void _DeleteUpdaterCopy()
 		{
 			try
 			{
@@ -467,20 +467,20 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				// The buffers are pinned and null-terminated so that the native call gets stable C
 				// strings. They are released when the fixed blocks end.
-				fixed (char* pszSlave = (strArgument + "\0").ToCharArray())
+				fixed (char* pszArguments = (strArgument + "\0").ToCharArray())
 				{
-					fixed (char* pszMasterPath = (strNewRelativeUpdaterPath + "\0").ToCharArray())
+					fixed (char* pszUpdaterPath = (strNewRelativeUpdaterPath + "\0").ToCharArray())
 					{
 						ShellApi.SHELLEXECUTEINFO pi = new ShellApi.SHELLEXECUTEINFO();
 						pi.cbSize = (uint)Marshal.SizeOf(pi);
 						// Asks for the process handle, which the poll timer waits on.
 						pi.fMask = SeeMaskNoCloseProcess;
 						pi.hwnd = IntPtr.Zero;
-						pi.lpFile = new IntPtr(pszMasterPath);
+						pi.lpFile = new IntPtr(pszUpdaterPath);
 						pi.nShow = SwShow;
 						pi.hProcess = IntPtr.Zero;
 						pi.hIcon = IntPtr.Zero;
-						pi.lpParameters = new IntPtr(pszSlave);
+						pi.lpParameters = new IntPtr(pszArguments);
 						pi.hInstApp = IntPtr.Zero;
 
 						ShellApi.ShellExecuteEx(ref pi);
@@ -505,7 +505,7 @@ namespace JalviBex.Mobile.AntiVirus
 				Crypto.Kernel.CloseHandle(m_hndUpdaterProcess);
 				m_hndUpdaterProcess = IntPtr.Zero;
 
-				this._SelfUpdateFinished();
+				this._DeleteUpdaterCopy();
 				this._UpdateFinished();
 			}
 		}
@@ -555,34 +555,34 @@ namespace JalviBex.Mobile.AntiVirus
 		/// Logs DatabaseOutdated while the status is Automatic or Scheduled. Once the status is
 		/// Scheduled, m_fUpdateAnnounced stops further repeats. Off and Manual reset both flags.
 		/// </summary>
-		private void _CheckSelfProtectionStatus(int currentDatabaseDaysAge)
+		private void _CheckVirusDefinitionsAge(int currentDatabaseDaysAge)
 		{
 			ScanStatus eNumber = m_uiEngine.GetTaskRunner().GetStatus();
 			if ((eNumber == ScanStatus.Updating) || ((int)eNumber == 0))
 				return;
 
-			switch (m_uiEngineSelfProtectionStatus)
+			switch (m_virusDefinitionsStatus)
 			{
 				case ScanMode.Automatic:
 				case ScanMode.Scheduled:
 					// In Automatic it logs on every tick because m_fUpdateAnnounced stays false.
 					// In Scheduled it logs once.
-					if (!m_isUpdateInProgess || !m_fUpdateAnnounced)
+					if (!m_fOutdatedQueued || !m_fUpdateAnnounced)
 					{
 						m_uiEngine.GetScheduler().Enqueue(DateTime.Now,
 							NotificationKind.DatabaseOutdated,
 							new string[] { currentDatabaseDaysAge.ToString(),
-								(m_uiEngineSelfProtectionStatus == ScanMode.Scheduled) ? "1" : null });
-						m_isUpdateInProgess = true;
+								(m_virusDefinitionsStatus == ScanMode.Scheduled) ? "1" : null });
+						m_fOutdatedQueued = true;
 
-						if (m_uiEngineSelfProtectionStatus == ScanMode.Scheduled)
+						if (m_virusDefinitionsStatus == ScanMode.Scheduled)
 							m_fUpdateAnnounced = true;
 					}
 					break;
 
 				case ScanMode.Off:
 				case ScanMode.Manual:
-					m_isUpdateInProgess = false;
+					m_fOutdatedQueued = false;
 					m_fUpdateAnnounced = false;
 					break;
 			}
@@ -616,10 +616,10 @@ namespace JalviBex.Mobile.AntiVirus
 		/// Suspended never comes out of GetVirusDefinitionsStatus, so the first comparison always
 		/// raises the change event.
 		/// </summary>
-		private ScanMode m_uiEngineSelfProtectionStatus = ScanMode.Suspended;
+		private ScanMode m_virusDefinitionsStatus = ScanMode.Suspended;
 		private System.Windows.Forms.Timer m_updateSchedulingTimer = new System.Windows.Forms.Timer();
 		private BackgroundScanner m_backgroundScanner = BackgroundScanner.GetInstance();
-		private bool m_isUpdateInProgess = false;
+		private bool m_fOutdatedQueued = false;
 		private bool m_fUpdateAnnounced = false;
 		private bool m_bSilent = false;
 		private string m_strTitle;
@@ -647,11 +647,11 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		private const int IpcMessageBase = 1024;
 
-		public const int MsgStatusRefresh = UpdateMessages.IpcMessageBase + 1;
+		public const int MsgUpdateCompleted = UpdateMessages.IpcMessageBase + 1;
 
-		public const int MsgDefinitionsCheck = UpdateMessages.IpcMessageBase + 2;
+		public const int MsgUpdateCancelled = UpdateMessages.IpcMessageBase + 2;
 
-		public const int MsgScheduleRetry = UpdateMessages.IpcMessageBase + 3;
+		public const int MsgUpdateFailed = UpdateMessages.IpcMessageBase + 3;
 
 		public const int MsgActivationRequest = UpdateMessages.IpcMessageBase + 4;
 
