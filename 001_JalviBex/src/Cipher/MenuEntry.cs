@@ -10,24 +10,24 @@ namespace Cipher
     /// </summary>
     class MenuEntry
     {
-        Priority type;
-        MenuKind _state;
+        Priority _category;
+        MenuKind _kind;
         string _title = null;
-        string message;
-        string _description=string.Empty;
+        string _description;
+        string _detail=string.Empty;
         MessageBoxButtons _buttons;
 
         public Priority Category
         {
-            get { return type; }
-            set { type = value; }
+            get { return _category; }
+            set { _category = value; }
         }
 
         public MenuKind Kind
         {
             get
             {
-                return _state; 
+                return _kind; 
             }
             set
             {
@@ -48,7 +48,7 @@ namespace Cipher
                         _title = ResourceLocalizer.Translate("F.Main.Infections");
                         break;
                 }
-                _state = value;
+                _kind = value;
             }
         }
 
@@ -65,8 +65,8 @@ namespace Cipher
         /// </summary>
         public string Detail
         {
-            get { return _description; }
-            set { _description = value; }
+            get { return _detail; }
+            set { _detail = value; }
         }
         /// <summary>
         /// Buttons to be show in dlg
@@ -81,16 +81,16 @@ namespace Cipher
         /// </summary>
         public string Description
         {
-            get { return message; }
+            get { return _description; }
         }
 
 
-        public MenuEntry(MenuKind p_state, Priority p_fileType, string p_message)
+        public MenuEntry(MenuKind kind, Priority category, string description)
         {
-            type = p_fileType;
-            message = p_message;
+            _category = category;
+            _description = description;
             // Assigned through the property so Caption starts as the translated title.
-            Kind = p_state;
+            Kind = kind;
         }
 
 

@@ -8,29 +8,29 @@ namespace Controls
     class LabelPair
     {
 
-        private String _text;
+        private String _label;
         /// <summary>
         /// Label to be shown
         /// </summary>
         public String Label
         {
-            get { return _text; }
-            set { _text = value; }
+            get { return _label; }
+            set { _label = value; }
         }
-        private String _value;
+        private String _text;
         /// <summary>
         /// Text to be shown
         /// </summary>
         public String Text
         {
-            get { return _value; }
-            set { _value = value; }
+            get { return _text; }
+            set { _text = value; }
         }
 
-        public LabelPair(String text, String value)
+        public LabelPair(String label, String text)
         {
+            _label = label;
             _text = text;
-            _value = value;
         }
     }
 }

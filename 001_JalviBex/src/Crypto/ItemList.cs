@@ -14,40 +14,40 @@ namespace Crypto
     {
         private const int LeftPadding = 5;
 
-        private Font f;
+        private Font font;
 
         /// <summary>
         /// Event raised when the user presses Up on the first choice
         /// </summary>
-        private EventHandler selectionEvent;
+        private EventHandler topReached;
 
         public ItemList()
         {
-            f = new Font("Nina", 11, FontStyle.Regular);
+            font = new Font("Nina", 11, FontStyle.Regular);
             ItemHeight = 20;
         }
         /// <summary>
         /// Detach choise selecteion event
         /// </summary>
         /// <param name="handler"></param>
-        public void RemoveSelectionChanged2(EventHandler handler)
+        public void RemoveTopReached(EventHandler handler)
         {
-            selectionEvent -= handler;
+            topReached -= handler;
         }
         /// <summary>
         /// Attach choise selecteion event
         /// </summary>
         /// <param name="handler"></param>
-        public void AddSelectionChanged2(EventHandler handler)
+        public void AddTopReached(EventHandler handler)
         {
-            selectionEvent += handler;
+            topReached += handler;
         }
 
 
  
         protected override void Dispose(bool disposing)
         {
-            f.Dispose();
+            font.Dispose();
             base.Dispose(disposing);
         }
 
@@ -61,11 +61,11 @@ namespace Crypto
 
             Keys key = e.KeyCode;
 
-            // Up on the first row raises the handlers added with AddSelectionChanged2. Base
+            // Up on the first row raises the handlers added with AddTopReached. Base
             // handling still runs, but it does not move above row 0.
             if (key == Keys.Up && SelectedIndex == 0)
             {
-                OnSelected();
+                OnTopReached();
 
             }
             base.OnKeyDown(e);
@@ -74,7 +74,7 @@ namespace Crypto
         {
             Graphics imageBuffer = Graphics.FromImage(Buffer);
 
-            int colWidh = getTextsWidht(imageBuffer);
+            int numberColumnWidth = GetNumberColumnWidth(imageBuffer);
 
 
             using (SolidBrush back = new SolidBrush(BackColor))
@@ -108,8 +108,8 @@ namespace Crypto
                     }
                     using (SolidBrush text = new SolidBrush(textColor))
                     {
-                        imageBuffer.DrawString(data.Text, f, text, LeftPadding, itemTop);
-                        imageBuffer.DrawString(data.Label, f, text, colWidh, itemTop);
+                        imageBuffer.DrawString(data.Text, font, text, LeftPadding, itemTop);
+                        imageBuffer.DrawString(data.Label, font, text, numberColumnWidth, itemTop);
                     }
                     itemTop = itemTop + ItemHeight;
 
@@ -125,7 +125,7 @@ namespace Crypto
         /// non-null Text. Every character of that Text but one becomes "0", then "." is added. For
         /// example, "12.5" is measured as "000." plus 10 px.
         /// </summary>
-        private int getTextsWidht(Graphics g)
+        private int GetNumberColumnWidth(Graphics g)
         {
             if (base.Items.Count == 0)
             {
@@ -135,24 +135,24 @@ namespace Crypto
             String widest = lastData.Text;
 
             char[] chars = widest.ToCharArray();
-            String widest2 = string.Empty;
+            String zeros = string.Empty;
             for (int i = 0; i < chars.Length-1; i++)
             {
-                widest2 = widest2 + "0";
+                zeros = zeros + "0";
             }
 
-            return (int)g.MeasureString(widest2+ ".", f).Width + 10;
+            return (int)g.MeasureString(zeros+ ".", font).Width + 10;
 
         }
 
         /// <summary>
         /// Send selection event handler
         /// </summary>
-        private void OnSelected()
+        private void OnTopReached()
         {
-            if (selectionEvent!= null)
+            if (topReached!= null)
             {
-                selectionEvent(this, new EventArgs());
+                topReached(this, new EventArgs());
             }
         }
     }

@@ -121,7 +121,7 @@ namespace JalviBex.Mobile.AntiVirus
 			base.Dispose(disposing);
 		}
 
-		private void eraseBKG(object o, PaintEventArgs ea)
+		private void AboutForm_Paint(object o, PaintEventArgs ea)
 		{
 			// In licence mode nothing is painted, because textBox1 fills the form.
 			if (!this.licenceInformationDisplayed)
@@ -204,7 +204,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				// The size field is taken from the managed layout of the structure.
 				launchInfo.cbSize = (uint)Marshal.SizeOf(launchInfo);
-				launchInfo.fMask = 64;
+				launchInfo.fMask = Shellapi.SEE_MASK_NOCLOSEPROCESS;
 				launchInfo.hwnd = base.GetWindowHandle();
 				launchInfo.lpVerb = IntPtr.Zero;
 				launchInfo.lpFile = new IntPtr((void*)hyperlinkText);
@@ -292,7 +292,7 @@ namespace JalviBex.Mobile.AntiVirus
 			this.textBox1.Text = "";
 			this.textBox1.Visible = false;
 			this.Menu = this.mainMenu1;
-			this.Paint += new PaintEventHandler(this.eraseBKG);
+			this.Paint += new PaintEventHandler(this.AboutForm_Paint);
 		}
 	}
 }

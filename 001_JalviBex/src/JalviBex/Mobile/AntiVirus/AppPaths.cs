@@ -97,8 +97,7 @@ namespace JalviBex.Mobile.AntiVirus
         {
             // The settings file lives in the application data folder, while the key and data files
             // live in the install folder.
-            string settingsFile = appDataPath + @"\fsav.ini";
-            return settingsFile;
+            return appDataPath + @"\fsav.ini";
         }
 
         /// <summary>
@@ -155,8 +154,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		public static string GetHelpShortcutPath()
 		{
-			string helpFileName = GetAppDataPath() + @"\Help\F-Secure Mobile Anti-Virus.lnk";
-			return helpFileName;
+			return GetAppDataPath() + @"\Help\F-Secure Mobile Anti-Virus.lnk";
 		}
 
 		/// <summary>
@@ -164,23 +162,22 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		public static string GetDisclaimerFileName()
 		{
-			const string name = "Disclaimer.txt";
-			return name;
+			return "Disclaimer.txt";
 		}
 
         static AppPaths()
         {
             // The buffer holds 260 chars, the usual Windows path limit; each call overwrites it
             // before ToString takes a copy.
-            System.Text.StringBuilder strppc = new System.Text.StringBuilder(260);
-            Shellapi.SHGetSpecialFolderPath((System.IntPtr)0, strppc, 36, false);
-            appDataPath = strppc.ToString();
+            System.Text.StringBuilder buffer = new System.Text.StringBuilder(260);
+            Shellapi.SHGetSpecialFolderPath((System.IntPtr)0, buffer, Shellapi.CSIDL_WINDOWS, false);
+            appDataPath = buffer.ToString();
 
-            Shellapi.SHGetSpecialFolderPath((System.IntPtr)0, strppc, 38, false);
-            programFilesPath = strppc.ToString();
+            Shellapi.SHGetSpecialFolderPath((System.IntPtr)0, buffer, Shellapi.CSIDL_PROGRAM_FILES, false);
+            programFilesPath = buffer.ToString();
 
-            Kernel.GetTempPath(0x104, strppc);
-            tempPath = strppc.ToString();
+            Kernel.GetTempPath(0x104, buffer);
+            tempPath = buffer.ToString();
 
             // The trailing backslash that GetTempPath returns is removed so that appending
             // @"\fsav" does not give a double separator.

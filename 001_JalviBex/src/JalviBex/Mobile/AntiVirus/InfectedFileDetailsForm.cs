@@ -61,7 +61,7 @@ namespace JalviBex.Mobile.AntiVirus
 			// The detections list starts at y 140, just below the "Infections" label (120 + 16).
 			filesList.Bounds = new Rectangle(0, 140, ClientSize.Width, ClientSize.Height - 140);
 			filesList.ScrollToIndex(filesList.SelectedIndex);
-			filesList.AddSelectionChanged2(new EventHandler(this.FilesList_SelectionChanged));
+			filesList.AddTopReached(new EventHandler(this.FilesList_SelectionChanged));
 			DataUpdate();
 
 			// Make sure the given key exists

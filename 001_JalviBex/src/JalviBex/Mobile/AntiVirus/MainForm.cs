@@ -145,8 +145,7 @@ namespace JalviBex.Mobile.AntiVirus
 				return;
 			}
 			// Row 1 is the definitions entry that UpdateDefinitionsEntry always writes.
-			int index = 1;
-			this.HandleEntry((MenuEntry)((ScrollableList)this.statusList).Items[index]);
+			this.HandleEntry((MenuEntry)this.statusList.Items[1]);
 		}
 
 		private void PrimaryMenuItem_Click(object sender, EventArgs e)
@@ -229,7 +228,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				return;
 			}
-			MenuEntry entry = (MenuEntry)((ScrollableList)this.statusList).Items[((ScrollableList)this.statusList).SelectedIndex];
+			MenuEntry entry = (MenuEntry)this.statusList.Items[this.statusList.SelectedIndex];
 			this.HandleEntry(entry);
 		}
 
@@ -380,7 +379,7 @@ namespace JalviBex.Mobile.AntiVirus
 					break;
 				}
 			}
-			((ScrollableList)this.statusList).Items[1] = entry;
+			this.statusList.Items[1] = entry;
 		}
 
 		private void UpdateRealTimeEntry()
@@ -405,7 +404,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			// Every real-time row shows its message with Yes and No; HandleEntry acts only on Yes.
 			entry.Buttons = MessageBoxButtons.YesNo;
-			((ScrollableList)this.statusList).Items[0] = entry;
+			this.statusList.Items[0] = entry;
 		}
 
 		private void UpdateSubscriptionEntry()
@@ -444,7 +443,7 @@ namespace JalviBex.Mobile.AntiVirus
 					entry = new MenuEntry(MenuEntry.MenuKind.Subscription, Priority.Low, text);
 				}
 			}
-			((ScrollableList)this.statusList).Items[2] = entry;
+			this.statusList.Items[2] = entry;
 		}
 
 		/// <summary>
@@ -484,7 +483,7 @@ namespace JalviBex.Mobile.AntiVirus
 					text = string.Format(ResourceLocalizer.Translate("F.Main.NInfections"), count);
 				}
 			}
-			((ScrollableList)this.statusList).Items[3] = new MenuEntry(MenuEntry.MenuKind.Infections, priority, text);
+			this.statusList.Items[3] = new MenuEntry(MenuEntry.MenuKind.Infections, priority, text);
 		}
 
 		private void AttachHandlers()

@@ -191,9 +191,8 @@ namespace JalviBex.Mobile.AntiVirus
 		public bool OpenScreen(ScreenKind type, object parameter, EventHandler e)
 		{
 			Form frm;
-			uint Handle;
-			ArrayList removedFormTypes;
-			bool returnValue;
+			uint itemId;
+			ArrayList ids;
 
 			try
 			{
@@ -210,12 +209,11 @@ namespace JalviBex.Mobile.AntiVirus
 					// A report with exactly one history item opens that item's details directly.
 					if (_uiEngine.GetHistory().Count == 1)
 					{
-						removedFormTypes = _uiEngine.GetHistory().GetIds();
-						if (removedFormTypes.Count == 1)
+						ids = _uiEngine.GetHistory().GetIds();
+						if (ids.Count == 1)
 						{
-							Handle = (uint)removedFormTypes[0];
-							returnValue = this.OpenScreen(ScreenKind.ItemDetails, Handle, e);
-							return returnValue;
+							itemId = (uint)ids[0];
+							return this.OpenScreen(ScreenKind.ItemDetails, itemId, e);
 						}
 					}
 				}
@@ -223,12 +221,11 @@ namespace JalviBex.Mobile.AntiVirus
 				{
 					// The parameter must be an ArrayList here; a bad cast is caught and returns
 					// false.
-					ArrayList transmitters = (ArrayList)parameter;
+					ArrayList files = (ArrayList)parameter;
 
-					if (transmitters.Count == 1)
+					if (files.Count == 1)
 					{
-						returnValue = this.OpenScreen(ScreenKind.FileDetails, transmitters[0], e);
-						return returnValue;
+						return this.OpenScreen(ScreenKind.FileDetails, files[0], e);
 					}
 				}
 				else if (type == ScreenKind.ScanProgress)
@@ -236,7 +233,7 @@ namespace JalviBex.Mobile.AntiVirus
 					this.CloseScreensAbove(ScreenKind.Main);
 				}
 
-				frm = (Form)_GetFormPointer(type);
+				frm = _GetFormPointer(type);
 				if (frm == null)
 				{
 					try
@@ -271,8 +268,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			catch
 			{
-				returnValue = false;
-				return returnValue;
+				return false;
 			}
 			finally
 			{
@@ -473,13 +469,11 @@ namespace JalviBex.Mobile.AntiVirus
 		private Form _GetFormPointer(ScreenKind type)
 		{
 			// Iterate through the dialog stack and look for the one that matches
-			Form frm;
 			foreach (ScanFormBase frmu in _uiForms)
 			{								
 				if (frmu.GetScreenKind() == type)
 				{
-					frm = frmu;
-					return frm;
+					return frmu;
 				}
 			}
 			return null;

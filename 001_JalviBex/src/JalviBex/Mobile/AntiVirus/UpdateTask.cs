@@ -7,15 +7,15 @@ namespace JalviBex.Mobile.AntiVirus
 	/// </summary>
 	public class UpdateTask : AppState
 	{
-		private readonly bool _updateForOverduedDatabaseOnStartup;
+		private readonly bool _silent;
 		private bool ready;
 
 		/// <summary>
 		/// The flag chooses between a silent startup update and a user-started update.
 		/// </summary>
-		public UpdateTask(IAntiVirusHost engine, bool updateForOverduedDatabaseOnStartup) : base(engine)
+		public UpdateTask(IAntiVirusHost engine, bool silent) : base(engine)
 		{
-			this._updateForOverduedDatabaseOnStartup = updateForOverduedDatabaseOnStartup;
+			this._silent = silent;
 		}
 
 		public override bool Enter()
@@ -23,23 +23,23 @@ namespace JalviBex.Mobile.AntiVirus
 			this.ready = false;
 
 			// Leaves only the listed notifications enabled while the updater runs.
-			NotificationKind[] optionalStrategies = { NotificationKind.NewInfection, NotificationKind.ServiceExpiring, NotificationKind.ServiceExpired, NotificationKind.AutoUpdatesEnabled, NotificationKind.MemoryCardInserted, NotificationKind.ScanDevicePrompt };
-			NotificationKind[] otherStragies = { default(NotificationKind), NotificationKind.DatabaseUpdated, NotificationKind.UpdateFailed, NotificationKind.DatabaseOutdated, NotificationKind.DatabaseCorrupted, NotificationKind.Notice };
+			NotificationKind[] postponedKinds = { NotificationKind.NewInfection, NotificationKind.ServiceExpiring, NotificationKind.ServiceExpired, NotificationKind.AutoUpdatesEnabled, NotificationKind.MemoryCardInserted, NotificationKind.ScanDevicePrompt };
+			NotificationKind[] dismissedKinds = { NotificationKind.Welcome, NotificationKind.DatabaseUpdated, NotificationKind.UpdateFailed, NotificationKind.DatabaseOutdated, NotificationKind.DatabaseCorrupted, NotificationKind.Notice };
 			
-			Core.GetScheduler().Dismiss(otherStragies);
-			Core.GetScheduler().Postpone(optionalStrategies);
+			Core.GetScheduler().Dismiss(dismissedKinds);
+			Core.GetScheduler().Postpone(postponedKinds);
 			
 			// A user-started update first closes the main screen's children and asks for
 			// confirmation; declining returns false.
-			if (!this._updateForOverduedDatabaseOnStartup)
+			if (!this._silent)
 				Core.GetAppContext().CloseScreensAbove(ScreenKind.Main);
 				
-			if (!this._updateForOverduedDatabaseOnStartup && !Core.GetAppContext().ConfirmUpdate())
+			if (!this._silent && !Core.GetAppContext().ConfirmUpdate())
 				return false;
 
 			this.ready = true;
 			Core.GetDefinitionsUpdater().UpdateFinished += new EventHandler(this.OnUpdateFinished);
-			return Core.GetDefinitionsUpdater().StartUpdate(this._updateForOverduedDatabaseOnStartup);
+			return Core.GetDefinitionsUpdater().StartUpdate(this._silent);
 		}
 
 		public override void Leave()
@@ -49,8 +49,8 @@ namespace JalviBex.Mobile.AntiVirus
 			// not stack on top of it.
 			if (Core.GetScheduler().Contains(NotificationKind.DatabaseUpdated))
 			{
-				NotificationKind[] strategies = { NotificationKind.MemoryCardInserted, NotificationKind.ScanDevicePrompt };
-				Core.GetScheduler().Dismiss(strategies);
+				NotificationKind[] promptKinds = { NotificationKind.MemoryCardInserted, NotificationKind.ScanDevicePrompt };
+				Core.GetScheduler().Dismiss(promptKinds);
 			}
 			Core.GetScanService().TryLoad();
 		}
@@ -92,7 +92,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				base.OnUpdateFinished(sender, e);
 
-				if (!_updateForOverduedDatabaseOnStartup)
+				if (!_silent)
 					AppState.Current.ShowUi();
 			}
 		}
