@@ -28,12 +28,12 @@ namespace JalviBex.Mobile.AntiVirus
 
         private Settings m_Settings;
         private readonly bool m_InfectionsKnownAtStartup;
-        private INotificationQueue m_NotifierControl;
-        private IAppContext m_UpdateEngine;
+        private INotificationQueue m_NotificationQueue;
+        private IAppContext m_AppContext;
         private IScanner m_Scanner;
         private IScanStatusSource m_Preferences;
-        private IDefinitionsUpdater m_ThreatsModuleEngineUpdater;
-        private ThreatList m_DetectionsEngine;
+        private IDefinitionsUpdater m_DefinitionsUpdater;
+        private ThreatList m_History;
         private EventNotifier m_EventNotifier;
 
         public static string GetRegistryKey()
@@ -54,7 +54,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// </summary>
         public INotificationQueue GetScheduler()
         {
-            return m_NotifierControl;
+            return m_NotificationQueue;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// </summary>
         public IAppContext GetAppContext()
         {
-            return m_UpdateEngine;
+            return m_AppContext;
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// </summary>
         public ThreatList GetHistory()
         {
-            return m_DetectionsEngine;
+            return m_History;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// </summary>
         public IDefinitionsUpdater GetDefinitionsUpdater()
         {
-            return m_ThreatsModuleEngineUpdater;
+            return m_DefinitionsUpdater;
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace JalviBex.Mobile.AntiVirus
                 ResourceLocalizer.SetResources(new System.Resources.ResourceManager("JalviBex.Mobile.AntiVirus.Resource.Common.strings", base.GetType().Assembly));
                 
                 // Get the notifier control
-                this.m_NotifierControl = (INotificationQueue)screenFactory.CreateScreen(ToggleState.Enabled, this);
+                this.m_NotificationQueue = (INotificationQueue)screenFactory.CreateScreen(ToggleState.Enabled, this);
 
                 // Create the settings objects
                 this.m_Settings = new Settings(AppPaths.GetIniPath());
@@ -136,11 +136,11 @@ namespace JalviBex.Mobile.AntiVirus
                 this.m_InfectionsKnownAtStartup = this.m_Settings.GetKnownInfections();
 
                 // Get the update engine
-                this.m_UpdateEngine = (IAppContext)screenFactory.CreateScreen(ToggleState.Disabled, this);
+                this.m_AppContext = (IAppContext)screenFactory.CreateScreen(ToggleState.Disabled, this);
 
                 // Create the detections object
-                this.m_DetectionsEngine = new ThreatList();
-                this.m_DetectionsEngine.ListChanged += new System.EventHandler(this.DetectionsEngine_onDetectionsModified);
+                this.m_History = new ThreatList();
+                this.m_History.ListChanged += new System.EventHandler(this.DetectionsEngine_onDetectionsModified);
 
                 // Create the scanner instances
                 this.m_Scanner = new ScanManager(this);
@@ -149,7 +149,7 @@ namespace JalviBex.Mobile.AntiVirus
                 this.m_Preferences = new SubscriptionMonitor(this);
 
                 // Create threats module engine updater
-                this.m_ThreatsModuleEngineUpdater = new UpdateWindow(this);
+                this.m_DefinitionsUpdater = new UpdateWindow(this);
 
                 // Create the even notifier
                 this.m_EventNotifier = EventNotifier.GetInstance();
@@ -205,9 +205,9 @@ namespace JalviBex.Mobile.AntiVirus
                     {
                         this.m_EventNotifier.Dispose();
                     }
-                    if (this.m_ThreatsModuleEngineUpdater != null)
+                    if (this.m_DefinitionsUpdater != null)
                     {
-                        this.m_ThreatsModuleEngineUpdater.Close();
+                        this.m_DefinitionsUpdater.Close();
                     }
                     if (this.m_Scanner != null)
                     {
@@ -219,7 +219,7 @@ namespace JalviBex.Mobile.AntiVirus
 
         public bool ConfirmExit()
         {
-            return this.m_UpdateEngine.ConfirmExit();
+            return this.m_AppContext.ConfirmExit();
         }
 
         public void Quit()
@@ -249,23 +249,23 @@ namespace JalviBex.Mobile.AntiVirus
 
         public void ShowInfectedFiles()
         {
-            this.m_NotifierControl.Dismiss(new NotificationKind[] { NotificationKind.NewInfection });
-            this.m_UpdateEngine.OpenScreen(ScreenKind.Report, null);
+            this.m_NotificationQueue.Dismiss(new NotificationKind[] { NotificationKind.NewInfection });
+            this.m_AppContext.OpenScreen(ScreenKind.Report, null);
         }
 
         public void ShowInfectedFileDetails(uint value)
         {
-            this.m_UpdateEngine.OpenScreen(ScreenKind.ItemDetails, value);
+            this.m_AppContext.OpenScreen(ScreenKind.ItemDetails, value);
         }
 
         public void ShowNotScannedFiles(System.Collections.ArrayList items)
         {
-            this.m_UpdateEngine.OpenScreen(ScreenKind.InfectedFiles, items);
+            this.m_AppContext.OpenScreen(ScreenKind.InfectedFiles, items);
         }
 
         public void ShowFileDetails(string path)
         {
-            this.m_UpdateEngine.OpenScreen(ScreenKind.FileDetails, path);
+            this.m_AppContext.OpenScreen(ScreenKind.FileDetails, path);
         }
 
         public void Shutdown()
@@ -280,12 +280,12 @@ namespace JalviBex.Mobile.AntiVirus
 
         public void ShowSettings()
         {
-            this.m_UpdateEngine.OpenScreen(ScreenKind.Settings, null);
+            this.m_AppContext.OpenScreen(ScreenKind.Settings, null);
         }
 
         public void ShowAbout()
         {
-            this.m_UpdateEngine.OpenScreen(ScreenKind.Updates, null);
+            this.m_AppContext.OpenScreen(ScreenKind.Updates, null);
         }
 
         public bool IsLicensed()
@@ -382,17 +382,17 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 this.m_EventNotifier.Dispose();
             }
-            if (this.m_ThreatsModuleEngineUpdater != null)
+            if (this.m_DefinitionsUpdater != null)
             {
-                this.m_ThreatsModuleEngineUpdater.Close();
+                this.m_DefinitionsUpdater.Close();
             }
             if (this.m_Scanner != null)
             {
                 this.m_Scanner.Close();
             }
-            if (this.m_NotifierControl != null)
+            if (this.m_NotificationQueue != null)
             {
-                this.m_NotifierControl.Dispose();
+                this.m_NotificationQueue.Dispose();
             }
         }
 
@@ -404,7 +404,7 @@ namespace JalviBex.Mobile.AntiVirus
         private void EventNotifier_EventOccurred(object sender, System.EventArgs e)
         {
             this.m_Preferences.Refresh();
-            this.m_ThreatsModuleEngineUpdater.ResetUpdatesChecking();
+            this.m_DefinitionsUpdater.ResetUpdatesChecking();
         }
         
         private void DetectionsEngine_onDetectionsModified(object sender, System.EventArgs e)

@@ -18,11 +18,11 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			// This starts as zero so the finally block has a defined value even if creation
 			// throws.
-			IntPtr trayNotificationMutex = IntPtr.Zero;
+			IntPtr singleInstanceEvent = IntPtr.Zero;
 			// Only one instance may run
 			try
 			{
-			trayNotificationMutex =
+			singleInstanceEvent =
 				Crypto.Kernel.CreateEvent(IntPtr.Zero, false, false, "8E4DFA1513074922B3480E2DE078FAD1");
 			// 183 is the Win32 ERROR_ALREADY_EXISTS code. The early return still runs the finally
 			// block.
@@ -54,9 +54,9 @@ namespace JalviBex.Mobile.AntiVirus
 			if (AntiVirusApplication.CheckDisclaimerAndReboot())
 			{
 				// Start the main window loop
-				IScreenFactory antiVirusIPC = new ScreenFactory();
-				AntiVirusApplication antiVirusEngine = new AntiVirusApplication(args, antiVirusIPC);
-				MessageLoop.RegisterFilter(new MessageHook(antiVirusEngine));
+				IScreenFactory screenFactory = new ScreenFactory();
+				AntiVirusApplication application = new AntiVirusApplication(args, screenFactory);
+				MessageLoop.RegisterFilter(new MessageHook(application));
 				MessageLoop.RunWithForm(new HiddenForm()); // Create a main form
 			}
 			}
@@ -71,7 +71,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			finally
 			{
-				Crypto.Kernel.CloseHandle(trayNotificationMutex);
+				Crypto.Kernel.CloseHandle(singleInstanceEvent);
 			}
 		}
 

@@ -21,12 +21,12 @@ namespace JalviBex.Mobile.AntiVirus
     }
 
 
-    void OnVisibleChanged(object sender, System.EventArgs e)
+    void HiddenForm_Load(object sender, System.EventArgs e)
     {
         this.Visible = false;
     }
 
-    void OnClosing(object sender, System.ComponentModel.CancelEventArgs e) 
+    void HiddenForm_Closing(object sender, System.ComponentModel.CancelEventArgs e) 
     {
       e.Cancel = true;
     }
@@ -40,8 +40,8 @@ namespace JalviBex.Mobile.AntiVirus
       this.ClientSize = new System.Drawing.Size(0, 0);
       this.ControlBox = false;
       this.Location = new System.Drawing.Point(-10, -10);
-      this.Closing += new System.ComponentModel.CancelEventHandler(this.OnClosing);
-      this.Load += new System.EventHandler(this.OnVisibleChanged);
+      this.Closing += new System.ComponentModel.CancelEventHandler(this.HiddenForm_Closing);
+      this.Load += new System.EventHandler(this.HiddenForm_Load);
 
     }
   }

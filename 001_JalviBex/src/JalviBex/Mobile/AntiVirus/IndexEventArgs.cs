@@ -13,8 +13,8 @@ namespace JalviBex.Mobile.AntiVirus {
       /// <summary>
       /// Stores the value as given; no range check.
       /// </summary>
-      public IndexEventArgs(int targetHintCount) {
-         this.index = targetHintCount;
+      public IndexEventArgs(int index) {
+         this.index = index;
       }
    }
 }

@@ -1,0 +1,8 @@
+namespace Controls2
+{
+    public enum OptionFlag
+    {
+        List,
+        Selection
+    }
+}
