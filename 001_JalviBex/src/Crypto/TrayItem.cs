@@ -1,20 +1,20 @@
 namespace Crypto
 {
 	/// <summary>
-	/// Data holder for a tray entry. Visible starts as false.
+	/// Data holder for a tray entry. Seen starts as false.
 	/// </summary>
 	internal class TrayItem
 	{
-		public string Name
+		public string Status
 		{
-			get { return m_strName; }
-			set { m_strName = value; }
+			get { return m_strStatus; }
+			set { m_strStatus = value; }
 		}
 
-		public string Path
+		public string FileName
 		{
-			get { return m_strPath; }
-			set { m_strPath = value; }
+			get { return m_strFileName; }
+			set { m_strFileName = value; }
 		}
 
 		public uint Id
@@ -23,10 +23,10 @@ namespace Crypto
 			set { m_dwId = value; }
 		}
 
-		public bool Visible
+		public bool Seen
 		{
-			get { return m_fVisible; }
-			set { m_fVisible = value; }
+			get { return m_fSeen; }
+			set { m_fSeen = value; }
 		}
 
 		public System.Drawing.Icon Icon
@@ -35,16 +35,16 @@ namespace Crypto
 			set { m_iIcon = value; }
 		}
 
-		private string m_strName;
-		private string m_strPath;
+		private string m_strStatus;
+		private string m_strFileName;
 		private uint m_dwId;
-		private bool m_fVisible = false;
+		private bool m_fSeen = false;
 		private System.Drawing.Icon m_iIcon;
 
-		public TrayItem(string strName, string strPath, uint dwId)
+		public TrayItem(string strStatus, string strFileName, uint dwId)
 		{
-			m_strName = strName;
-			m_strPath = strPath;
+			m_strStatus = strStatus;
+			m_strFileName = strFileName;
 			m_dwId = dwId;
 		}
 	}

@@ -186,16 +186,16 @@ namespace Hosting
 					g.DrawIcon(fromFile.Icon, 5, itemTop + 4);
 				using (SolidBrush text = new SolidBrush(textColor))
 				{
-					if (fromFile.Visible)
+					if (fromFile.Seen)
 					{
-						g.DrawString(fromFile.Path, regularFont, text, 25, itemTop + 3);
+						g.DrawString(fromFile.FileName, regularFont, text, 25, itemTop + 3);
 					}
 					else
 					{
-						g.DrawString(fromFile.Path, boldFont, text, 25, itemTop + 3);
+						g.DrawString(fromFile.FileName, boldFont, text, 25, itemTop + 3);
 					}
 
-					g.DrawString(fromFile.Name, regularFont, text, 25, itemTop + (ItemHeight / 2));
+					g.DrawString(fromFile.Status, regularFont, text, 25, itemTop + (ItemHeight / 2));
 				}
 
 				itemTop = itemTop + ItemHeight;
@@ -245,11 +245,11 @@ namespace Hosting
 
 				string[] threatnames;
 
-				bool isText;
+				bool isSeen;
 
 				// Row 0 maps to the last history entry. For example, with a count of 5, row 0
 				// reads entry 4 and row 4 reads entry 0.
-				_antiVirus.GetHistory().GetItemAt(quarantinedCount - 1 - itemIndex, out id, out filePath, out quarantineOption, out isUpdatable, false, out threatnames, out isText);
+				_antiVirus.GetHistory().GetItemAt(quarantinedCount - 1 - itemIndex, out id, out filePath, out quarantineOption, out isUpdatable, false, out threatnames, out isSeen);
 			
 				// A Failure result labels the row as quarantined and any other result labels it as
 				// released.
@@ -260,7 +260,7 @@ namespace Hosting
                     return null;
                 }
 				TrayItem retval = new TrayItem(message, Path.GetFileName(filePath), id);
-				retval.Visible = isText;
+				retval.Seen = isSeen;
 				retval.Icon = GetIcon(filePath);
 
 				return retval;
