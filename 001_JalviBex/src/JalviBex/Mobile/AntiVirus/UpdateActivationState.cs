@@ -88,7 +88,7 @@ namespace JalviBex.Mobile.AntiVirus {
       }
 
       /// <summary>
-      /// Suspend and Resume act the same: cancel the worker or bring the updater to the front.
+      /// ShowUi and OnScreenFocused act the same: cancel the worker or bring the updater to the front.
       /// </summary>
       public override void ShowUi() {
          this.OnScreenFocused();

@@ -589,7 +589,7 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 
 		/// <summary>
-		/// If the definitions are still from a previous day and SetNotifications(true) returns
+		/// If the definitions are still from a previous day and StartUpdate(true) returns
 		/// false, the check is tried again in one minute.
 		/// </summary>
 		private void _BackgroundScanCompleted(object sender, EventArgs e)
