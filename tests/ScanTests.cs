@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Common;
 using JalviBex.Mobile.AntiVirus;
@@ -152,6 +154,31 @@ namespace Tests
             InfectedFileDetailsForm details = null;
             Assert.True(Device.WaitFor(() => (details = program.Screen<InfectedFileDetailsForm>()) != null, 30), "no details opened");
             DrawListAndClose(details, "ItemList");
+
+            // Two infections alone: on the infected files screen Down selects the last row (the older one), which is
+            // deleted and answered Yes. The screen stays with one row, and its selection lies inside the list.
+            uint last = WaitForItem(Device.WriteFile("My Documents/items/second.exe", "TEST-SAMPLE-A:INFECTED"));
+            program.OnUi(() => { foreach (uint old in history.GetIds()) if (old != last) history.DeleteItem(old, -1); });
+            WaitForItem(Device.WriteFile("My Documents/items/att.doc", "x TEST-SAMPLE-B:INFECTED y"));
+            program.OnUi(() => program.Host.ShowInfectedFiles());
+            InfectedFilesForm screen = null;
+            Assert.True(Device.WaitFor(() => (screen = program.Screen<InfectedFilesForm>()) != null, 30), "the infected files did not open");
+            Control rows = screen.Controls.Cast<Control>().First(c => c.GetType().Name == "QuarantineList");
+            PropertyInfo selected = rows.GetType().GetProperty("SelectedIndex");
+            Func<int> rowCount = () => ((ArrayList)rows.GetType().GetProperty("Items").GetValue(rows)).Count;
+            Assert.True(Device.WaitFor(() => rowCount() == 2, 30), "the screen did not list the two infections");
+            MethodInfo keyDown = rows.GetType().GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            program.OnUi(() => keyDown.Invoke(rows, new object[] { new KeyEventArgs(Keys.Down) }));
+            Assert.Equal(1, (int)selected.GetValue(rows));
+            MenuItem delete = screen.Menu.MenuItems.Cast<MenuItem>().SelectMany(m => m.MenuItems.Cast<MenuItem>())
+                .First(m => m.Text == ResourceLocalizer.Translate("F.InfectedFiles.MI.Delete"));
+            screen.BeginInvoke(new MethodInvoker(delete.PerformClick));
+            program.AnswerYes(ResourceLocalizer.Translate("M.ConfirmDelete.Caption"));
+            Assert.True(Device.WaitFor(() => rowCount() == 1, 30), "the deleted row is still listed");
+            Assert.DoesNotContain(last, history.GetIds().Cast<uint>());
+            program.OnUi(() => { }); // the update of the screen ends first
+            Assert.Equal(0, (int)selected.GetValue(rows));
+            DrawListAndClose(screen, "QuarantineList");
         }
     }
 }

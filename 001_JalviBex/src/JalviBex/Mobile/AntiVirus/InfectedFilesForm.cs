@@ -343,6 +343,8 @@ namespace JalviBex.Mobile.AntiVirus
 			// The list is given filesInList empty slots. Its count decides below whether the list
 			// or the "no infections" label is shown.
 			this.FilesList.Items = new ArrayList(new TrayItem[this.filesInList]);
+			// A selection past the end of the shorter list, after a deletion, is put on row 0.
+			this.FilesList.SelectedIndex = this.FilesList.SelectedIndex;
 
 			// Check if there are any infected files
 			if (this.FilesList.Items.Count == 0)
