@@ -95,7 +95,9 @@ namespace Tests
                 program.AnswerYes("");
                 bool expected = i == 0 ? !before : before;
                 Assert.True(Device.WaitFor(() => program.Host.GetScanner().RealTimeScanningEnabled == expected, 10), "the scanner was not switched");
-                // Read back as the next start reads it, once no save of the program is under way.
+                // Read back as the next start reads it, once no save of the program is under way: the scanner reads the
+                // switch before its save ends, and the program's thread is free only once it has.
+                program.OnUi(() => { });
                 Assert.True(Device.WaitFor(() =>
                 {
                     Settings saved = new Settings(AppPaths.GetIniPath());
