@@ -120,7 +120,8 @@ namespace Tests
             OnUi(() => Find(form.Menu.MenuItems, text).PerformClick());
         }
 
-        private static MenuItem Find(Menu.MenuItemCollection items, string text)
+        /// <summary>The soft key or menu item with the given text, at any depth.</summary>
+        public static MenuItem Find(Menu.MenuItemCollection items, string text)
         {
             foreach (MenuItem item in items)
             {

@@ -170,8 +170,7 @@ namespace Tests
             MethodInfo keyDown = rows.GetType().GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
             program.OnUi(() => keyDown.Invoke(rows, new object[] { new KeyEventArgs(Keys.Down) }));
             Assert.Equal(1, (int)selected.GetValue(rows));
-            MenuItem delete = screen.Menu.MenuItems.Cast<MenuItem>().SelectMany(m => m.MenuItems.Cast<MenuItem>())
-                .First(m => m.Text == ResourceLocalizer.Translate("F.InfectedFiles.MI.Delete"));
+            MenuItem delete = RunningProgram.Find(screen.Menu.MenuItems, ResourceLocalizer.Translate("F.InfectedFiles.MI.Delete"));
             screen.BeginInvoke(new MethodInvoker(delete.PerformClick));
             program.AnswerYes(ResourceLocalizer.Translate("M.ConfirmDelete.Caption"));
             Assert.True(Device.WaitFor(() => rowCount() == 1, 30), "the deleted row is still listed");
